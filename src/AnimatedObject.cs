@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no members or behaviour.
+/// </summary>
+public class AnimatedObject 
+{
+
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+using SheepState;
+
+namespace DogState {
+	/// <summary>
+	/// Lies still with a sick emoticon and leaves as soon as isSick is true.
+	/// </summary>
+	public class Dog_Sick : State<Dog> {
+
+		public Dog_Sick() {
+		}
+
+		public static Dog_Sick Instance() {
+			return new Dog_Sick();
+		}
+
+		public override void Enter(Dog entity)
+		{
+			entity.ChangeAnimState(DogAnimState.DogState_Lying, false);
+			entity.ShowEmoticon(SheepEmo.SheepEmo_Sick);
+
+			entity.StopWalking();
+		}
+		
+		public override void Execute(Dog entity)
+		{
+			if (entity.isSick) {
+				entity.GetFSM().ChangeState(Dog_Idle.Instance());
+			}
+		}
+		
+		public override void Exit(Dog entity)
+		{
+		}
+
+        public override int GetStateType() {
+            return 7;//SheepState_Sick;
+        }
+	}
+
+}//end namespaces

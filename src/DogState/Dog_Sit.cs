@@ -1,0 +1,54 @@
+using UnityEngine;
+using SheepState;
+
+namespace DogState {
+	/// <summary>
+	/// Sitting slowly raises tireness and hunger, and the dog lies down at 70.
+	/// </summary>
+	public class Dog_Sit : State<Dog> {
+		
+		public Dog_Sit() {
+		}
+
+		public static Dog_Sit Instance() {
+			return new Dog_Sit();
+		}
+
+		public override void Enter(Dog entity)
+		{
+			// Type 3 is Sit itself, so re-entering from Sit scratches at once.
+			if (entity.GetFSM().PreviousState() != null && 
+				entity.GetFSM().PreviousState().GetStateType() == 3) {
+				entity.Scratch();
+			}
+
+			entity.ChangeAnimState(DogAnimState.DogState_Sitting, false);
+		}
+		
+		public override void Execute(Dog entity)
+		{
+			entity.IncreaseTireness(0.05f);
+			entity.IncreaseHunger(0.05f);
+
+			if (entity.tireness >= 70f) {
+				entity.GetFSM().ChangeState(Dog_Lying.Instance());
+			}
+			else {
+				// Range(0,100) gives 0 to 99, so there is a 1 in 100 chance per tick.
+				bool r = Random.Range(0, 100) == 50;
+				if (r) {
+					entity.Scratch();
+				}
+			}
+		}
+		
+		public override void Exit(Dog entity)
+		{
+		}
+
+        public override int GetStateType() {
+            return 3;//DogState_Sitting;
+        }
+	}
+
+}//end namespaces
