@@ -8,7 +8,7 @@ public class AboutMenu : MonoBehaviour
     {    
         // The premium button stays visible unless the user is premium; it is only checked once,
         // when the menu starts.
-        if(GameManager.Instance.IsUserPremium())
+        if(GameManager.Instance.isPaidUser)
             premiumButton.SetActive(false);        
     }
     

@@ -137,7 +137,7 @@ public class BuildingMenu : MonoBehaviour
     {
         Building building = (Building)_building;
         // Rotation switches only between 0 and 90 degrees; any other value becomes 90 degrees.
-        Building.BuildRotation rotation = building._rotate == Building.BuildRotation.BuildRotation_0 ? Building.BuildRotation.BuildRotation_90 : Building.BuildRotation.BuildRotation_0;
+        Building.BuildRotation rotation = building._rotate == Building.BuildRotation.Rotate_L ? Building.BuildRotation.Rotate_R : Building.BuildRotation.Rotate_L;
 
         building.SetRotation(rotation);
         AudioManager.GetInstance().PlaySound("05_placebuilding_01");

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using BestHTTP.SocketIO;
 
 /** Overall container class for the entire game. This class will contain the game state
   * and be the main logic core for all the game actions. One instance of this object will

@@ -106,7 +106,7 @@ public class GameManager : MonoBehaviour
 		instance = null;
 	}
 
-    private void OnApplicationPaused(bool paused)
+    private void OnApplicationPause(bool paused)
     {
         Instance.SaveGame();
     }

@@ -55,7 +55,7 @@ public class MainMenu : MonoBehaviour {
         Debug.Log("Start movie");
         Handheld.PlayFullScreenMovie("TinySheepMovie.mp4", Color.black, FullScreenMovieControlMode.Hidden);
     }
-    public void OnApplicationPaused(bool paused) {
+    public void OnApplicationPause(bool paused) {
         if (!paused) {
             Debug.Log("Application did enter foreground");
         }
@@ -205,8 +205,7 @@ public class MainMenu : MonoBehaviour {
         // until something else resets them.
         GooglePlayHelper.Login((bool success) => {
             if (success) {
-                // Started by name, so renaming LoadGameGooglePlay silently breaks this call.
-                StartCoroutine("LoadGameGooglePlay");
+                LoadGameGooglePlay();
             }
         });
     }

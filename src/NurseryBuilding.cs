@@ -467,8 +467,8 @@ public class NurseryBuilding : Building
 			}
 		}
 
-		// For the first sheep, the status is set to the sheep's own gender, such as MaleNeeded for
-		// a male. Through CanAddSheep's match, the second sheep must then be that same gender.
+		// For the first sheep, the status asks for the other gender, such as FemaleNeeded for
+		// a male. Through CanAddSheep's match, the second sheep must then be of that gender.
 		if (_currentJob == null)
 		{
 			// make new job
@@ -478,8 +478,8 @@ public class NurseryBuilding : Building
 
 			// update status accordingly
 			buildStatus = sheep.gender == SheepGender.Gender_Male
-				? BuildStatus.BuildStatus_MaleNeeded
-				: BuildStatus.BuildStatus_FemaleNeeded;
+				? BuildStatus.BuildStatus_FemaleNeeded
+				: BuildStatus.BuildStatus_MaleNeeded;
 			ShowStatusIcon(buildStatus);
 		}
 		else

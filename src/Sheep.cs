@@ -1032,7 +1032,7 @@ public class Sheep : GameEntity
 		    _SetState(SheepStateEnum.SheepStateType_Idle);		    
 		}
 
-	    GameEntity buildingAtPos = Game.Instance.FindObjectAt(transform.position, (uint)GameEntity.ObjectType.Object_Building);
+	    GameEntity buildingAtPos = Game.Instance.FindObjectAt(transform.position, (uint)GameEntity.ObjectFlag.ObjectFlag_Building);
 	    Vector3 pos = transform.position;
 	    // Removes the lift added while dragging, before checking which building is under the
 	    // sheep.

@@ -293,7 +293,7 @@ public class TownInfo : MonoBehaviour
                         // Increment the level by 1
                         buildInfo["level"] = syUtils.GetAsInt(buildInfo["level"]) + 1;
                         // Mark it as done building
-                        buildInfo["build_status"] = (int)GameEntity.BuildStatus.BuildStatus_Completed;
+                        buildInfo["build_status"] = (int)GameEntity.BuildStatus.BuildStatus_Complete;
                         s_TownMap[key] = buildInfo;
                     }
                 }
