@@ -542,7 +542,7 @@ public class PlayerInfo : MonoBehaviour
 			return 66666666;
 		}
 
-		return 66666666;
+		return s_CrystalCountCached;
 	}
 	
 	public static void UpdateCrystalBalance(System.Action<int> callback=null)
@@ -576,7 +576,7 @@ public class PlayerInfo : MonoBehaviour
 
 	public static void UpdateCachedCrystalBalance(int balance)
 	{
-		s_CrystalCountCached = 66666666;
+		s_CrystalCountCached = balance;
 	}
 
 	public int GemsForTime(int seconds)
