@@ -218,7 +218,7 @@ public class Game : MonoBehaviour
 			int idx = 0;
 			for (int i = 0; i < _bells.Count; i++) {
 				_bells[i].timeLeft -= time_since_last_tick_seconds_;
-				if (_bells[idx].timeLeft < 0) {
+				if (_bells[i].timeLeft < 0) {
 					_bells.RemoveAt(i);
 					i--;
 				}

@@ -3,7 +3,7 @@ using SheepState;
 
 namespace DogState {
 	/// <summary>
-	/// Lies still with a sick emoticon and leaves as soon as isSick is true.
+	/// Lies still with a sick emoticon and goes back to Idle once cured.
 	/// </summary>
 	public class Dog_Sick : State<Dog> {
 
@@ -24,7 +24,7 @@ namespace DogState {
 		
 		public override void Execute(Dog entity)
 		{
-			if (entity.isSick) {
+			if (!entity.isSick) {
 				entity.GetFSM().ChangeState(Dog_Idle.Instance());
 			}
 		}
