@@ -32,7 +32,7 @@ public class TextureAtlas {
         texture_rect_table_ = new System.Collections.Hashtable();
         System.Collections.Hashtable texture_atlas_table = _ParsePListIntoHashtable(plist_contents);
         // Splitting on braces and commas turns "{{0,0},{32,16}}" into 0, 0, 32, 16.
-        char[] separators = new char[] { '{', '}', ',' };
+        char[] separators = new char[] { '{', '}', ',', ' ' };
         if (texture_atlas_table.ContainsKey("frames")) {
             System.Collections.Hashtable frames_table = (System.Collections.Hashtable)texture_atlas_table["frames"];
             foreach (System.Collections.DictionaryEntry entry in frames_table) {
@@ -41,10 +41,8 @@ public class TextureAtlas {
                 if (texture_value_table.ContainsKey("textureRect")) {
                     string texture_rect = (string)texture_value_table["textureRect"];
                     string[] texture_parameters = texture_rect.Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
-                    // Index 4 is read for height, so this assumes an extra token after the width;
-                    // with exactly four tokens the index is out of range. float.Parse uses the
-                    // current culture.
-                    texture_rect_table_[entry.Key] = new Rect(new Vector2(float.Parse(texture_parameters[0]), float.Parse(texture_parameters[1])), new Vector2(float.Parse(texture_parameters[3]), float.Parse(texture_parameters[4])));
+                    // float.Parse uses the current culture.
+                    texture_rect_table_[entry.Key] = new Rect(new Vector2(float.Parse(texture_parameters[0]), float.Parse(texture_parameters[1])), new Vector2(float.Parse(texture_parameters[2]), float.Parse(texture_parameters[3])));
                 } else {
                     throw new DebugException("PList had no 'textureRect' key.");
                 }
