@@ -53,14 +53,14 @@ public class ChurchMenu : MonoBehaviour
 		descriptionLabel.gameObject.SetActive(false);
 
 
-		// Plot 2 is the church's building. UpgradeBuilding and upgradePanel.Init use the same ID.
-		var buildingInfo = TownInfo.Instance.GetBuildingInfoForPlotID(2);
+		// Plot 4 is the church's building. UpgradeBuilding and upgradePanel.Init use the same ID.
+		var buildingInfo = TownInfo.Instance.GetBuildingInfoForPlotID(4);
 		level = syUtils.GetAsInt(buildingInfo["level"]);
 
 		levelLabel.text = "Level " + level;
 
 		//init upgrade panel
-		upgradePanel.Init(2);
+		upgradePanel.Init(4);
 
 
 		// The debug flag skips both the cooldown and the level-2 fertility lock.
@@ -330,13 +330,13 @@ public class ChurchMenu : MonoBehaviour
 
 	void UpgradeBuilding()
 	{
-		var buildingInfo = TownInfo.Instance.GetBuildingInfoForPlotID(2);
+		var buildingInfo = TownInfo.Instance.GetBuildingInfoForPlotID(4);
 		level = syUtils.GetAsInt(buildingInfo["level"]);
 
 		levelLabel.text = "Level " + level;
 
 		//init upgrade panel
-		upgradePanel.Init(2);
+		upgradePanel.Init(4);
 
 		// Deactivating also runs OnDisable, which unsubscribes from OnUpgraded.
 		Dismiss();

@@ -234,9 +234,8 @@ public class TownInfo : MonoBehaviour
         }
 
         List<object> levels = (List <object>)buildingDef["levels"];
-        // The build time comes from the current level's entry; curlevel 0 would index -1 and
-        // throw.
-        Dictionary <string,object> leveldef = (Dictionary<string, object>)levels[curlevel - 1];
+        // The build time comes from the next level's entry, as for farm buildings.
+        Dictionary <string,object> leveldef = (Dictionary<string, object>)levels[curlevel];
 
         ulong buildTime = syUtils.GetAsLong (leveldef ["buildTime"]);
 
