@@ -14,7 +14,16 @@ namespace GameServer
     /// <summary>
     /// Every answer is a JSON object with a numeric "status" (1 ok, 0 refused) and the server's clock
     /// "time" (Unix seconds). Accounts live in STORE/accounts/UID.json (fbid, gpgid, crystals,
-    /// lastSaveTime, inbox), saved games in STORE/saves/UID.json.
+    /// lastSaveTime, inbox), saved games in STORE/saves/UID.json. Requests (POST bodies are JSON):
+    ///   GET /ping, GET /definitions (data/definitions/*.json), GET /products (data/products.json)
+    ///   POST /login {uid, fbid, gpgid}: creates the account if new (crystals from data/newaccount.json);
+    ///        answers data/settings.json plus lastSaveTime in "settings"
+    ///   POST /accounts/find {fbid, gpgid} -> accounts [{id}];  GET /visit?fbid=|gpgid= -> a friend's save
+    ///   GET /save?uid= -> save;  POST /save?uid= (body: the save, keeps its save_timestamp as lastSaveTime)
+    ///   GET /crystals?uid= -> balance;  POST /crystals/spend {uid, amount}: refused (409) above the balance
+    ///   GET /inbox?uid= -> inbox [{id, fr, giftid:[n]}];  POST /inbox/accept {uid, ids}
+    ///   POST /inbox/send {uid | fbid | gpgid, fr, giftid}: a friend's gift, e.g.
+    ///        curl -d '{"uid":"UID","fr":"0","giftid":27}' http://127.0.0.1:8085/inbox/send
     /// </summary>
     public sealed class Server : IDisposable
     {
