@@ -107,6 +107,7 @@ namespace UnityEngine
         }
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
+        public float nearClipPlane { get; set; } = 0.3f;
         float Unit => 2f * orthographicSize / Screen.height;
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
@@ -139,6 +140,20 @@ namespace UnityEngine
         {
             Sprite s = go.GetComponent<SpriteRenderer>()?.sprite;
             if (s != null) { size = new Vector2(s.bounds.size.x, s.bounds.size.y); offset = new Vector2(s.bounds.center.x, s.bounds.center.y); }
+        }
+        /// <summary>The world box around the turned, scaled box.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds b = default;
+                for (int i = 0; i < 4; i++)
+                {
+                    Vector3 p = transform.TransformPoint(new Vector3(offset.x + size.x * (i % 2 - 0.5f), offset.y + size.y * (i / 2 - 0.5f), 0f));
+                    if (i == 0) b = new Bounds(p, Vector3.zero); else b.Encapsulate(new Bounds(p, Vector3.zero));
+                }
+                return b;
+            }
         }
         internal override bool Holds(Vector2 world)
         {
