@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace Facebook.MiniJSON
@@ -50,7 +51,7 @@ namespace Facebook.MiniJSON
 		{
 			using (var stream = new MemoryStream())
 			{
-				using (var w = new Utf8JsonWriter(stream)) Write(w, obj);
+				using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping })) Write(w, obj);
 				return Encoding.UTF8.GetString(stream.ToArray());
 			}
 		}
