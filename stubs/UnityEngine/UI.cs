@@ -41,6 +41,7 @@ namespace UnityEngine.UI
         public Image image => GetComponent<Image>();
     }
 
+    [RequireComponent(typeof(Image))]
     public class Button : Selectable
     {
         UnityEvent click;
