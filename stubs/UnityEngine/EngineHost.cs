@@ -149,10 +149,10 @@ namespace UnityEngine
             if (was == now) return;
             void Walk(GameObject o)
             {
-                if (!o.activeSelf || o.destroyed) return;
+                if (o.destroyed) return;
                 foreach (Component c in o.components.ToArray())
                     if (c is MonoBehaviour mb && !mb.destroyed) { if (now) Activate(mb); else Deactivate(mb); }
-                foreach (Transform ch in o.transform.children.ToArray()) Walk(ch.go);
+                foreach (Transform ch in o.transform.children.ToArray()) if (ch.go.activeSelf) Walk(ch.go);
             }
             Walk(g);
         }
@@ -237,10 +237,10 @@ namespace UnityEngine
         };
 
         // ---- Instantiate ----
-        internal static Object Instantiate(Object original, Transform parent)
+        internal static Object Instantiate(Object original)
         {
             if (!Object.Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is Component oc) return ((GameObject)Instantiate(oc.go, parent)).components[oc.go.components.IndexOf(oc)];
+            if (original is Component oc) return ((GameObject)Instantiate(oc.go)).components[oc.go.components.IndexOf(oc)];
             if (!(original is GameObject src))
             {
                 Object copy = original.ShallowCopy();
@@ -250,7 +250,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject Clone(GameObject o, Transform p)
             {
-                var g = new GameObject(o.name, p, false) { tag = o.tag, layer = o.layer };
+                var g = new GameObject(o.name, p, false) { tag = o.tag };
                 if (!o.activeSelf) g.SetActiveSilently(false);
                 map[o] = g;
                 foreach (Component c in o.components)
@@ -277,7 +277,6 @@ namespace UnityEngine
                 else if (pair.Key is RectTransform r) CopyFields(r, (Component)pair.Value, map);
             if (!src.isAsset && src.transform.parentT != null) { root.transform.position = src.transform.position; root.transform.rotation = src.transform.rotation; root.transform.localScale = src.transform.lossyScale; }
             root.isAsset = false;
-            if (parent != null) { root.transform.parentT = parent; parent.children.Add(root.transform); }
             foreach (Component c in map.Values.OfType<MonoBehaviour>()) behaviours.Add((MonoBehaviour)c);
             ActivityChanged(root, false);
             return root;
@@ -302,7 +301,7 @@ namespace UnityEngine
         }
 
         static bool Serialized(FieldInfo f) =>
-            (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized;
+            (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute));
 
         static bool Serializable(Type t)
         {
@@ -359,7 +358,7 @@ namespace UnityEngine
             for (Type t = c.GetType(); t != null && !IsEngine(t); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(c) != null) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
                     if (ft.IsArray && ft.GetArrayRank() == 1 && Fillable(ft.GetElementType()))
                     {

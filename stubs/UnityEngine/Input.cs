@@ -19,7 +19,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position, deltaPosition;
         public float deltaTime;
         public TouchPhase phase;

@@ -27,25 +27,10 @@ namespace UnityEngine
 
         /// <summary>Destroyed at the end of the frame (or t seconds of game time later).</summary>
         public static void Destroy(Object obj, float t = 0f) => EngineHost.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => EngineHost.DestroyNow(obj);
         /// <summary>Only one scene is ever loaded here, so nothing else is needed.</summary>
         public static void DontDestroyOnLoad(Object target) { }
-        public static Object Instantiate(Object original) => EngineHost.Instantiate(original, null);
-        public static T Instantiate<T>(T original) where T : Object => (T)EngineHost.Instantiate(original, null);
-        public static Object Instantiate(Object original, Transform parent) => EngineHost.Instantiate(original, parent);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object o = EngineHost.Instantiate(original, null);
-            Transform t = o is GameObject g ? g.transform : (o as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return o;
-        }
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (GameObject g in EngineHost.Objects)
-                if (g.activeInHierarchy) foreach (Component c in g.components) if (c is T t && !c.destroyed) return t;
-            return null;
-        }
+        public static Object Instantiate(Object original) => EngineHost.Instantiate(original);
+        public static T Instantiate<T>(T original) where T : Object => (T)EngineHost.Instantiate(original);
     }
 
     public class Component : Object
@@ -53,14 +38,11 @@ namespace UnityEngine
         internal GameObject go;
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -72,7 +54,6 @@ namespace UnityEngine
             get => _enabled;
             set { if (_enabled == value) return; _enabled = value; if (this is MonoBehaviour mb) EngineHost.EnabledChanged(mb); }
         }
-        public bool isActiveAndEnabled => _enabled && go != null && go.activeInHierarchy;
     }
 
     public sealed class GameObject : Object
@@ -80,8 +61,8 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool isAsset;     // a prefab made by EngineHost.CreatePrefab: not in the scene
         bool _activeSelf = true;
+        /// <summary>Camera.main looks for "MainCamera".</summary>
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
         public Transform transform { get; internal set; }
         public GameObject gameObject => this;
 
@@ -110,7 +91,6 @@ namespace UnityEngine
             _activeSelf = value;
             EngineHost.ActivityChanged(this, was);
         }
-        public bool CompareTag(string t) => tag == t;
         internal void SetActiveSilently(bool value) => _activeSelf = value;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -174,11 +154,6 @@ namespace UnityEngine
             Walk(this);
             return list.ToArray();
         }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parentT) { T c = t.go.GetComponent<T>(); if (c != null) return c; }
-            return default;
-        }
 
         /// <summary>The first active object in the scene with this name ("a/b" names a path from a root).</summary>
         public static GameObject Find(string name)
@@ -205,9 +180,6 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);

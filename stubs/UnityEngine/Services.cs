@@ -13,8 +13,7 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float realtimeSinceStartup => time;
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
         internal static void Advance(float dt) { deltaTime = dt; time += dt; frameCount++; }
         internal static void Reset() { time = deltaTime = 0f; frameCount = 0; }
     }
@@ -22,8 +21,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.WriteLine("Error: " + message);
+        internal static void LogError(object message) => Console.WriteLine("Error: " + message);
     }
 
     public static class Application
@@ -62,22 +60,19 @@ namespace UnityEngine
                 using var doc = JsonDocument.Parse(File.ReadAllText(FilePath));
                 foreach (JsonProperty kind in doc.RootElement.EnumerateObject())
                     foreach (JsonProperty p in kind.Value.EnumerateObject())
-                        prefs[p.Name] = kind.Name == "ints" ? p.Value.GetInt32() : kind.Name == "floats" ? p.Value.GetSingle() : (object)p.Value.GetString();
+                        prefs[p.Name] = kind.Name == "ints" ? p.Value.GetInt32() : (object)p.Value.GetString();
                 return prefs;
             }
         }
         public static int GetInt(string key, int defaultValue = 0) => Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Prefs[key] = value;
-        public static void SetFloat(string key, float value) => Prefs[key] = value;
         public static void SetString(string key, string value) => Prefs[key] = value ?? "";
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
-        public static void DeleteKey(string key) => Prefs.Remove(key);
         public static void Save()
         {
-            var file = new Dictionary<string, Dictionary<string, object>> { ["ints"] = new(), ["floats"] = new(), ["strings"] = new() };
-            foreach (var kv in Prefs) file[kv.Value is int ? "ints" : kv.Value is float ? "floats" : "strings"][kv.Key] = kv.Value;
+            var file = new Dictionary<string, Dictionary<string, object>> { ["ints"] = new(), ["strings"] = new() };
+            foreach (var kv in Prefs) file[kv.Value is int ? "ints" : "strings"][kv.Key] = kv.Value;
             File.WriteAllText(FilePath, JsonSerializer.Serialize(file));
         }
         internal static void Reset() => prefs = null;
@@ -115,25 +110,20 @@ namespace UnityEngine
     {
         static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
         volatile bool done;
-        public string url { get; }
         public bool isDone => done;
-        public string error { get; private set; }
-        public byte[] bytes { get; private set; }
-        public string text => bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes);
         /// <summary>No image decoding here: a blank 8 x 8 texture (what Unity gives when the data is not an image).</summary>
         public Texture2D texture => new Texture2D(8, 8);
 
         public WWW(string url)
         {
-            this.url = url;
             Task.Run(async () =>
             {
                 try
                 {
                     var uri = new Uri(url);
-                    bytes = uri.IsFile ? File.ReadAllBytes(uri.LocalPath) : await http.GetByteArrayAsync(uri);
+                    if (uri.IsFile) File.ReadAllBytes(uri.LocalPath); else await http.GetByteArrayAsync(uri);
                 }
-                catch (Exception e) { error = e.Message; }
+                catch (Exception e) { Console.WriteLine("WWW " + url + ": " + e.Message); }
                 done = true;
             });
         }
