@@ -154,11 +154,11 @@ public class SPathing : MonoBehaviour
         _ForNodesUnder(min, max, node => node.occupier = obj);
     }
 
-    // The collider's box in world units with its object at pos.
+    // The collider's world box, moved as if its object stood at pos.
     static void _Footprint(BoxCollider2D c, Vector3 pos, out Vector2 min, out Vector2 max) {
-        Vector2 centre = new Vector2(pos.x + c.offset.x, pos.y + c.offset.y);
-        min = centre - c.size / 2f;
-        max = centre + c.size / 2f;
+        Vector3 shift = pos - c.transform.position;
+        min = c.bounds.min + shift;
+        max = c.bounds.max + shift;
     }
 
     // Every node whose centre lies in the box, and the node under the box's centre.
