@@ -20,19 +20,16 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Bounds bounds { get; private set; }
+        public Bounds bounds { get; }
         /// <summary>Blank art: one grass tile (64 x 64 world units), pivot at the centre.</summary>
-        internal Sprite() : this(null, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 1f) { }
-        Sprite(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        internal Sprite() : this(new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 1f) { }
+        Sprite(Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            this.texture = texture; this.rect = rect;
             Vector3 size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0);
             bounds = new Bounds(new Vector3(size.x * (0.5f - pivot.x), size.y * (0.5f - pivot.y), 0), size);
         }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite(texture, rect, pivot, pixelsPerUnit);
+            new Sprite(rect, pivot, pixelsPerUnit);
     }
 
     public class Material : Object
