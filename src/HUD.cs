@@ -132,7 +132,9 @@ public class HUD : MonoBehaviour
         }
         else if (touch.phase == TouchPhase.Ended)
         {
-            bool moved = _touchBegan && (touch.position - _touchStart).magnitude > kTapSlop;
+            // Without a frame since the press, the touch's delta holds the whole way travelled.
+            Vector2 start = _touchBegan ? _touchStart : touch.position - touch.deltaPosition;
+            bool moved = (touch.position - start).magnitude > kTapSlop;
             if (!moved && !_ignoreTap)
                 HandleTap(touch.position);
             _touchBegan = false;
