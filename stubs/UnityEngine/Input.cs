@@ -19,6 +19,7 @@ namespace UnityEngine
 
     public struct Touch
     {
+        public int fingerId;
         public Vector2 position, deltaPosition;
         public float deltaTime;
         public TouchPhase phase;
