@@ -34,12 +34,17 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        Dictionary<string, Color> colors;
+        // Replaced, never changed in place, so copies (Instantiate, a renderer's own instance) stay apart.
+        Dictionary<string, Color> colors = new Dictionary<string, Color>();
         internal Renderer owner;
         public Color color { get; set; } = Color.white;
-        public void SetColor(string name, Color value) { if (name == "_Color") color = value; else (colors ??= new Dictionary<string, Color>())[name] = value; }
-        public Color GetColor(string name) => name == "_Color" ? color : colors != null && colors.TryGetValue(name, out Color c) ? c : default;
-        internal Material CopyFor(Renderer r) => new Material { name = name, color = color, colors = colors == null ? null : new Dictionary<string, Color>(colors), owner = r };
+        public void SetColor(string name, Color value)
+        {
+            if (name == "_Color") color = value;
+            else colors = new Dictionary<string, Color>(colors) { [name] = value };
+        }
+        public Color GetColor(string name) => name == "_Color" ? color : colors.TryGetValue(name, out Color c) ? c : default;
+        internal Material CopyFor(Renderer r) { var m = (Material)ShallowCopy(); m.owner = r; return m; }
     }
 
     public class Renderer : Component
@@ -84,15 +89,22 @@ namespace UnityEngine
     /// <summary>Plays nothing; keeps the parameters the game sets so they can be read back.</summary>
     public class Animator : Behaviour
     {
-        Dictionary<string, object> parameters;
-        Dictionary<string, object> Params => parameters ??= new Dictionary<string, object>();
+        // A list, not a dictionary, so Instantiate's field copy gives the copy its own values.
+        readonly List<KeyValuePair<string, object>> parameters = new List<KeyValuePair<string, object>>();
+        void Set(string name, object value)
+        {
+            int i = parameters.FindIndex(p => p.Key == name);
+            if (i >= 0) parameters.RemoveAt(i);
+            parameters.Add(new KeyValuePair<string, object>(name, value));
+        }
+        object Get(string name) => parameters.Find(p => p.Key == name).Value;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        public void SetBool(string name, bool value) => Params[name] = value;
-        public void SetInteger(string name, int value) => Params[name] = value;
+        public void SetBool(string name, bool value) => Set(name, value);
+        public void SetInteger(string name, int value) => Set(name, value);
         /// <summary>A trigger stays set: no state machine runs here to consume it.</summary>
-        public void SetTrigger(string name) => Params[name] = true;
-        public bool GetBool(string name) => Params.TryGetValue(name, out object v) && v is bool b && b;
-        public int GetInteger(string name) => Params.TryGetValue(name, out object v) && v is int i ? i : 0;
+        public void SetTrigger(string name) => Set(name, true);
+        public bool GetBool(string name) => Get(name) is bool b && b;
+        public int GetInteger(string name) => Get(name) is int i ? i : 0;
     }
 }
