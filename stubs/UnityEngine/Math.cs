@@ -128,8 +128,8 @@ namespace UnityEngine
     public static class Random
     {
         static readonly System.Random rng = new System.Random();
-        /// <summary>An int in [min, max); min when max <= min, as Unity gives.</summary>
-        public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
+        /// <summary>An int in [min, max); with min above max, in (max, min], as Unity gives.</summary>
+        public static int Range(int min, int max) => min == max ? min : min < max ? rng.Next(min, max) : min - rng.Next(0, min - max);
         /// <summary>A float in [min, max], both ends included.</summary>
         public static float Range(float min, float max) => min + (float)(rng.Next(0, 16777217) / 16777216.0) * (max - min);
     }
