@@ -8,15 +8,13 @@ public class Amplitude
 	public static Amplitude Instance { get { return instance ?? (instance = new Amplitude()); } }
 
 	public bool logging;
-	public string apiKey;
 	public string userId;
 	/// <summary>Every logged event in order: its name and its properties (null when none were given).</summary>
 	public readonly List<KeyValuePair<string, Dictionary<string, object>>> events = new List<KeyValuePair<string, Dictionary<string, object>>>();
 
 	public void init(string apiKey)
 	{
-		this.apiKey = apiKey;
-		Log("init");
+		Log("init " + apiKey);
 	}
 
 	public void setUserId(string userId)

@@ -12,10 +12,6 @@ namespace Assets.SimpleAndroidNotifications
 		public int id;
 		public TimeSpan delay;
 		public string title, message;
-		public Color color;
-		public NotificationIcon icon;
-		public bool silent;
-		public DateTime scheduledAt;	// local clock when it was scheduled; it would show at scheduledAt + delay
 	}
 
 	public static class NotificationManager
@@ -26,7 +22,7 @@ namespace Assets.SimpleAndroidNotifications
 		public static void SendWithAppIcon(TimeSpan delay, string title, string message, Color color, int id, NotificationIcon icon, bool silent)
 		{
 			Scheduled.RemoveAll(n => n.id == id);
-			Scheduled.Add(new ScheduledNotification { id = id, delay = delay, title = title, message = message, color = color, icon = icon, silent = silent, scheduledAt = DateTime.Now });
+			Scheduled.Add(new ScheduledNotification { id = id, delay = delay, title = title, message = message });
 			Debug.Log("Notification " + id + " scheduled in " + delay + ": " + title + ": " + message);
 		}
 
