@@ -65,8 +65,7 @@ namespace UnityEngine
             get
             {
                 Bounds local = this is SpriteRenderer sr && sr.sprite != null ? sr.sprite.bounds : new Bounds();
-                Vector3 s = Vector3.one;
-                for (Transform t = transform; t != null; t = t.parent) s = new Vector3(s.x * t.localScale.x, s.y * t.localScale.y, s.z * t.localScale.z);
+                Vector3 s = transform.lossyScale;
                 Vector3 c = local.center, e = local.extents;
                 return new Bounds(transform.position + new Vector3(c.x * s.x, c.y * s.y, c.z * s.z),
                     new Vector3(System.Math.Abs(e.x * s.x), System.Math.Abs(e.y * s.y), System.Math.Abs(e.z * s.z)) * 2f);
