@@ -105,9 +105,8 @@ namespace UnityEngine
                 return live.FirstOrDefault(c => c.go.tag == "MainCamera") ?? live.FirstOrDefault();
             }
         }
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float nearClipPlane { get; set; } = 0.3f;
+        public float nearClipPlane => 0.3f;
         float Unit => 2f * orthographicSize / Screen.height;
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
@@ -195,10 +194,12 @@ namespace UnityEngine
 
 namespace UnityEngine.EventSystems
 {
-    /// <summary>The scene's event system; see the pointer-over-UI rule at the top of this file.</summary>
-    public class EventSystem
+    /// <summary>The scene's event system (current: the one enabled last); see the pointer-over-UI rule at the top of this file.</summary>
+    public class EventSystem : MonoBehaviour
     {
-        public static EventSystem current { get; } = new EventSystem();
+        public static EventSystem current { get; private set; }
+        void OnEnable() => current = this;
+        void OnDisable() { if (current == this) current = null; }
         public bool IsPointerOverGameObject() => UIAt(new Vector2(Input.mousePosition.x, Input.mousePosition.y)).Any();
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) =>
             raycastResults.AddRange(UIAt(eventData.position).Select(g => new RaycastResult { gameObject = g }));

@@ -39,7 +39,6 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
@@ -161,12 +160,12 @@ namespace UnityEngine
             if (name.Contains('/'))
             {
                 string[] parts = name.TrimStart('/').Split('/', 2);
-                foreach (GameObject g in EngineHost.Objects)
-                    if (g.transform.parentT == null && g.name == parts[0] && g.activeInHierarchy)
+                foreach (GameObject g in EngineHost.all)
+                    if (g.transform.parentT == null && g.name == parts[0] && g.Live)
                     { Transform t = g.transform.Find(parts[1]); if (t != null && t.go.activeInHierarchy) return t.go; }
                 return null;
             }
-            foreach (GameObject g in EngineHost.Objects) if (g.name == name && g.activeInHierarchy) return g;
+            foreach (GameObject g in EngineHost.all) if (g.name == name && g.Live) return g;
             return null;
         }
     }
@@ -176,7 +175,7 @@ namespace UnityEngine
         internal Transform parentT;
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition { get; set; } = Vector3.zero;
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        internal Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
@@ -210,7 +209,7 @@ namespace UnityEngine
             get => parentT == null ? localRotation : Mul(parentT.rotation, localRotation);
             set => localRotation = parentT == null ? value : Mul(Inv(parentT.rotation), value);
         }
-        public Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get
             {
@@ -219,13 +218,13 @@ namespace UnityEngine
                 return s;
             }
         }
-        public Vector3 TransformPoint(Vector3 p)
+        internal Vector3 TransformPoint(Vector3 p)
         {
             Vector3 s = localScale;
             Vector3 q = localPosition + Rot(localRotation, new Vector3(p.x * s.x, p.y * s.y, p.z * s.z));
             return parentT == null ? q : parentT.TransformPoint(q);
         }
-        public Vector3 InverseTransformPoint(Vector3 p)
+        internal Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 q = Rot(Inv(localRotation), (parentT == null ? p : parentT.InverseTransformPoint(p)) - localPosition);
             return new Vector3(Div(q.x, localScale.x), Div(q.y, localScale.y), Div(q.z, localScale.z));
@@ -268,7 +267,7 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; }
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        internal Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         internal bool HoldsScreenPoint(Vector2 p)
         {
             Vector3 c = position, s = lossyScale;
