@@ -15,8 +15,8 @@ namespace UnityEngine
         /// <summary>Starts the named method (public or not) that returns an IEnumerator, with an optional argument.</summary>
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            MethodInfo m = EngineHost.FindMethod(GetType(), methodName, value == null ? 0 : 1)
-                ?? throw new MissingMethodException(GetType().Name, methodName);
+            MethodInfo m = EngineHost.FindMethod(GetType(), methodName, value == null ? 0 : 1);
+            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
             var routine = (IEnumerator)m.Invoke(this, BindingFlags.DoNotWrapExceptions, null, value == null ? null : new[] { value }, null);
             return EngineHost.StartCoroutine(this, routine, methodName);
         }
