@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The start: the main menu, the first taps, quitting, and the camera under a finger.</summary>
+public class StartTests : SceneTest
+{
+    [Fact]
+    public void MainMenuShowsNewGameAndAsksForFacebook()
+    {
+        string screen = Do("screen");
+        Assert.Contains("playButtonLabel: New Game", screen);
+        Assert.Contains("splashScreen", screen);
+        Assert.Contains("playButton", screen);
+
+        screen = Do("tap MainMenu.NewGameButtonTapped", "screen");
+        Assert.Contains("Connect with Facebook", screen);
+        Assert.Contains("open CustomAlert", screen);
+    }
+
+    [Fact]
+    public void QuitSavesTheGame()
+    {
+        NewGame();
+        string save = Path.Combine(Application.persistentDataPath, PlayerInfo.Instance.uid + ".sav");
+        File.Delete(save);
+        Assert.False(Player.Execute("quit"));
+        Assert.True(File.Exists(save));
+    }
+
+    [Fact]
+    public void DragPansAndPinchZoomsWithinTheField()
+    {
+        NewGame();
+        Camera camera = Camera.main;
+        Vector3 before = camera.transform.position;
+        Do("drag 1000 1000 900 950");
+        Assert.NotEqual(before, camera.transform.position);
+
+        float size = camera.orthographicSize;
+        Do("pinch 2");
+        Assert.True(camera.orthographicSize < size);
+        for (int i = 0; i < 10; i++) Do("pinch 0.3");
+        Assert.Equal(Camera.main.GetComponent<CameraMovement>().zoomMax, camera.orthographicSize);
+
+        for (int i = 0; i < 20; i++) Do("drag 200 200 2000 2000");
+        Assert.InRange(camera.transform.position.x, -256, 2304);
+        Assert.InRange(camera.transform.position.y, -256, 2304);
+    }
+
+    [Fact]
+    public void MovieAndLinksAreLogged()
+    {
+        var log = new StringWriter();
+        TextWriter was = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            Do("tap MainMenu.PlayMovie", "tap ShowMoreGames.Show");
+            FarmScene.Canvas.AddComponent<MovieQuad>();
+            EngineHost.Step(0.05f);
+        }
+        finally { Console.SetOut(was); }
+        Assert.Contains("PlayFullScreenMovie", log.ToString());
+        Assert.Contains("OpenURL", log.ToString());
+    }
+}
