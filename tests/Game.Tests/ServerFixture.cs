@@ -40,7 +40,7 @@ public sealed class ServerFixture : IDisposable
     public void Dispose()
     {
         Server.Dispose();
-        Directory.Delete(Store, true);
-        Directory.Delete(Device, true);
+        foreach (string dir in new[] { Store, Device })
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
     }
 }
