@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The jobs that run through the outside SDKs: sign-in, friends, the store's billing and video, reminders.</summary>
+public class SdkTests : SceneTest
+{
+    static readonly string[] Settings = { "FACEBOOK_USER", "FACEBOOK_FRIENDS", "GOOGLE_PLAY_USER", "GOOGLE_PLAY_FRIENDS" };
+
+    public override void Dispose()
+    {
+        foreach (string s in Settings) Environment.SetEnvironmentVariable(s, null);
+        // A new process starts signed out of both.
+        FacebookHelper.loggedIn = false;
+        FacebookHelper.fbID = string.Empty;
+        FacebookHelper.friendsList = null;
+        GooglePlayHelper.isLoggedIn = GooglePlayHelper.isInitialized = false;
+        GooglePlayHelper.playerID = null;
+        GooglePlayHelper.friendsList = null;
+        base.Dispose();
+    }
+
+    /// <summary>Saves the game to the server, then starts the app again on a new device.</summary>
+    string SaveThenNewDevice()
+    {
+        RunUntil(() => Game.Instance != null && Game.Instance.isInitialized);
+        string uid = PlayerInfo.Instance.uid;
+        GameManager.Instance.SaveGame();
+        RunUntil(() => !GameManager.isSaving);
+        EngineHost.Reset();
+        typeof(SceneTest).GetMethod("ClearStatics", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        FacebookHelper.loggedIn = GooglePlayHelper.isLoggedIn = false;
+        GooglePlayHelper.playerID = null;
+        foreach (string f in Directory.GetFiles(Server.Device)) File.Delete(f);
+        FarmScene.Build();
+        RunUntil(() => GameManager.Instance.gotDefinitions);
+        Assert.Contains("playButtonLabel: New Game", Do("screen"));
+        return uid;
+    }
+
+    [Fact]
+    public void ContinueThroughFacebook()
+    {
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", "1001:Ann");
+        Do("tap MainMenu.NewGameButtonTapped", "tap CustomAlert.Confirm");
+        string uid = SaveThenNewDevice();
+        Do("tap MainMenu.ReturningButtonTapped", "tap MainMenu.FacebookButtonTapped");
+        RunUntil(() => Game.Instance.isInitialized);
+        Assert.Equal(uid, PlayerInfo.Instance.uid);
+        Assert.False(PlayerInfo.Instance.isNewPlayer);
+    }
+
+    [Fact]
+    public void ContinueThroughGooglePlay()
+    {
+        // No game yet for this player: the message, then a new game tied to the Google Play id.
+        Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", "g42:Ann");
+        Do("tap MainMenu.ReturningButtonTapped", "tap MainMenu.GooglePlaybuttonTapped");
+        RunUntil(() => Do("screen").Contains("Cannot find any games tied to this Google Play account."));
+        Do("tap CustomAlert.Confirm");
+        NewGame();
+        string uid = SaveThenNewDevice();
+        Do("tap MainMenu.ReturningButtonTapped", "tap MainMenu.GooglePlaybuttonTapped");
+        RunUntil(() => Game.Instance.isInitialized);
+        Assert.Equal(uid, PlayerInfo.Instance.uid);
+        Assert.Equal("g42", PlayerInfo.Instance.googlePlayID);
+    }
+
+    [Fact]
+    public void ContinueWithNoUserFindsNoGame()
+    {
+        string screen = Do("tap MainMenu.ReturningButtonTapped", "tap MainMenu.FacebookButtonTapped", "screen");
+        Assert.Contains("Cannot find any games tied to this Facebook account.", screen);
+        Assert.Contains("playButton returningButton", screen);
+        Assert.False(FacebookHelper.loggedIn);
+    }
+
+    [Fact]
+    public void SocialMenuConnectsToFacebookAndListsFriends()
+    {
+        NewGame();
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", "1001:Ann");
+        Environment.SetEnvironmentVariable("FACEBOOK_FRIENDS", "1002:Bob,1003:Cid");
+        Assert.Contains("connectToFacebookButton", Do("tap HUD.ShowSocial", "screen"));
+        string screen = Do("tap SocialMenu.ConnectToFBButtonTapped", "screen");
+        Assert.Contains("titleLabel: Bob", screen);
+        Assert.Contains("titleLabel: Cid", screen);
+        Assert.DoesNotContain("connectToFacebookButton", screen);
+    }
+}
