@@ -90,4 +90,62 @@ public class SdkTests : SceneTest
         Assert.Contains("titleLabel: Cid", screen);
         Assert.DoesNotContain("connectToFacebookButton", screen);
     }
+
+    /// <summary>What the game logged while the action ran.</summary>
+    static string Logged(Action action)
+    {
+        var log = new StringWriter();
+        TextWriter was = Console.Out;
+        Console.SetOut(log);
+        try { action(); }
+        finally { Console.SetOut(was); }
+        return log.ToString();
+    }
+
+    [Fact]
+    public void CrystalPackIsRefusedAsUnpaid()
+    {
+        NewGame();
+        string screen = Do("tap HUD.ShowStore crystals", "screen");
+        Assert.Contains("buttonText: $0.99", screen);
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
+        string log = Logged(() => Do("tap StoreItemCell[1].buyButtonTapped", "wait 1"));
+        Assert.Contains("purchase of crystals_100 not paid", log);
+        Assert.Equal(50, PlayerInfo.GetCrystalCount());
+        Assert.Equal(50, (int)Server.Call("/crystals?uid=" + PlayerInfo.Instance.uid)["balance"]);
+    }
+
+    [Fact]
+    public void StoreVideoCellShowsTheVideo()
+    {
+        NewGame();
+        string screen = Do("tap HUD.ShowStore crystals", "screen");
+        Assert.Contains("buttonText: Video", screen);
+        int shown = AppLovinHelper.videosShown;
+        Do("tap StoreItemCell[0].buyButtonTapped");
+        Assert.Equal(shown + 1, AppLovinHelper.videosShown);
+    }
+
+    [Fact]
+    public void IAPTestScreenShowsCrystalsLogsInAndBuys()
+    {
+        // The test screen stands for the debug account (40 crystals here), beside a running farm.
+        Server.Call("/login", "{\"uid\":\"debug1\"}");
+        Server.Call("/crystals/spend", "{\"uid\":\"debug1\",\"amount\":10}");
+        NewGame();
+        DebugSettings.Instance.debugGameUID = "debug1";
+        GameObject go = new GameObject("IAPTest");
+        go.transform.SetParent(FarmScene.Canvas.transform);
+        IAPTest test = go.AddComponent<IAPTest>();
+        test.accountLabel = new GameObject("accountLabel").AddComponent<UnityEngine.UI.Text>();
+        test.crystalsLabel = new GameObject("crystalsLabel").AddComponent<UnityEngine.UI.Text>();
+        RunUntil(() => test.crystalsLabel.text == "Crystals: 40");
+        Assert.Equal("UID: debug1", test.accountLabel.text);
+
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", "1001:Ann");
+        Do("tap IAPTest.FBLogin");
+        Assert.Equal("1001", FacebookHelper.fbID);
+        Assert.Contains("purchase of crystals_550 not paid", Logged(() => Do("tap IAPTest.Buy 1", "wait 1")));
+        Assert.Equal("Crystals: 40", test.crystalsLabel.text);
+    }
 }
