@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Assets.SimpleAndroidNotifications;
 using UnityEngine;
 using Xunit;
 
@@ -147,5 +148,46 @@ public class SdkTests : SceneTest
         Assert.Equal("1001", FacebookHelper.fbID);
         Assert.Contains("purchase of crystals_550 not paid", Logged(() => Do("tap IAPTest.Buy 1", "wait 1")));
         Assert.Equal("Crystals: 40", test.crystalsLabel.text);
+    }
+
+    [Fact]
+    public void FocusLostAndRegainedScheduleReminders()
+    {
+        NewGame();
+        NotificationManager.Scheduled.Clear();
+        EngineHost.SendApplicationFocus(false);
+        Assert.Empty(NotificationManager.Scheduled);    // the first sheep's wool is full
+
+        Sheep sheep = Game.Instance._flock[0].GetComponent<Sheep>();
+        sheep.Shave();
+        ulong now = Game.Instance.GetAbsoluteMachineTime();
+        EngineHost.SendApplicationFocus(false);
+        ScheduledNotification wool = Assert.Single(NotificationManager.Scheduled);
+        Assert.Equal("Your sheep's wool has fully grown and is waiting to be sheared!", wool.message);
+        Assert.Equal(Math.Max(900, (double)(sheep.GetWoolHarvestTime() - now)), wool.delay.TotalSeconds, 1.0);
+
+        NotificationManager.Scheduled.Clear();
+        EngineHost.SendApplicationFocus(true);
+        EngineHost.SendApplicationFocus(true);  // the second replaces the first's reminders
+        Assert.Equal(new[] { 1.0, 3, 10 }, NotificationManager.Scheduled.Select(n => n.delay.TotalDays));
+        Assert.All(NotificationManager.Scheduled, n => Assert.Equal("Your Sheep misses you!", n.message));
+        int id = PlayerPrefs.GetInt("last_login");    // the game clock at the focus gain, kept to cancel them by
+        Assert.Equal(new[] { id, id + 1, id + 2 }, NotificationManager.Scheduled.Select(n => n.id));
+        Assert.InRange((ulong)id, now, Game.Instance.GetAbsoluteMachineTime());
+    }
+
+    [Fact]
+    public void EveryTenthFocusGainAsksForARating()
+    {
+        NewGame();
+        for (int i = 1; i < 10; i++) EngineHost.SendApplicationFocus(true);
+        Assert.DoesNotContain("Rate Us", Do("screen"));
+        EngineHost.SendApplicationFocus(true);
+        Assert.Contains("Please Rate Us 5 Stars", Do("screen"));
+        int cash = PlayerInfo.Instance.cash;
+        Do("tap CustomAlert.Confirm");
+        Assert.Equal(cash + 100, PlayerInfo.Instance.cash);
+        for (int i = 0; i < 10; i++) EngineHost.SendApplicationFocus(true);
+        Assert.DoesNotContain("Rate Us", Do("screen"));
     }
 }
