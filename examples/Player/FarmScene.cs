@@ -90,7 +90,9 @@ public static class FarmScene
         quests.GetComponent<Animator>().SetBool("isHidden", true);
         quests.questItemPrefab = prefabs.Cell<QuestItemCell>("QuestItemCell");
         Ui<InboxMenu>("InboxMenu").inboxItemPrefab = prefabs.Cell<InboxItem>("InboxItem");
-        Ui<SocialMenu>("SocialMenu").friendItemPrefab = prefabs.friendCell;
+        SocialMenu social = Ui<SocialMenu>("SocialMenu");
+        social.friendItemPrefab = prefabs.friendCell;
+        social.loadingAnim.SetActive(false);    // shown only while a sign-in runs
         FriendsMenu friends = Ui<FriendsMenu>("FriendsMenu", true, typeof(Animator));
         friends.GetComponent<Animator>().SetBool("isHidden", true);
         friends.friendCellPrefab = prefabs.friendCell;

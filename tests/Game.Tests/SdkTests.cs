@@ -85,11 +85,15 @@ public class SdkTests : SceneTest
         NewGame();
         Environment.SetEnvironmentVariable("FACEBOOK_USER", "1001:Ann");
         Environment.SetEnvironmentVariable("FACEBOOK_FRIENDS", "1002:Bob,1003:Cid");
-        Assert.Contains("connectToFacebookButton", Do("tap HUD.ShowSocial", "screen"));
-        string screen = Do("tap SocialMenu.ConnectToFBButtonTapped", "screen");
+        string screen = Do("tap HUD.ShowSocial", "screen");
+        Assert.Contains("connectToFacebookButton", screen);
+        Assert.DoesNotContain("loadingAnim", screen);
+        screen = Do("tap SocialMenu.ConnectToFBButtonTapped", "screen");
         Assert.Contains("titleLabel: Bob", screen);
         Assert.Contains("titleLabel: Cid", screen);
         Assert.DoesNotContain("connectToFacebookButton", screen);
+        screen = Do("tap SocialMenu.Dismiss", "tap HUD.ShowSocial", "screen");    // signed in: the list at once
+        Assert.Contains("titleLabel: Bob", screen);
     }
 
     /// <summary>What the game logged while the action ran.</summary>
