@@ -221,6 +221,7 @@ public class Grass : MonoBehaviour {
     public void GenerateNewField(int borderType = 1) {
         Debug.Log("Generating new field");
         Init(borderType);
+        _UpdateGrassBounds();
 
         GeneratePlants();
     }

@@ -1,0 +1,314 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Sheep, dogs, wolves, birds, weather and sound on the field, through the scene.</summary>
+public class AnimalTests : SceneTest
+{
+    Sheep sheep;
+
+    /// <summary>A new game with its one sheep.</summary>
+    Sheep Farm()
+    {
+        NewGame();
+        return sheep = Game.Instance._flock[0].GetComponent<Sheep>();
+    }
+
+    /// <summary>Lets game time pass until the condition holds (or the time is up); tells whether it held.</summary>
+    static bool Until(Func<bool> condition, float seconds)
+    {
+        for (float t = 0; t < seconds && !condition(); t += 0.1f) EngineHost.Step(0.1f);
+        return condition();
+    }
+
+    static T Live<T>() where T : Component => EngineHost.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).FirstOrDefault();
+
+    static string State(Sheep s) => s.GetFSM().CurrentState().GetType().Name;
+    static string State(Dog d) => d.GetFSM().CurrentState().GetType().Name;
+    static string Emoticon(Sheep s) => s._emoticon.GetComponent<SpriteRenderer>().sprite.name;
+
+    string At(Component c) => c.transform.position.x + " " + c.transform.position.y;
+
+    /// <summary>Buys an item from the build menu's tab, as the player taps its cell.</summary>
+    string Buy(string tab, int itemID)
+    {
+        Do("tap HUD.ShowBuildMenu " + tab);
+        int cell = EngineHost.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<ItemCell>()).ToList().FindIndex(c => c.itemID == itemID);
+        return Do("tap ItemCell[" + cell + "].buyButtonTapped", "screen");
+    }
+
+    /// <summary>A tool taken from the tool shed into the hand (HUD.UseItem, the shed's "Use").</summary>
+    static Item InHand(int typeID, int uses)
+    {
+        Item item = new GameObject("tool").AddComponent<Item>();
+        item.Init(typeID, uses, GameManager.GenerateUID());
+        HUD.Instance.UseItem(item);
+        return item;
+    }
+
+    Dog BuyDog()
+    {
+        Buy("dogs", 115);
+        return Game.Instance._dogs.Last().GetComponent<Dog>();
+    }
+
+    static void Night() => Weather.Instance.nightStart = 0;
+
+    // ---- jobs ----
+
+    [Fact]
+    public void SheepGrazeWhenHungryRestWhenTiredSleepAtNightAndGrowWool()
+    {
+        Farm();
+        Assert.True(Until(() => sheep.GetFSM().CurrentState() is SheepState.Eating, 90));
+        Assert.True(sheep.hunger >= SheepConstants.SHEEP_HUNGER_THRESHOLD);
+        Assert.Equal("emoticon_happy1", Emoticon(sheep));
+        Assert.True(Until(() => sheep.hunger < 30, 60));
+        Assert.Contains(Grass.Instance.GetGrassPatches(), p => p.Health < 100);
+
+        sheep.tireness = 75;
+        Assert.True(Until(() => State(sheep) == "Lying", 60));
+        Night();
+        Assert.True(Until(() => State(sheep) == "Sleeping", 1));
+        Assert.Contains(sheep.currentAnimState, new[] { SheepAnimState.SheepState_Sleep1, SheepAnimState.SheepState_Sleep2 });
+        Assert.True(Until(() => sheep.dirtiness > 0 && sheep.tireness < 75, 30));
+
+        sheep.wooliness = 2;
+        Game.Instance.serverTimeStamp += 3 * (ulong)GameManager.Instance.GetSheepDefinition(sheep.typeID).woolGrowRate;
+        Assert.True(Until(() => sheep.wooliness == 5, 1));
+    }
+
+    [Fact]
+    public void SheepLeftStarvingFallsSickThenDiesAfterSevenDays()
+    {
+        Farm();
+        Assert.True(Until(() => { sheep.hunger = 100; sheep.tireness = 100; return sheep.isSick; }, 60));
+        Assert.Equal("Sick", State(sheep));
+        Assert.Equal("emoticon_sick", Emoticon(sheep));
+
+        Game.Instance.serverTimeStamp += 604801;
+        Assert.True(Until(() => sheep.isDying, 1));
+        Assert.Equal("Dying", State(sheep));
+
+        string screen = Do("drag " + At(sheep) + " 1200 1200", "screen");
+        Assert.Contains("close to death from being sick for 7 days", screen);
+        Do("tap CustomAlert.Cancel");
+        Assert.Empty(Game.Instance._flock);
+        Assert.Contains("Sheepie has died!", Do("screen"));
+    }
+
+    [Fact]
+    public void BellCallsTheSheepUntilItFadesAway()
+    {
+        Farm();
+        Item bell = InHand(8, 3);
+        Do("click 1376 1056");
+        Assert.Equal(2, bell.value);
+        Assert.Single(Game.Instance._bells);
+        Assert.Equal(SheepGoal.Goal_Bell, sheep._goal);
+        Assert.True(Until(() => Vector2.Distance(sheep.transform.position, new Vector2(1376, 1056)) < 1, 30));
+        Assert.True(Until(() => Game.Instance._bells.Count == 0, 31));
+    }
+
+    [Fact]
+    public void HayBaleFeedsAHungrySheep()
+    {
+        Farm();
+        sheep.transform.position = new Vector3(736, 864, 0);
+        Grass.Instance.Pathing.InsertSheep(sheep.gameObject, sheep.transform.position);
+        Buy("food", 20);
+        Do("tap HUD.ConfirmPlacement");
+        Item bale = Game.Instance._items.Single().GetComponent<Item>();
+
+        sheep.hunger = 70;
+        Assert.True(Until(() => sheep.GetFSM().CurrentState() is SheepState.EatingHay, 60));
+        Assert.Equal(SheepGoal.Goal_Food, sheep._goal);
+        float hunger = sheep.hunger;
+        Assert.True(Until(() => bale == null, 10));
+        Assert.True(sheep.hunger < hunger);
+    }
+
+    [Fact]
+    public void DogIsBoughtSitsOnCommandPlaysAndSleepsAtNight()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        Assert.Equal("Lassie", dog._name);
+        Assert.Contains("open DogDetail", Do("click " + At(dog), "screen"));
+        Do("tap DogDetail.HandleButtonTap sit");
+        Assert.Equal("Dog_Sit", State(dog));
+        Assert.Equal(DogAnimState.DogState_Sitting, dog.currentAnimState);
+
+        Do("drag " + At(dog) + " 1000 1000");
+        Assert.Equal("Dog_Idle", State(dog));
+        Game.Instance.serverTimeStamp += 181;
+        Assert.True(Until(() => dog.goal == DogGoal.DogGoal_Fun, 1));
+        Assert.True(Until(() => State(dog) == "Dog_Arrive" || State(dog) == "Dog_Idle", 30));
+
+        dog.tireness = 75;
+        Night();
+        Assert.True(Until(() => State(dog) == "Dog_Sleeping", 1));
+    }
+
+    [Fact]
+    public void DogFindsTheLonelySheep()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        dog.transform.position = new Vector3(480, 480, 0);
+        Grass.Instance.Pathing.InsertAnimal(dog.gameObject, dog.transform.position);
+        Do("click " + At(dog), "tap DogDetail.HandleButtonTap sheep");
+        Assert.Equal(DogGoal.DogGoal_Sheep, dog.goal);
+        Assert.True(Until(() => Vector2.Distance(dog.transform.position, sheep.transform.position) < 100, 30));
+    }
+
+    [Fact]
+    public void InjuredDogStaysSickUntilCured()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        dog.Injure();
+        EngineHost.Run(2);
+        Assert.Equal("Dog_Sick", State(dog));
+        Do("click " + At(dog), "tap DogDetail.HandleButtonTap cure");
+        Assert.False(dog.isSick);
+        Assert.Equal(100, dog.health);
+        Assert.NotEqual("Dog_Sick", State(dog));
+    }
+
+    [Fact]
+    public void WolfComesAtNightAttacksASheepAndLeaves()
+    {
+        Farm();
+        EngineHost.Run(5);
+        Assert.Empty(Game.Instance._wolves);
+        Night();
+        EngineHost.Run(0.5f);
+        Wolf wolf = Game.Instance._wolves.Single().GetComponent<Wolf>();
+        Assert.True(PlayerInfo.Instance.hasWolf);
+        Assert.True(HUD.Instance.wolfAlertButton.gameObject.activeSelf);
+        Assert.Contains("A wolf has been spotted on your farm!", Do("screen"));
+        Assert.True(Until(() => sheep.isScared, 30));
+
+        Assert.True(Until(() => sheep.isSick, 40));
+        Assert.True(Until(() => wolf.isLeaving, 1));
+        Assert.Contains("A wolf has attacked one of your sheep!", Do("screen"));
+        Assert.True(Until(() => wolf == null, 40));
+        EngineHost.Step(0.1f);
+        Assert.False(PlayerInfo.Instance.hasWolf);
+        Assert.False(HUD.Instance.wolfAlertButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ShotgunChasesTheWolfAway()
+    {
+        Farm();
+        Night();
+        EngineHost.Run(2);
+        Wolf wolf = Game.Instance._wolves.Single().GetComponent<Wolf>();
+        Item gun = InHand(36, 3);
+        Do("click " + At(wolf));
+        Assert.Equal(2, gun.value);
+        Assert.True(wolf.isLeaving);
+        Assert.True(Until(() => wolf == null, 30));
+        Assert.False(sheep.isSick);
+    }
+
+    [Fact]
+    public void DogSentAfterTheWolfGuardsTheSheep()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        dog.transform.position = new Vector3(480, 480, 0);
+        Grass.Instance.Pathing.InsertAnimal(dog.gameObject, dog.transform.position);
+        Night();
+        EngineHost.Run(1);
+        Wolf wolf = Game.Instance._wolves.Single().GetComponent<Wolf>();
+        Do("click " + At(dog), "tap DogDetail.HandleButtonTap wolf");
+        Assert.Equal(DogGoal.DogGoal_Wolf, dog.goal);
+        Assert.True(Until(() => sheep.isBeingGuarded, 20));
+        Assert.Equal(dog.gameObject, sheep.guardian);
+        Assert.True(Until(() => wolf.isLeaving, 40));
+        Assert.False(sheep.isSick);
+        string screen = Do("screen");
+        Assert.True(dog.isSick ? screen.Contains("suffered an injury while defending") : screen.Contains("Your dog successfully prevented the wolf"));
+    }
+
+    [Fact]
+    public void NightFallsAndTheMusicFollows()
+    {
+        Farm();
+        MusicController music = MusicController.Instance;
+        AudioSource player = music.GetComponent<AudioSource>();
+        Assert.False(Weather.Instance.IsNight());
+        Assert.Same(music.music[0], player.clip);
+        Weather.Instance.nightStart = (Time.time + 5) / GameManager.kTIME_SCALE;
+        EngineHost.Run(3);
+        Assert.True(Weather.Instance.IsDayTime());
+        EngineHost.Run(5);
+        Assert.True(Weather.Instance.IsNight());
+        Assert.Same(music.music[1], player.clip);
+    }
+
+    [Fact]
+    public void BirdsFlyOverTheFieldByDayOnly()
+    {
+        Farm();
+        Birds birds = Live<Birds>();
+        int before = birds._birds.Count;
+        Assert.True(Until(() => birds._birds.Count > before, 31));
+        GameObject bird = birds._birds.Last();
+        Vector3 from = bird.transform.position;
+        Assert.True(Grass.Instance.grassBounds.Contains(from));
+        EngineHost.Run(1);
+        Assert.True(bird == null || bird.transform.position != from);
+
+        Night();
+        EngineHost.Run(300, 0.5f);
+        // Left are only the birds of the flock made before the field existed, with no heading.
+        Assert.All(birds._birds, b => Assert.Equal(Vector3.zero, b.GetComponent<Bird>().velocity));
+    }
+
+    [Fact]
+    public void ChurchRainWishBringsRain()
+    {
+        Farm();
+        GrassPatch patch = Grass.Instance.GetGrassPatches()[500];
+        patch.Health = 10;
+        Do("tap HUD.ShowTown", "tap TownMenu.PlotTapped 4", "tap ChurchMenu.HandlePrayer rain", "tap ChurchMenu.HandleDonation 1000");
+        Assert.Contains("A thunderstorm is coming!", Do("screen"));
+        Assert.True(Weather.Instance.IsRaining());
+        Assert.Equal(45, patch.Health);
+        MusicController music = MusicController.Instance;
+        EngineHost.Run(2);
+        Assert.Same(music.music[2], music.GetComponent<AudioSource>().clip);
+        Assert.True(sheep.dirtiness > 0);
+
+        EngineHost.Run(Weather.Instance.rainDuration, 0.5f);
+        Assert.False(Weather.Instance.IsRaining());
+        EngineHost.Run(2);
+        Assert.Same(music.music[0], music.GetComponent<AudioSource>().clip);
+    }
+
+    [Fact]
+    public void SoundPlaysOnlyWhileSwitchedOn()
+    {
+        Farm();
+        AudioSource sfx = AudioManager.GetInstance().GetComponent<AudioSource>();
+        Do("tap SettingsMenu.ToggleSound");
+        Assert.False(AudioManager.GetInstance().isEnabled);
+        sfx.clip = null;
+        BuyDog();
+        Assert.Null(sfx.clip);
+
+        Do("tap SettingsMenu.ToggleSound");
+        BuyDog();
+        Assert.Equal("11_buyingConfirm", sfx.clip.name);
+
+        Do("tap SettingsMenu.ToggleMusic");
+        Assert.False(MusicController.Instance.gameObject.activeSelf);
+        Do("tap SettingsMenu.ToggleMusic");
+        Assert.True(MusicController.Instance.gameObject.activeSelf);
+    }
+}
