@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// One cell of BuildMenu. itemID is the item's uid in the item tabs and the building's
 /// buildingtypeid in the building tabs (BuildMenu looks it up in the matching table). Buying places
-/// a building or decoration (the HUD charges it when the spot is confirmed), puts food on the field,
+/// a building or decoration (through the HUD), puts food on the field,
 /// stores supplies and boosters, or brings a new dog.
 /// </summary>
 public class ItemCell : MonoBehaviour
@@ -63,7 +63,7 @@ public class ItemCell : MonoBehaviour
 		iconImage.sprite = Resources.Load(iconName, typeof(Sprite)) as Sprite;
 
 		lockView.SetActive(PlayerInfo.Instance.level < _levelRequired);
-		lockText.text = "Requires level " + _levelRequired;
+		lockText.text = PlayerInfo.Instance.level < _levelRequired ? "Requires level " + _levelRequired : string.Empty;
 		Deselect();
 	}
 
@@ -108,7 +108,7 @@ public class ItemCell : MonoBehaviour
 
 		if (!_isItem)
 		{
-			_delegate.GetComponent<BuildMenu>().Dismiss();
+			// The HUD closes the build menu and charges once the spot is confirmed.
 			HUD.Instance.StartPlacement(itemID, _cash, _crystals);
 			return;
 		}
