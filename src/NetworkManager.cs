@@ -186,7 +186,8 @@ public class NetworkManager : MonoBehaviour
         });
     }
 
-    // The server refuses to spend more than the balance; onFailure may be null.
+    // The server refuses to spend more than the balance (the cached balance is then refreshed);
+    // onFailure may be null.
     public void SpendCrystals(int amount, Action onSuccess, Action onFailure)
     {
         Dictionary<string, object> body = new Dictionary<string, object> { { "uid", PlayerInfo.Instance.uid }, { "amount", amount } };
@@ -197,9 +198,11 @@ public class NetworkManager : MonoBehaviour
                 PlayerInfo.UpdateCachedCrystalBalance(syUtils.GetAsInt(dict["balance"]));
                 onSuccess();
             }
-            else if (onFailure != null)
+            else
             {
-                onFailure();
+                PlayerInfo.UpdateCrystalBalance(null);
+                if (onFailure != null)
+                    onFailure();
             }
         });
     }
