@@ -21,6 +21,7 @@ public class SdkTests : SceneTest
         GooglePlayHelper.isLoggedIn = GooglePlayHelper.isInitialized = false;
         GooglePlayHelper.playerID = null;
         GooglePlayHelper.friendsList = null;
+        NotificationManager.Scheduled.Clear();
         base.Dispose();
     }
 
