@@ -139,6 +139,7 @@ public class SdkTests : SceneTest
         Server.Call("/login", "{\"uid\":\"debug1\"}");
         Server.Call("/crystals/spend", "{\"uid\":\"debug1\",\"amount\":10}");
         NewGame();
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);    // the farm's own balance is in
         DebugSettings.Instance.debugGameUID = "debug1";
         GameObject go = new GameObject("IAPTest");
         go.transform.SetParent(FarmScene.Canvas.transform);
