@@ -86,6 +86,7 @@ public static class FarmScene
         nursery.inventoryItemPrefab = prefabs.inventoryCell;
         nursery.boostSlots = Enumerable.Range(0, 4).Select(i => Child(nursery.gameObject, "BoostSlot" + i, typeof(Button), typeof(BoosterSlot))).ToArray();
         foreach (GameObject slot in nursery.boostSlots) Child(slot, "Label", typeof(Text));
+        Child(nursery.boosterSelectButton.gameObject, "Label", typeof(Text));
         QuestMenu quests = Ui<QuestMenu>("QuestMenu", true, typeof(Animator));
         quests.GetComponent<Animator>().SetBool("isHidden", true);
         quests.questItemPrefab = prefabs.Cell<QuestItemCell>("QuestItemCell");
@@ -171,7 +172,7 @@ public static class FarmScene
 
     /// <summary>
     /// What the scene's references hold: each field of one of the game's component types gets the scene's object
-    /// of that type (or, where the scene has none, a panel of its own under the object); each list a new list.
+    /// of that type (or, for a UI panel where the scene has none, a panel of its own under it); each list a new list.
     /// </summary>
     static void Wire()
     {
@@ -185,7 +186,8 @@ public static class FarmScene
                 if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
                     f.SetValue(c, Activator.CreateInstance(t));
                 else if (typeof(Component).IsAssignableFrom(t) && t.Assembly == gameAssembly)
-                    f.SetValue(c, all.FirstOrDefault(o => o.GetType() == t) ?? Child(c.gameObject, f.Name).AddComponent(t));
+                    f.SetValue(c, all.FirstOrDefault(o => o.GetType() == t)
+                        ?? (c.transform is RectTransform ? Child(c.gameObject, f.Name).AddComponent(t) : null));
             }
     }
 
@@ -222,7 +224,9 @@ public static class FarmScene
             grassPatch.AddComponent<GrassPatch>();
             customAlert = Cell<CustomAlert>("CustomAlert");
             storeCell = Cell<StoreItemCell>("StoreItemCell");
+            storeCell.GetComponent<StoreItemCell>().lockView.SetActive(false);
             inventoryCell = Cell<InventoryItem>("InventoryItem");
+            inventoryCell.GetComponent<InventoryItem>().highLightView.AddComponent<Image>();
             friendCell = Cell<FriendCell>("FriendCell");
             craftCell = Cell<CraftItem>("CraftItem");
         }

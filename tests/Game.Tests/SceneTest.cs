@@ -35,12 +35,21 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>What a new process starts with: no live singletons, no listeners on the game's static events.</summary>
-    static void ClearStatics()
+    protected static void ClearStatics()
     {
         foreach (Type t in typeof(Game).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
             foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 if (!f.IsInitOnly && !f.IsLiteral && (typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)))
                     f.SetValue(null, null);
+    }
+
+    /// <summary>The game started again on the same device and server: a new process.</summary>
+    protected void Restart()
+    {
+        EngineHost.Reset();
+        ClearStatics();
+        FarmScene.Build();
+        RunUntil(() => GameManager.Instance.gotDefinitions);
     }
 
     /// <summary>Runs frames until the condition holds, giving the server time to answer; fails after 10 s.</summary>
