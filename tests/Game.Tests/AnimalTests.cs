@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -28,14 +29,14 @@ public class AnimalTests : SceneTest
     static string State(Dog d) => d.GetFSM().CurrentState().GetType().Name;
     static string Emoticon(Sheep s) => s._emoticon.GetComponent<SpriteRenderer>().sprite.name;
 
-    string At(Component c) => c.transform.position.x + " " + c.transform.position.y;
+    static string At(Component c) => string.Format(CultureInfo.InvariantCulture, "{0} {1}", c.transform.position.x, c.transform.position.y);
 
     /// <summary>Buys an item from the build menu's tab, as the player taps its cell.</summary>
-    string Buy(string tab, int itemID)
+    void Buy(string tab, int itemID)
     {
         Do("tap HUD.ShowBuildMenu " + tab);
         int cell = EngineHost.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<ItemCell>()).ToList().FindIndex(c => c.itemID == itemID);
-        return Do("tap ItemCell[" + cell + "].buyButtonTapped", "screen");
+        Do("tap ItemCell[" + cell + "].buyButtonTapped");
     }
 
     /// <summary>A tool taken from the tool shed into the hand (HUD.UseItem, the shed's "Use").</summary>
@@ -310,5 +311,67 @@ public class AnimalTests : SceneTest
         Assert.False(MusicController.Instance.gameObject.activeSelf);
         Do("tap SettingsMenu.ToggleMusic");
         Assert.True(MusicController.Instance.gameObject.activeSelf);
+    }
+
+    // ---- rules ----
+
+    [Fact]
+    public void AStateChangedInsideEnterWinsAndTheStateLeftLetsGo()
+    {
+        Farm();
+        sheep.isSick = true;
+        sheep.GetFSM().ChangeState(SheepState.Idle.Instance());
+        Assert.IsType<SheepState.Sick>(sheep.GetFSM().CurrentState());
+        Assert.IsType<SheepState.Idle>(sheep.GetFSM().PreviousState());
+
+        Dog dog = BuyDog();
+        dog.GetFSM().ChangeState(DogState.Dog_GuardSheep.Instance(sheep));
+        Assert.True(sheep.isBeingGuarded);
+        Game.Instance.serverTimeStamp += 121;
+        Assert.True(Until(() => State(dog) != "Dog_GuardSheep", 1));
+        Assert.False(sheep.isBeingGuarded);
+    }
+
+    [Fact]
+    public void AWolfComesOnlyAtNightOnceItsWaitTimeHasPassed()
+    {
+        Farm();
+        PlayerInfo player = PlayerInfo.Instance;
+        EngineHost.Run(2);
+        Assert.Empty(Game.Instance._wolves);
+
+        ulong now = Game.Instance.GetAbsoluteMachineTime();
+        player.wolfLastAppearTime = now;
+        player.wolfWaitTime = 100;
+        Night();
+        EngineHost.Run(2);
+        Assert.Empty(Game.Instance._wolves);
+        Game.Instance.serverTimeStamp += 100;
+        EngineHost.Run(2);
+        Wolf wolf = Game.Instance._wolves.Single().GetComponent<Wolf>();
+        Assert.InRange(player.wolfWaitTime, 7200ul, 10800ul);
+        Assert.True(player.wolfLastAppearTime >= now + 100);
+
+        wolf.Shot();
+        Assert.True(Until(() => !player.hasWolf, 5));
+        EngineHost.Run(5);
+        Assert.Empty(Game.Instance._wolves);
+        Game.Instance.serverTimeStamp += player.wolfWaitTime;
+        EngineHost.Run(1);
+        Assert.Single(Game.Instance._wolves);
+    }
+
+    [Fact]
+    public void DogStaysWhenThereIsNoWolfOrItIsTooHungry()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        Assert.Contains("Lassie couldn't find any wolves on your farm.", Do("click " + At(dog), "tap DogDetail.HandleButtonTap wolf", "screen"));
+        Assert.Equal("Dog_Idle", State(dog));
+        dog.hunger = 95;
+        Night();
+        EngineHost.Run(1);
+        Assert.Contains("Lassie is too hungry to move", Do("click " + At(dog), "tap DogDetail.HandleButtonTap wolf", "screen"));
+        Assert.NotEqual(DogGoal.DogGoal_Wolf, dog.goal);
     }
 }
