@@ -454,13 +454,13 @@ public class NurseryMenu : BuildingMenu
 		// Boosters are locked while breeding; slots are cleared and made non-interactive.
 		if (nofBuilding.IsBreeding) {
 			for (int i = 0; i < boostSlots.Length; i++) {
-				boostSlots [i].GetComponentInChildren<Text> ().text = string.Empty;
+				boostSlots [i].GetComponentInChildren<Text> (true).text = string.Empty;
 				boostSlots [i].GetComponent<Button> ().interactable = false;
 			}
 
 		} else {
 			for (int i = 0; i < boostSlots.Length; i++) {
-				boostSlots [i].GetComponentInChildren<Text> ().text = "Tap to Boost";
+				boostSlots [i].GetComponentInChildren<Text> (true).text = "Tap to Boost";
 				boostSlots [i].GetComponent<Button> ().interactable = true;
 			}
 

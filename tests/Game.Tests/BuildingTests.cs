@@ -1,0 +1,159 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The farm buildings' jobs and buying sheep, from the start's scene: sheep dragged onto buildings.</summary>
+public class BuildingTests : SceneTest
+{
+    /// <summary>A building placed as the build menu places it: floated, moved to a free spot, confirmed.</summary>
+    T Build<T>(int typeID, int level = 1) where T : Building
+    {
+        GameObject go = Game.Instance.StartUnitPlacement(typeID, level);
+        for (int i = 0; !Game.Instance.IsPlacementValid(go.GetComponent<GameEntity>()); i++)
+            go.transform.position = new Vector3(500 + 160 * (i % 7), 760 + 160 * (i / 7), 0);
+        Do("wait 0.1", "tap HUD.ConfirmPlacement");
+        Assert.Contains(go, Game.Instance._buildings);
+        return go.GetComponent<T>();
+    }
+
+    static string At(Vector3 p) { return string.Format(CultureInfo.InvariantCulture, "{0} {1}", p.x, p.y); }
+
+    /// <summary>A finger on the sheep (where it is on top) drags it there and lets go.</summary>
+    string DragSheep(Sheep sheep, Vector3 to)
+    {
+        Bounds b = sheep.GetComponent<BoxCollider2D>().bounds;
+        Vector3 from = Enumerable.Range(0, 64).Select(i => b.min + new Vector3(4 + 8 * (i % 8), 4 + 8 * (i / 8), 0))
+            .First(p => Physics2D.GetRayIntersectionAll(new Ray(p, new Vector3(0, 0, 1)))[0].collider.gameObject == sheep.gameObject);
+        return Do("drag " + At(from) + " " + At(to), "screen");
+    }
+
+    /// <summary>Dropped on the building: the sheep hangs 50 above the finger.</summary>
+    string DropOn(Sheep sheep, Building building)
+    {
+        return DragSheep(sheep, building.GetComponent<BoxCollider2D>().bounds.center - new Vector3(0, 50, 0));
+    }
+
+    string Click(Component c) { return Do("click " + At(c.GetComponent<BoxCollider2D>().bounds.center), "screen"); }
+
+    /// <summary>The clock moves on (the buildings' jobs run on the server's clock).</summary>
+    void Later(ulong seconds)
+    {
+        Game.Instance.serverTimeStamp += seconds;
+        EngineHost.Run(0.5f);
+    }
+
+    Sheep[] Flock() { return Game.Instance._flock.Select(s => s.GetComponent<Sheep>()).ToArray(); }
+
+    Sheep[] BuySheep(int cell)
+    {
+        Do("tap HUD.ShowBuySheepMenu", "tap StoreItemCell[" + cell + "].buyButtonTapped");
+        return Flock();
+    }
+
+    [Fact]
+    public void BuySheepWithCoinsAndCrystals()
+    {
+        NewGame();
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
+        int cash = PlayerInfo.Instance.cash;
+        Assert.Equal(2, BuySheep(0).Length);
+        Assert.Equal(cash - 100, PlayerInfo.Instance.cash);
+        Assert.Contains("Well done! You've added a sheep to your flock!", Do("screen"));
+
+        BuySheep(1);
+        RunUntil(() => Flock().Length == 3);
+        Assert.Equal(SheepGender.Gender_Female, Flock()[2].gender);
+        Assert.Equal(45, PlayerInfo.GetCrystalCount());
+
+        BuySheep(3);    // the golden sheep costs 500 crystals
+        Assert.Contains("You don't have enough crystals", Do("wait 1", "screen"));
+        Assert.Equal(3, Flock().Length);
+    }
+
+    [Fact]
+    public void ShearingShedShearsGrownWoolIntoTheWarehouse()
+    {
+        NewGame();
+        WarehouseBuilding warehouse = Build<WarehouseBuilding>(42);
+        ShearBuilding shed = Build<ShearBuilding>(40);
+        Sheep sheep = Flock()[0];
+        Assert.Equal(5, sheep.wooliness);    // a new sheep's wool grows at once
+        DropOn(sheep, shed);
+        Assert.True(sheep.isInBuilding);
+        Later(20);
+        Assert.Equal(GameEntity.BuildStatus.BuildStatus_ShearingDone, shed.buildStatus);
+
+        Click(shed);
+        Assert.False(sheep.isInBuilding);
+        Assert.True(sheep.wooliness < 5);
+        Assert.Contains("Wait until wool is fully grown before shearing", DropOn(sheep, shed));
+        Assert.False(sheep.isInBuilding);
+
+        Item wool = GameObject.Find("Items").GetComponentsInChildren<Item>().Single();
+        Assert.Equal(1, wool.typeID);
+        Click(wool);
+        Assert.Equal(1, warehouse.GetInventory().Single().typeID);
+    }
+
+    [Fact]
+    public void BathWashesADirtySheepAndBarnRestsATiredOne()
+    {
+        NewGame();
+        BathBuilding bath = Build<BathBuilding>(43);
+        BarnBuilding barn = Build<BarnBuilding>(1);
+        Sheep sheep = Flock()[0];
+        sheep.dirtiness = 80;
+        DropOn(sheep, bath);
+        Assert.True(sheep.isInBuilding);
+        Later(30);
+        Assert.False(sheep.isInBuilding);
+        Assert.Equal(0, sheep.dirtiness);
+        Assert.Contains("This sheep doesn't need a bath.", DropOn(sheep, bath));
+
+        sheep.tireness = 80;
+        DropOn(sheep, barn);
+        Assert.True(sheep.isInBuilding);
+        Later(30);
+        Assert.False(sheep.isInBuilding);
+        Assert.True(sheep.tireness < 1);
+    }
+
+    [Fact]
+    public void NurseryBreedsAPairWithABoosterAndAPaidHurry()
+    {
+        NewGame();
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
+        BuySheep(0);
+        Sheep[] flock = BuySheep(2);    // the ram: now two rams and a ewe
+        Sheep ewe = flock.Single(s => s.gender == SheepGender.Gender_Female);
+        Sheep[] rams = flock.Where(s => s.gender == SheepGender.Gender_Male).ToArray();
+        DragSheep(flock[2], new Vector3(900, 1250, 0));
+        DragSheep(flock[1], new Vector3(1250, 1250, 0));
+        WarehouseBuilding warehouse = Build<WarehouseBuilding>(42);
+        NurseryBuilding nursery = Build<NurseryBuilding>(45, 2);
+
+        Click(nursery);
+        Do("tap NurseryMenu.BoosterSlotTapped 0", "tap InventoryItem[3].Highlight", "tap NurseryMenu.SelectButtonTapped");
+        Assert.Equal(111, warehouse.GetInventory().Single().typeID);
+        Do("tap InventoryItem[3].Highlight", "tap NurseryMenu.SelectButtonTapped", "tap NurseryMenu.Dismiss");
+        Assert.Equal(111, nursery.GetBoosterSlots()[0]);
+        Assert.Empty(warehouse.GetInventory());
+
+        DropOn(rams[0], nursery);
+        Assert.Contains("A female sheep is needed here", DropOn(rams[1], nursery));
+        Assert.False(rams[1].isInBuilding);
+        DropOn(ewe, nursery);
+        Assert.Equal(GameEntity.BuildStatus.BuildStatus_Breeding, nursery.buildStatus);
+
+        Later(3 * 3600 - 600);
+        Click(nursery);
+        Assert.Contains("Hurry! 10", Do("tap NurseryMenu.HurryJob", "screen"));
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 40);
+        Assert.Contains("The mating was successful!", Click(nursery));    // the lamb is collected
+        Assert.True(Flock()[3].isBaby);
+        Assert.Equal(40, PlayerInfo.GetCrystalCount());
+        Assert.False(ewe.isInBuilding || rams[0].isInBuilding);
+    }
+}
