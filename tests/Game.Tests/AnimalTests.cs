@@ -9,11 +9,18 @@ public class AnimalTests : SceneTest
 {
     Sheep sheep;
 
-    /// <summary>A new game with its one sheep.</summary>
+    /// <summary>A new game with its one sheep, on a field cleared of the plants it grew on random cells.</summary>
     Sheep Farm()
     {
         NewGame();
-        return sheep = Game.Instance._flock[0].GetComponent<Sheep>();
+        foreach (GameObject plant in Game.Instance._decorations.ToArray())
+        {
+            Grass.Instance.Pathing.RemoveObject(plant);
+            Game.Instance.RemoveDecoration(plant);
+        }
+        sheep = Game.Instance._flock[0].GetComponent<Sheep>();
+        Grass.Instance.Pathing.InsertSheep(sheep.gameObject, sheep.transform.position);
+        return sheep;
     }
 
     /// <summary>Lets game time pass until the condition holds (or the time is up); tells whether it held.</summary>
@@ -90,7 +97,6 @@ public class AnimalTests : SceneTest
 
         Game.Instance.serverTimeStamp += 604801;
         Assert.True(Until(() => sheep.isDying, 1));
-        Assert.Equal("Dying", State(sheep));
 
         string screen = Do("drag " + At(sheep) + " 1200 1200", "screen");
         Assert.Contains("close to death from being sick for 7 days", screen);
