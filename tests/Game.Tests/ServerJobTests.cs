@@ -181,6 +181,17 @@ public class ServerJobTests : SceneTest
     }
 
     [Fact]
+    public void WithNoSaveOnTheDeviceOrTheServerTheGameOffersANewOne()
+    {
+        PlayerPrefs.SetString("Sheep_PlayerID", "lost-1");
+        PlayerPrefs.Save();
+        Restart();
+        Do("tap MainMenu.NewGameButtonTapped");
+        RunUntil(() => Do("screen").Contains("Failed to load previous game from server"));
+        Assert.Contains("playButtonLabel: New Game", Do("screen"));
+    }
+
+    [Fact]
     public void ADebugFarmLoadsThatUidsFarmAndInboxFromTheServer()
     {
         NewGame();
@@ -236,6 +247,10 @@ public class ServerJobTests : SceneTest
         Server.Call("/login", "{\"uid\":\"bob\",\"fbid\":\"200\"}");
         Server.Call("/save?uid=bob", friendSave.ToJsonString());
         int cash = PlayerInfo.Instance.cash, decorations = Game.Instance._decorations.Count;
+
+        Do("tap FriendsMenu.DebugVistFriend");     // a friend the server has no farm for
+        RunUntil(() => Do("screen").Contains("Can't load this friend's farm"));
+        RunUntil(() => !GameManager.Instance.isVisiting && Game.Instance._decorations.Count == decorations);
 
         Do("tap HUD.ShowFriends", "tap FriendCell.VisitFriend");
         RunUntil(() => GameManager.Instance.isVisiting && Game.Instance._decorations.Count == 0);
