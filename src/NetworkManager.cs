@@ -85,7 +85,7 @@ public class NetworkManager : MonoBehaviour
     public void GetGameDefinitions()
     {
         Call("/definitions", null, resp => {
-            Reply(resp);
+            Reply(resp);    // takes the server's clock
             if (resp == null)
                 GameManager.Instance.GotGameDefsFailed();
             else
