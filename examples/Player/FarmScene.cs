@@ -117,6 +117,11 @@ public static class FarmScene
         Child(woolBall, "Wool", typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D)).AddComponent<Item>();
         Resources.Register("Prefabs/WoolBall", woolBall);
 
+        // H (HUD): the sheep detail shows five wool icons and reads three ribbon sprites.
+        SheepDetail detail = scene.Single(g => g.name == "SheepDetail").GetComponent<SheepDetail>();
+        detail.woolIcons = Enumerable.Range(0, 5).Select(i => Child(detail.gameObject, "Wool" + i, typeof(Image)).GetComponent<Image>()).ToList();
+        detail.ribbonSprites = Sprites("ribbon", 3).ToList();
+
         Wire();
         foreach (GameObject go in scene.Where(g => g.transform.parent == null || g.transform.parent.gameObject == Canvas)) go.SetActive(true);
         foreach (GameObject go in scene.Where(g => g.transform.parent != null && g.transform.parent.gameObject == Canvas && !Shown.Contains(g))) go.SetActive(false);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Type = QuestManager.QuestRequireType;
 
@@ -17,12 +18,16 @@ public class QuestTests : SceneTest
     static int Index<T>(Func<T, bool> pick) where T : Component =>
         EngineHost.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToList().FindIndex(c => pick(c));
 
-    void NameTheSheep()
+    /// <summary>Taps the first sheep and names it; true when its detail came up with the name field open.</summary>
+    bool NameTheSheep()
     {
         Vector3 at = Game.Instance._flock[0].transform.position;
         Do("click " + at.x + " " + at.y);
-        FarmScene.Canvas.GetComponentInChildren<SheepDetail>().nameField.text = "Dolly";
+        InputField field = FarmScene.Canvas.GetComponentInChildren<SheepDetail>().nameField;
+        bool shown = field.gameObject.activeInHierarchy;
+        field.text = "Dolly";
         Do("tap SheepDetail.UpdateName", "tap HUD.HideSheepDetailView");
+        return shown;
     }
 
     /// <summary>A shearing shed bought from the build menu and placed.</summary>
@@ -59,7 +64,8 @@ public class QuestTests : SceneTest
         Assert.False(Done(1) || Done(2));
         Assert.Equal(Type.QuestRequirement_NameSheep, Quests.GetTutorialRequireType());
 
-        NameTheSheep();
+        // The name step opens the name field by itself.
+        Assert.True(NameTheSheep());
         Assert.True(Done(1));
         Assert.Equal(Type.QuestRequirement_BuySheep, Quests.GetTutorialRequireType());
         Assert.Equal(1, Quests.GetTutorialBuildItemID());
