@@ -90,9 +90,8 @@ namespace GameServer
                 }
                 reply["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 byte[] bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
-                ctx.Response.StatusCode = code;
-                ctx.Response.ContentType = "application/json";
-                try { ctx.Response.OutputStream.Write(bytes, 0, bytes.Length); ctx.Response.Close(); } catch { }
+                // A reply after Dispose (a test ended with a request in flight) has no listener left to go to.
+                try { ctx.Response.StatusCode = code; ctx.Response.ContentType = "application/json"; ctx.Response.OutputStream.Write(bytes, 0, bytes.Length); ctx.Response.Close(); } catch { }
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -42,6 +43,12 @@ public class BuildingTests : SceneTest
     {
         Game.Instance.serverTimeStamp += seconds;
         EngineHost.Run(0.5f);
+    }
+
+    /// <summary>The index `tap Type[i]` gives the live cell that matches.</summary>
+    static int Index<T>(Func<T, bool> match) where T : Component
+    {
+        return EngineHost.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToList().FindIndex(c => match(c));
     }
 
     Sheep[] Flock() { return Game.Instance._flock.Select(s => s.GetComponent<Sheep>()).ToArray(); }
@@ -147,7 +154,7 @@ public class BuildingTests : SceneTest
         DropOn(ewe, nursery);
         Assert.Equal(GameEntity.BuildStatus.BuildStatus_Breeding, nursery.buildStatus);
 
-        Later(3 * 3600 - 600);
+        Later(3 * 3600 - 630);    // 10 minutes and a half left: 10 crystals
         Click(nursery);
         Assert.Contains("Hurry! 10", Do("tap NurseryMenu.HurryJob", "screen"));
         RunUntil(() => PlayerInfo.GetCrystalCount() == 40);
@@ -155,5 +162,56 @@ public class BuildingTests : SceneTest
         Assert.True(Flock()[3].isBaby);
         Assert.Equal(40, PlayerInfo.GetCrystalCount());
         Assert.False(ewe.isInBuilding || rams[0].isInBuilding);
+    }
+
+    [Fact]
+    public void ToolShedListsItsToolsAndOneIsUsed()
+    {
+        NewGame();
+        ToolsBuilding shed = Build<ToolsBuilding>(44);
+        Do("tap HUD.ShowBuildMenu supplies");
+        Do("tap ItemCell[" + Index<ItemCell>(c => c.itemID == 2) + "].buyButtonTapped");
+        Item can = shed.GetInventory().Single();
+        Assert.Equal(2, can.typeID);
+        string screen = Click(shed);
+        Assert.Contains("open ToolsMenu", screen);
+        Assert.Contains("valueLabel: 10 uses", screen);
+
+        Assert.Contains("Watering Can - Waters grass.", Do("tap InventoryItem[0].Highlight", "screen"));
+        Do("tap ToolsMenu.UseButtonTapped");
+        Assert.Same(can, Game.Instance.activeItem);
+        Vector3 grass = Enumerable.Range(0, 200).Select(i => new Vector3(480 + 64 * (i % 20), 720 + 64 * (i / 20), 0))
+            .First(p => Physics2D.GetRayIntersectionAll(new Ray(p, new Vector3(0, 0, 1))).All(h => h.collider.GetComponent<GrassPatch>() != null));
+        Do("click " + At(grass));
+        Assert.Equal(9, can.value);
+    }
+
+    [Fact]
+    public void WarehouseStoresSellsAndRefusesWhenFull()
+    {
+        NewGame();
+        WarehouseBuilding warehouse = Build<WarehouseBuilding>(42);
+        Do("tap HUD.ShowBuildMenu boosters");
+        string buy = "tap ItemCell[" + Index<ItemCell>(c => c.itemID == 109) + "].buyButtonTapped";
+        for (int i = 0; i < 10; i++) Do(buy);
+        Assert.Equal(10, warehouse.GetInventory().Count);
+        Assert.Contains("You don't have enough space in your warehouse", Do(buy, "screen"));
+        Assert.Equal(10, warehouse.GetInventory().Count);
+
+        int cash = PlayerInfo.Instance.cash;
+        Item booster = warehouse.GetInventory()[0];
+        Game.Instance.SellItem(booster, true);    // no screen in src sells from the warehouse
+        Assert.Equal(9, warehouse.GetInventory().Count);
+        Assert.Equal(cash + booster.value, PlayerInfo.Instance.cash);
+    }
+
+    [Fact]
+    public void PauseSavesTheGame()
+    {
+        NewGame();
+        string save = Path.Combine(Application.persistentDataPath, PlayerInfo.Instance.uid + ".sav");
+        File.Delete(save);
+        EngineHost.SendApplicationPause(true);
+        Assert.True(File.Exists(save));
     }
 }
