@@ -225,5 +225,7 @@ public class HudTests : SceneTest
         HUD.Instance.DisplayMessage("Hello farmer");
         Assert.Contains("messageLabel: Hello farmer", Do("wait 1", "screen"));
         Assert.DoesNotContain("Hello farmer", Do("wait 2", "screen"));
+        // The about screen's links float up as text at the screen centre.
+        Assert.Contains("messageLabel: http://example.org", Do("tap HUD.ShowAbout", "tap AboutMenu.OpenURL http://example.org", "screen"));
     }
 }
