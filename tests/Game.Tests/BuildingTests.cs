@@ -111,7 +111,7 @@ public class BuildingTests : SceneTest
         BathBuilding bath = Build<BathBuilding>(43);
         BarnBuilding barn = Build<BarnBuilding>(1);
         Sheep sheep = Flock()[0];
-        sheep.dirtiness = 80;
+        sheep.dirtiness = 80;    // as rain or a wolf leaves it
         DropOn(sheep, bath);
         Assert.True(sheep.isInBuilding);
         Later(30);
@@ -119,7 +119,7 @@ public class BuildingTests : SceneTest
         Assert.Equal(0, sheep.dirtiness);
         Assert.Contains("This sheep doesn't need a bath.", DropOn(sheep, bath));
 
-        sheep.tireness = 80;
+        sheep.tireness = 80;     // as a day's grazing leaves it
         DropOn(sheep, barn);
         Assert.True(sheep.isInBuilding);
         Later(30);
@@ -139,7 +139,7 @@ public class BuildingTests : SceneTest
         DragSheep(flock[2], new Vector3(900, 1250, 0));
         DragSheep(flock[1], new Vector3(1250, 1250, 0));
         WarehouseBuilding warehouse = Build<WarehouseBuilding>(42);
-        NurseryBuilding nursery = Build<NurseryBuilding>(45, 2);
+        NurseryBuilding nursery = Build<NurseryBuilding>(45, 2);    // a booster slot from level 2
 
         Click(nursery);
         Do("tap NurseryMenu.BoosterSlotTapped 0", "tap InventoryItem[3].Highlight", "tap NurseryMenu.SelectButtonTapped");
