@@ -111,7 +111,7 @@ public class BuildingTests : SceneTest
         BathBuilding bath = Build<BathBuilding>(43);
         BarnBuilding barn = Build<BarnBuilding>(1);
         Sheep sheep = Flock()[0];
-        sheep.dirtiness = 80;    // as rain or a wolf leaves it
+        sheep.dirtiness = 80;    // as walking, rain or a wolf leaves it
         DropOn(sheep, bath);
         Assert.True(sheep.isInBuilding);
         Later(30);
@@ -119,7 +119,7 @@ public class BuildingTests : SceneTest
         Assert.Equal(0, sheep.dirtiness);
         Assert.Contains("This sheep doesn't need a bath.", DropOn(sheep, bath));
 
-        sheep.tireness = 80;     // as a day's grazing leaves it
+        sheep.tireness = 80;     // as walking leaves it
         DropOn(sheep, barn);
         Assert.True(sheep.isInBuilding);
         Later(30);
