@@ -101,8 +101,7 @@ public class MenuTests : SceneTest
 
         int crystals = PlayerInfo.GetCrystalCount();
         Do("tap JobItemCell[0].HurryButtonTapped");
-        RunUntil(() => shed.GetJobsInProgress().Count == 1);
-        Assert.True(crystals > PlayerInfo.GetCrystalCount());
+        RunUntil(() => shed.GetJobsInProgress().Count == 1 && crystals > PlayerInfo.GetCrystalCount());
         Assert.Equal("Done!", cells[0].timeLabel.text);
 
         Game.Instance.serverTimeStamp += 20;    // the other job's time runs out

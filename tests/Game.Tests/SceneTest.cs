@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -34,13 +36,25 @@ public abstract class SceneTest : IDisposable
         Server.Dispose();
     }
 
-    /// <summary>What a new process starts with: no live singletons, no listeners on the game's static events.</summary>
+    static List<(FieldInfo field, object value)> initial;
+
+    /// <summary>The game's, the SDKs' and the signed-in platform's static fields as the process starts, before any test runs.</summary>
+    [ModuleInitializer]
+    internal static void RememberStatics()
+    {
+        initial = new[] { typeof(Game), typeof(FacebookHelper) }.SelectMany(t => t.Assembly.GetTypes()).Append(typeof(Social))
+            .Where(t => !t.ContainsGenericParameters)
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly)
+            .Select(f => (f, f.GetValue(null))).ToList();
+    }
+
+    /// <summary>What a new process starts with: those fields set back, with new empty collections.</summary>
     protected static void ClearStatics()
     {
-        foreach (Type t in typeof(Game).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!f.IsInitOnly && !f.IsLiteral && (typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)))
-                    f.SetValue(null, null);
+        foreach ((FieldInfo field, object value) in initial)
+            field.SetValue(null, value == null || value is string || value.GetType().IsValueType ? value
+                : value.GetType().GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(value.GetType()) : value);
     }
 
     /// <summary>The game started again on the same device and server: a new process.</summary>

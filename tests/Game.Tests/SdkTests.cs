@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Assets.SimpleAndroidNotifications;
 using UnityEngine;
 using Xunit;
@@ -14,13 +13,6 @@ public class SdkTests : SceneTest
     public override void Dispose()
     {
         foreach (string s in Settings) Environment.SetEnvironmentVariable(s, null);
-        // A new process starts signed out of both.
-        FacebookHelper.loggedIn = false;
-        FacebookHelper.fbID = string.Empty;
-        FacebookHelper.friendsList = null;
-        GooglePlayHelper.isLoggedIn = GooglePlayHelper.isInitialized = false;
-        GooglePlayHelper.playerID = null;
-        GooglePlayHelper.friendsList = null;
         NotificationManager.Scheduled.Clear();
         base.Dispose();
     }
@@ -32,13 +24,8 @@ public class SdkTests : SceneTest
         string uid = PlayerInfo.Instance.uid;
         GameManager.Instance.SaveGame();
         RunUntil(() => !GameManager.isSaving);
-        EngineHost.Reset();
-        typeof(SceneTest).GetMethod("ClearStatics", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        FacebookHelper.loggedIn = GooglePlayHelper.isLoggedIn = false;
-        GooglePlayHelper.playerID = null;
         foreach (string f in Directory.GetFiles(Server.Device)) File.Delete(f);
-        FarmScene.Build();
-        RunUntil(() => GameManager.Instance.gotDefinitions);
+        Restart();
         Assert.Contains("playButtonLabel: New Game", Do("screen"));
         return uid;
     }

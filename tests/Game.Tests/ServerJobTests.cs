@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -10,26 +9,9 @@ using Xunit;
 /// <summary>The jobs that go through the game's server (issue 4), against the server stand-in.</summary>
 public class ServerJobTests : SceneTest
 {
-    public ServerJobTests()
-    {
-        // What a new process starts with: no upload in flight, the save/inbox/crystal timers due.
-        GameManager.isSaving = false;
-        foreach (var f in new[] { ("s_lastSaveTime", 0f), ("s_lastInboxRetrieval", 0f), ("s_lastCrystalUpdateTime", -180f) })
-            typeof(GameManager).GetField(f.Item1, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, f.Item2);
-    }
-
     string Uid { get { return PlayerInfo.Instance.uid; } }
     string SavePath { get { return Path.Combine(Application.persistentDataPath, Uid + ".sav"); } }
     int ServerBalance() { return (int)Server.Call("/crystals?uid=" + Uid)["balance"]; }
-
-    /// <summary>The game started again on the same device and server: a new process.</summary>
-    void Restart()
-    {
-        EngineHost.Reset();
-        typeof(SceneTest).GetMethod("ClearStatics", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        FarmScene.Build();
-        RunUntil(() => GameManager.Instance.gotDefinitions);
-    }
 
     static T Cell<T>(Func<T, bool> pick) where T : Component
     {
