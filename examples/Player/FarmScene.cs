@@ -64,7 +64,11 @@ public static class FarmScene
         birds.bird02Prefab = prefabs.Animal<Bird>("Bird02");
 
         Canvas = Obj<RectTransform>("Canvas").gameObject;
-        Ui<MainMenu>("MainMenu", true).socialDialog.SetActive(false);
+        MainMenu menu = Ui<MainMenu>("MainMenu", true);
+        menu.socialDialog.SetActive(false);
+        foreach (GameObject part in new[] { menu.spinner, menu.playButton, menu.returningButton })
+            part.transform.SetParent(menu.splashScreen.transform);
+        menu.playButtonLabel.transform.SetParent(menu.playButton.transform);
         HUD hud = Ui<HUD>("HUD", true);
         hud.tutorialArrowPrefab = prefabs.Cell<RectTransform>("TutorialArrow");
         hud.displayMessagePrefab = prefabs.Cell<DisplayMessage>("DisplayMessage", typeof(Animator));

@@ -156,17 +156,23 @@ public class PlayerCommands
     public void Screen()
     {
         foreach (Text text in Live("Text").Cast<Text>())
-            if (!string.IsNullOrEmpty(text.text)) output.WriteLine("text " + text.gameObject.name + ": " + text.text);
+            if (!string.IsNullOrEmpty(text.text) && !Ancestors(text.transform).Any(t => t.GetComponent<Animator>() is Animator a && a.GetBool("isHidden"))) output.WriteLine("text " + text.gameObject.name + ": " + text.text);
         foreach (MonoBehaviour panel in EngineHost.Objects.Where(o => o.activeInHierarchy)
                      .SelectMany(o => o.GetComponents<MonoBehaviour>())
                      .Where(IsOpen))
         {
             IEnumerable<string> parts = panel.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)
                 .Where(f => f.FieldType == typeof(GameObject) || f.FieldType == typeof(Button))
-                .Where(f => f.GetValue(panel) is UnityEngine.Object o && o && Part(o).activeInHierarchy && Part(o).transform.parent == panel.transform)
-                .Select(f => f.Name);
+                .Select(f => (f.Name, part: f.GetValue(panel) as UnityEngine.Object))
+                .Where(p => p.part && Part(p.part).activeInHierarchy && Part(p.part) != panel.gameObject && Ancestors(Part(p.part).transform).Contains(panel.transform))
+                .Select(p => p.Name);
             output.WriteLine("open " + panel.GetType().Name + ": " + string.Join(" ", parts));
         }
+    }
+
+    static IEnumerable<Transform> Ancestors(Transform t)
+    {
+        for (; t != null; t = t.parent) yield return t;
     }
 
     static GameObject Part(UnityEngine.Object o) { return o is Component c ? c.gameObject : (GameObject)o; }
