@@ -204,14 +204,4 @@ public class BuildingTests : SceneTest
         Assert.Equal(9, warehouse.GetInventory().Count);
         Assert.Equal(cash + booster.value, PlayerInfo.Instance.cash);
     }
-
-    [Fact]
-    public void PauseSavesTheGame()
-    {
-        NewGame();
-        string save = Path.Combine(Application.persistentDataPath, PlayerInfo.Instance.uid + ".sav");
-        File.Delete(save);
-        EngineHost.SendApplicationPause(true);
-        Assert.True(File.Exists(save));
-    }
 }

@@ -128,7 +128,7 @@ public class ServerJobTests : SceneTest
         RunUntil(() => (int)ServerSave(Uid)["cash"] == PlayerInfo.Instance.cash);
         PlayerInfo.Instance.AddCash(7);
         int cash = PlayerInfo.Instance.cash;
-        Player.Execute("quit");
+        Assert.False(Player.Execute("quit"));
         RunUntil(() => (int)ServerSave(Uid)["cash"] == cash);
         Assert.Contains("\"cash\":" + cash, File.ReadAllText(SavePath));
     }

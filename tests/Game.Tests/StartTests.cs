@@ -20,16 +20,6 @@ public class StartTests : SceneTest
     }
 
     [Fact]
-    public void QuitSavesTheGame()
-    {
-        NewGame();
-        string save = Path.Combine(Application.persistentDataPath, PlayerInfo.Instance.uid + ".sav");
-        File.Delete(save);
-        Assert.False(Player.Execute("quit"));
-        Assert.True(File.Exists(save));
-    }
-
-    [Fact]
     public void DragPansAndPinchZoomsWithinTheField()
     {
         NewGame();
