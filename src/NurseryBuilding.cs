@@ -910,6 +910,12 @@ public class NurseryBuilding : Building
 				return true;
 		}
 
+		// The pair stays inside while the job runs and until its lamb is collected.
+		foreach (List<object> jobs in new[] { _jobsInProgress, _finishedJobs })
+			foreach (Dictionary<string, object> job in jobs)
+				if (sheepID == syUtils.GetAsLong(job["client1"]) || sheepID == syUtils.GetAsLong(job["client2"]))
+					return true;
+
 		return false;
 	}
 }
