@@ -181,7 +181,8 @@ public static class FarmScene
 
     /// <summary>
     /// What the scene's references hold: each field of one of the game's component types gets the scene's object
-    /// of that type (or, for a UI panel where the scene has none, a panel of its own under it); each list a new list.
+    /// of that type (or, for a UI panel where the scene has none, a panel of its own under it, never a thing of the field: a detail panel
+    /// is given its sheep or dog when shown); each list a new list.
     /// </summary>
     static void Wire()
     {
@@ -196,7 +197,7 @@ public static class FarmScene
                     f.SetValue(c, Activator.CreateInstance(t));
                 else if (typeof(Component).IsAssignableFrom(t) && t.Assembly == gameAssembly)
                     f.SetValue(c, all.FirstOrDefault(o => o.GetType() == t)
-                        ?? (c.transform is RectTransform ? Child(c.gameObject, f.Name).AddComponent(t) : null));
+                        ?? (c.transform is RectTransform && !typeof(GameEntity).IsAssignableFrom(t) ? Child(c.gameObject, f.Name).AddComponent(t) : null));
             }
     }
 

@@ -168,6 +168,13 @@ public class PlayerCommands
                 .Select(p => p.Name);
             output.WriteLine("open " + panel.GetType().Name + ": " + string.Join(" ", parts));
         }
+        // What the field shows: the view (camera centre and half height) and each thing on it (no grass) at its
+        // world point, for click and drag.
+        Camera view = Camera.main;
+        if (view != null) output.WriteLine("camera " + (int)view.transform.position.x + " " + (int)view.transform.position.y + " size " + (int)view.orthographicSize);
+        foreach (GameEntity thing in EngineHost.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<GameEntity>()))
+            if (!(thing is GrassPatch) && thing.GetComponent<BoxCollider2D>() is BoxCollider2D box)
+                output.WriteLine("field " + thing.GetType().Name + " " + thing.typeID + ": " + (int)box.bounds.center.x + " " + (int)box.bounds.center.y + " size " + (int)box.bounds.size.x + " " + (int)box.bounds.size.y);
     }
 
     static IEnumerable<Transform> Ancestors(Transform t)
