@@ -120,6 +120,14 @@ public static class FarmScene
         GameObject woolBall = EngineHost.CreatePrefab("WoolBall");
         Child(woolBall, "Wool", typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D)).AddComponent<Item>();
         Resources.Register("Prefabs/WoolBall", woolBall);
+        // The animated icons over sheep, dogs and buildings (a sleeping sheep's icon later shows its other emoticons).
+        foreach (string icon in new[] { "SleepIconPrefab", "LoveIconPrefab", "ShearIconPrefab", "ConstructionIconPrefab" })
+        {
+            GameObject iconPrefab = EngineHost.CreatePrefab(icon);
+            iconPrefab.AddComponent<SpriteRenderer>();
+            iconPrefab.AddComponent<Animator>();
+            Resources.Register("Prefabs/" + icon, iconPrefab);
+        }
 
         // H (HUD): the sheep detail shows five wool icons and reads three ribbon sprites.
         SheepDetail detail = scene.Single(g => g.name == "SheepDetail").GetComponent<SheepDetail>();
