@@ -118,7 +118,9 @@ public static class FarmScene
 
         Resources.Register("Prefabs/WolfPrefab", prefabs.Animal<Wolf>("WolfPrefab"));
         GameObject woolBall = EngineHost.CreatePrefab("WoolBall");
-        Child(woolBall, "Wool", typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D)).AddComponent<Item>();
+        GameObject wool = Child(woolBall, "Wool", typeof(SpriteRenderer), typeof(Animator));
+        wool.AddComponent<BoxCollider2D>().size = new Vector2(64, 64);    // a ball a finger can tap, as the other things on the field
+        wool.AddComponent<Item>();
         Resources.Register("Prefabs/WoolBall", woolBall);
         // The animated icons over sheep, dogs and buildings (a sleeping sheep's icon later shows its other emoticons).
         foreach (string icon in new[] { "SleepIconPrefab", "LoveIconPrefab", "ShearIconPrefab", "ConstructionIconPrefab" })
