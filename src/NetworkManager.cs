@@ -177,12 +177,15 @@ public class NetworkManager : MonoBehaviour
         Call("/inbox/accept", body, resp => Reply(resp));
     }
 
+    static int s_spends;   // spends answered so far: a balance asked before one of them is out of date
+
     public static void UpdateCrystalBalance(Action<int> balanceCallback)
     {
+        int spends = s_spends;
         Instance.Call("/crystals?uid=" + Uid(), null, resp => {
             Dictionary<string, object> dict = Instance.Reply(resp);
             if (dict != null)
-                balanceCallback(syUtils.GetAsInt(dict["balance"]));
+                balanceCallback(spends == s_spends ? syUtils.GetAsInt(dict["balance"]) : PlayerInfo.GetCrystalCount());
         });
     }
 
@@ -195,6 +198,7 @@ public class NetworkManager : MonoBehaviour
             Dictionary<string, object> dict = Reply(resp);
             if (dict != null)
             {
+                s_spends++;
                 PlayerInfo.UpdateCachedCrystalBalance(syUtils.GetAsInt(dict["balance"]));
                 onSuccess();
             }

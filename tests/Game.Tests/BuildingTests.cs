@@ -72,7 +72,7 @@ public class BuildingTests : SceneTest
         BuySheep(1);
         RunUntil(() => Flock().Length == 3);
         Assert.Equal(SheepGender.Gender_Female, Flock()[2].gender);
-        Assert.Equal(45, PlayerInfo.GetCrystalCount());
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 45);   // a balance asked before the spend may answer after it
 
         BuySheep(3);    // the golden sheep costs 500 crystals
         Assert.Contains("You don't have enough crystals", Do("wait 1", "screen"));

@@ -22,6 +22,7 @@ public class ServerJobTests : SceneTest
     public void BootBringsDefinitionsProductsAndTheMenuButtons()
     {
         Assert.NotNull(GameManager.Instance.GetBuildingDefinition(45));
+        RunUntil(() => GameManager.s_IapDefs != null);    // products come in their own reply
         Assert.Equal(3, GameManager.s_IapDefs.Count);
         Assert.True(Menu.playButton.activeInHierarchy && Menu.returningButton.activeInHierarchy);
         Assert.DoesNotContain("check your internet", Do("screen"));
