@@ -20,6 +20,7 @@ public static class FarmScene
     public static void Build()
     {
         scene.Clear();
+        Shown.Clear();
         Prefabs prefabs = new Prefabs();
 
         Obj<GameManager>("GameManager").customAlertPrefab = prefabs.customAlert;
