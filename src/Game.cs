@@ -779,6 +779,7 @@ public class Game : MonoBehaviour
 		foreach(GameObject itemObj in _decorations) {
 			if (itemObj == obj) {
 				_decorations.Remove(obj);
+				Grass.Instance.pathing.RemoveObject(obj);
 				Destroy(obj);
 				return;
 			}
@@ -1725,8 +1726,8 @@ public class Game : MonoBehaviour
 		GameEntity.ItemCategory category = (GameEntity.ItemCategory) syUtils.GetAsInt( dict["category"] );
 		
 		GameObject newUnit = null;
-		// Spawned buildings and decorations go straight into their lists but not into pathing. Any
-		// other category leaves newUnit null.
+		// Spawned buildings and decorations go into their lists and into pathing. Any other
+		// category leaves newUnit null.
 		if (category == GameEntity.ItemCategory.Category_Building) {	// Building
 			newUnit = NewBuildingOfType(_typeID, lvl);
 			_buildings.Add(newUnit);
@@ -1736,6 +1737,10 @@ public class Game : MonoBehaviour
 			_decorations.Add(newUnit);
 		}
 		newUnit.transform.position = pos;
+		if (category == GameEntity.ItemCategory.Category_Building)
+			Grass.Instance.pathing.InsertBuilding(newUnit.GetComponent<Building>(), pos);
+		else
+			Grass.Instance.pathing.InsertItem(newUnit, pos);
 		
 		return newUnit;
 	}

@@ -201,11 +201,14 @@ public class MainMenu : MonoBehaviour {
         returningButton.gameObject.SetActive(false);
         playButton.gameObject.SetActive(false);
         ShowSpinner();
-        // A failed Google Play login gives no callback here, so spinner and hidden buttons stay
-        // until something else resets them.
         GooglePlayHelper.Login((bool success) => {
             if (success) {
                 LoadGameGooglePlay();
+            }
+            else {
+                HideSpinner();
+                returningButton.gameObject.SetActive(true);
+                playButton.gameObject.SetActive(true);
             }
         });
     }

@@ -101,8 +101,7 @@ public class QuestMenu : MonoBehaviour {
     }
 
     /// <summary>
-    /// Unlike ShowCurrentQuests, this does not clear isHidden, so the animator state stays as it
-    /// was; questID is not used.
+    /// questID is not used.
     /// </summary>
     public void ShowCompletedQuest(int questID) {
         gameObject.SetActive(true);
@@ -111,6 +110,8 @@ public class QuestMenu : MonoBehaviour {
         UpdateCurrentQuests();
         // 1.0 scrolls to the top, where completed quests are listed.
         scrollrect.verticalNormalizedPosition = 1.0f;
+
+        GetComponent<Animator>().SetBool("isHidden", false);
     }
 
     public void ShowRewardForQuest(int questID) {

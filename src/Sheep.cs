@@ -1032,12 +1032,12 @@ public class Sheep : GameEntity
 		    _SetState(SheepStateEnum.SheepStateType_Idle);		    
 		}
 
-	    GameEntity buildingAtPos = Game.Instance.FindObjectAt(transform.position, (uint)GameEntity.ObjectFlag.ObjectFlag_Building);
 	    Vector3 pos = transform.position;
 	    // Removes the lift added while dragging, before checking which building is under the
 	    // sheep.
 	    pos.y -= kHoverOffset;
 	    transform.position = pos;
+	    GameEntity buildingAtPos = Game.Instance.FindObjectAt(transform.position, (uint)GameEntity.ObjectFlag.ObjectFlag_Building);
 	    
 	    if (buildingAtPos != null) {
 	    	if (buildingAtPos.typeID == 40) {

@@ -9,15 +9,10 @@ public class AnimalTests : SceneTest
 {
     Sheep sheep;
 
-    /// <summary>A new game with its one sheep, on a field cleared of the plants it grew on random cells.</summary>
+    /// <summary>A new game with its one sheep.</summary>
     Sheep Farm()
     {
         NewGame();
-        foreach (GameObject plant in Game.Instance._decorations.ToArray())
-        {
-            Grass.Instance.Pathing.RemoveObject(plant);
-            Game.Instance.RemoveDecoration(plant);
-        }
         sheep = Game.Instance._flock[0].GetComponent<Sheep>();
         Grass.Instance.Pathing.InsertSheep(sheep.gameObject, sheep.transform.position);
         return sheep;

@@ -30,10 +30,10 @@ public class BuildingTests : SceneTest
         return Do("drag " + At(from) + " " + At(to), "screen");
     }
 
-    /// <summary>Dropped on the building: the sheep hangs 50 above the finger.</summary>
+    /// <summary>Let go on the middle of the building.</summary>
     string DropOn(Sheep sheep, Building building)
     {
-        return DragSheep(sheep, building.GetComponent<BoxCollider2D>().bounds.center - new Vector3(0, 50, 0));
+        return DragSheep(sheep, building.GetComponent<BoxCollider2D>().bounds.center);
     }
 
     string Click(Component c) { return Do("click " + At(c.GetComponent<BoxCollider2D>().bounds.center), "screen"); }

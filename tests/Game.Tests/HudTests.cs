@@ -142,6 +142,8 @@ public class HudTests : SceneTest
     {
         Start();
         Place("buildings", 44, 1400, 1300);
+        Do("tap HUD.ShowBuildMenu trees");
+        Place("trees", Live<ItemCell>().itemID, 700, 1300);
         foreach (int tool in new[] { 2, 34, 32, 36 }) Buy("supplies", tool);
 
         TakeTool(2);

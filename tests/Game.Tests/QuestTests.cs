@@ -100,7 +100,7 @@ public class QuestTests : SceneTest
         Vector3 at = sheep.transform.position;
         Do("click " + at.x + " " + at.y, "tap SheepDetail.Sell", "tap CustomAlert.Confirm");
         Assert.Equal(value, Progress(9));
-        Assert.Contains("progressLabel: " + value + "/500", Do("tap HUD.ShowQuests", "screen"));
+        Assert.Contains("progressLabel: " + value + "/500", Do("tap HUD.ShowQuests", "screen", "tap QuestMenu.Dismiss"));
 
         BuildShed();
         string screen = Do("screen");

@@ -86,11 +86,14 @@ public abstract class SceneTest : IDisposable
         return Screen.ToString();
     }
 
-    /// <summary>A new game, declining Facebook, run until the farm is there.</summary>
-    protected void NewGame()
+    /// <summary>A new game, declining Facebook, run until the farm is there; the plants it grew on random cells
+    /// are cleared unless kept, so that the tests' fixed spots are free.</summary>
+    protected void NewGame(bool keepPlants = false)
     {
         Do("tap MainMenu.NewGameButtonTapped", "tap CustomAlert.Cancel");
         RunUntil(() => Game.Instance != null && Game.Instance.isInitialized);
+        if (!keepPlants)
+            foreach (GameObject plant in Game.Instance._decorations.ToArray()) Game.Instance.RemoveDecoration(plant);
         EngineHost.Run(0.5f);
     }
 }
