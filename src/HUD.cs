@@ -5,7 +5,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// The game screen's controller, on the object named "HUD". Its buttons open the menus; a tap on
+/// The game screen's controller, on the object named "HUD". Its labels show the coins and crystals,
+/// its buttons open the menus; a tap on
 /// the field (read from Input in Update, as the animals read theirs through OnMouseUp) collects a
 /// dropped item, opens a building's menu or, with an item in hand, uses the item on what is there.
 /// It also runs placing and moving (confirm and cancel), the alerts, the messages and the tutorial
@@ -21,6 +22,8 @@ public class HUD : MonoBehaviour
     public GameObject _selected;
 
     public Text itemCountLabel;
+    public Text cashLabel;
+    public Text crystalsLabel;
     public GameObject loadingPanel;
     public Button returnToFarmButton;
     public Button buildButton;
@@ -117,6 +120,9 @@ public class HUD : MonoBehaviour
 
     void Update()
     {
+        cashLabel.text = PlayerInfo.Instance.cash.ToString();
+        crystalsLabel.text = PlayerInfo.GetCrystalCount().ToString();
+
         // A sale (Game.SellSheep) leaves Mode_None behind; without an item in hand taps work again.
         if (interactionMode == InteractionMode.Mode_None && Game.Instance != null && Game.Instance.activeItem == null)
             interactionMode = InteractionMode.Mode_Normal;

@@ -219,6 +219,23 @@ public class HudTests : SceneTest
     }
 
     [Fact]
+    public void CoinsAndCrystalsShowAndFollowTheBalance()
+    {
+        Start();
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
+        int cash = PlayerInfo.Instance.cash;
+        string screen = Do("wait 0.1", "screen");
+        Assert.Contains("cashLabel: " + cash, screen);
+        Assert.Contains("crystalsLabel: 50", screen);
+        Do("tap HUD.ShowBuySheepMenu", "tap StoreItemCell[0].buyButtonTapped", "tap CustomAlert.Confirm");
+        Do("tap HUD.ShowBuySheepMenu", "tap StoreItemCell[1].buyButtonTapped");
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 45);
+        screen = Do("wait 0.1", "screen");
+        Assert.Contains("cashLabel: " + (cash - 100), screen);
+        Assert.Contains("crystalsLabel: 45", screen);
+    }
+
+    [Fact]
     public void MessagesShowAndGo()
     {
         Start();
