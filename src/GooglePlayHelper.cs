@@ -37,8 +37,8 @@ public class GooglePlayHelper : MonoBehaviour {
 	
 	public static void Login(System.Action<bool> callback= null)
 	{
-		// Login, LoadFriends and UpdateAchievement each initialize lazily, so any of them may be
-		// called first.
+		// Login, LoadFriends, UpdateAchievement and the Show...UI calls each initialize lazily, so
+		// any of them may be called first.
 		if(!isInitialized)
 			Init();
 		Social.localUser.Authenticate((bool success) => {
@@ -95,12 +95,16 @@ public class GooglePlayHelper : MonoBehaviour {
 	public static void ShowAchievementsUI()
 	{
 		Debug.Log ("Show Achievements UI");
+		if(!isInitialized)
+			Init();
 		Social.ShowAchievementsUI();
 	}
 
 	public static void ShowLeaderboardUI()
 	{
 		Debug.Log ("Show Leaderboard UI");
+		if(!isInitialized)
+			Init();
 		Social.ShowLeaderboardUI();
 	}
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The game screen's controller, on the object named "HUD". Its labels show the coins and crystals,
-/// its buttons open the menus; a tap on
+/// its buttons open the menus (and the Google Play achievements and leaderboard); a tap on
 /// the field (read from Input in Update, as the animals read theirs through OnMouseUp) collects a
 /// dropped item, opens a building's menu or, with an item in hand, uses the item on what is there.
 /// It also runs placing and moving (confirm and cancel), the alerts, the messages and the tutorial
@@ -31,6 +31,8 @@ public class HUD : MonoBehaviour
     public Button showBuySheepMenuButton;
     public Button showBuyCoinsButton;
     public Button questButton;
+    public Button achievementsButton;
+    public Button leaderboardButton;
     public GameObject buttonPanel;
     public GameObject placementPanel;
     public GameObject activeItemPanel;
@@ -365,6 +367,16 @@ public class HUD : MonoBehaviour
     public void ShowTown()
     {
         townMenu.Show();
+    }
+
+    public void ShowAchievements()
+    {
+        GooglePlayHelper.ShowAchievementsUI();
+    }
+
+    public void ShowLeaderboard()
+    {
+        GooglePlayHelper.ShowLeaderboardUI();
     }
 
     public void ToggleMenu()

@@ -96,6 +96,21 @@ public class SdkTests : SceneTest
     }
 
     [Fact]
+    public void AchievementsAndLeaderboardShowWhenSignedInToGooglePlay()
+    {
+        NewGame();
+        string log = Logged(() => Do("tap HUD.ShowAchievements", "tap HUD.ShowLeaderboard"));
+        Assert.Contains("Google Play: achievements UI refused: not signed in", log);
+        Assert.Contains("Google Play: leaderboard UI refused: not signed in", log);
+        Environment.SetEnvironmentVariable("GOOGLE_PLAY_USER", "g42:Ann");
+        Do("tap HUD.ShowSocial", "tap SocialMenu.ShowGooglePlayFriends", "tap SocialMenu.ConnectToFBButtonTapped", "tap SocialMenu.Dismiss");
+        log = Logged(() => Do("tap HUD.ShowAchievements", "tap HUD.ShowLeaderboard"));
+        Assert.Contains("Google Play: achievements UI", log);
+        Assert.Contains("Google Play: leaderboard UI", log);
+        Assert.DoesNotContain("refused", log);
+    }
+
+    [Fact]
     public void CrystalPackIsRefusedAsUnpaid()
     {
         NewGame();

@@ -1,4 +1,4 @@
-// Stands in for the Google Play Games plugin (GooglePlayGames): the signed-in player and friends come from the settings GOOGLE_PLAY_USER ("id:name") and GOOGLE_PLAY_FRIENDS ("id:name,id:name"); achievement progress is recorded.
+// Stands in for the Google Play Games plugin (GooglePlayGames): the signed-in player and friends come from the settings GOOGLE_PLAY_USER ("id:name") and GOOGLE_PLAY_FRIENDS ("id:name,id:name"); achievement progress is recorded; the achievements and leaderboard views are logged, refused while not signed in.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -54,8 +54,8 @@ namespace GooglePlayGames
 			if (callback != null) callback(ok);
 		}
 
-		public void ShowAchievementsUI() { Debug.Log("Google Play: achievements UI"); }
-		public void ShowLeaderboardUI() { Debug.Log("Google Play: leaderboard UI"); }
+		public void ShowAchievementsUI() { Debug.Log("Google Play: achievements UI" + (user.authenticated ? "" : " refused: not signed in")); }
+		public void ShowLeaderboardUI() { Debug.Log("Google Play: leaderboard UI" + (user.authenticated ? "" : " refused: not signed in")); }
 
 		static void Log(string msg) { if (DebugLogEnabled) Debug.Log("Google Play: " + msg); }
 
