@@ -110,7 +110,8 @@ public class QuestManager : MonoBehaviour
 
     /// <summary>
     /// Active: not completed, its prereq completed, the player's level reached. While the tutorial
-    /// runs only its first unfinished step is active; a new step shows its arrows and text.
+    /// runs only its first unfinished step is active; a new step shows its arrows and text, and
+    /// the text goes when no step is left.
     /// </summary>
     public void UpdateActiveQuests()
     {
@@ -148,6 +149,8 @@ public class QuestManager : MonoBehaviour
                 _tutorialView.GetComponent<TutorialView>().ShowWithMessage(text.ToString());
             }
         }
+        else if (tutorial == null && _tutorialView != null)
+            Destroy(_tutorialView);
     }
 
     /// <summary>

@@ -89,6 +89,9 @@ public class QuestTests : SceneTest
         Assert.DoesNotContain("open TutorialView", Do("tap TutorialView.Dismiss", "screen"));
         NameTheSheep();
         Assert.Contains("textLabel: Buy another sheep from the sheep store.", Do("screen"));
+        // After the last step the box closes.
+        BuySheep();
+        Assert.DoesNotContain("open TutorialView", Do("screen"));
     }
 
     [Fact]
