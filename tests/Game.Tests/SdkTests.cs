@@ -65,6 +65,9 @@ public class SdkTests : SceneTest
         Assert.Contains("Cannot find any games tied to this Facebook account.", screen);
         Assert.Contains("playButton returningButton", screen);
         Assert.False(FacebookHelper.loggedIn);
+
+        screen = Do("tap CustomAlert.Confirm", "tap MainMenu.ReturningButtonTapped", "tap MainMenu.GooglePlaybuttonTapped", "screen");
+        Assert.Contains("open MainMenu: playButton returningButton splashScreen", screen);
     }
 
     [Fact]
