@@ -13,10 +13,11 @@ public class HudTests : SceneTest
     static string At(Vector3 p) => p.x + " " + p.y;
     static string At(GameObject g) => At(g.transform.position);
 
-    /// <summary>A new game with the first tutorial text dismissed.</summary>
+    /// <summary>A new game with the first tutorial text dismissed, once its crystal balance is there.</summary>
     void Start()
     {
         NewGame();
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
         Do("tap TutorialView.Dismiss");
     }
 
@@ -224,7 +225,6 @@ public class HudTests : SceneTest
     public void CoinsAndCrystalsShowAndFollowTheBalance()
     {
         Start();
-        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
         int cash = PlayerInfo.Instance.cash;
         string screen = Do("wait 0.1", "screen");
         Assert.Contains("cashLabel: " + cash, screen);
