@@ -18,6 +18,7 @@ namespace UnityEngine
         static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        static bool launched;    // the focus a phone gives the app on opening has been sent
 
         /// <summary>All live GameObjects in the scene (prefabs made by CreatePrefab are not in it).</summary>
         public static IEnumerable<GameObject> Objects => all.Where(g => !g.destroyed && !g.Root.isAsset).ToArray();
@@ -28,12 +29,14 @@ namespace UnityEngine
         /// <summary>A prefab asset: not in the scene, gets no messages; Instantiate makes live copies of it.</summary>
         public static GameObject CreatePrefab(string name) => new GameObject(name, null, true);
 
-        /// <summary>One frame: posted actions, pending Start, OnMouseDrag, Update, coroutines, LateUpdate, end-of-frame Destroy.</summary>
+        /// <summary>One frame: posted actions, pending Start (on the first frame, then the launch's
+        /// OnApplicationFocus(true)), OnMouseDrag, Update, coroutines, LateUpdate, end-of-frame Destroy.</summary>
         public static void Step(float dt)
         {
             Time.Advance(dt);
             while (posted.TryDequeue(out Action a)) Guard(a, "posted action");
             RunStarts();
+            if (!launched) { launched = true; SendApplicationFocus(true); }
             Input.SendDrag();
             foreach (MonoBehaviour mb in behaviours.ToArray()) if (mb.started && Runnable(mb)) Call(mb, "Update");
             foreach (Coroutine c in coroutines.ToArray())
@@ -56,11 +59,12 @@ namespace UnityEngine
         }
 
         /// <summary>Destroys everything at once (OnDisable/OnDestroy are sent) and clears the registry, Time, Input,
-        /// coroutines, posted actions, Resources registrations and the PlayerPrefs cache.</summary>
+        /// coroutines, posted actions, Resources registrations and the PlayerPrefs cache: the next Step launches again.</summary>
         public static void Reset()
         {
             foreach (GameObject g in all.ToArray()) if (g.transform.parentT == null) DestroyNow(g);
             all.Clear(); behaviours.Clear(); doomed.Clear(); coroutines.Clear();
+            launched = false;
             while (posted.TryDequeue(out _)) { }
             Time.Reset(); Input.Reset(); Resources.Reset(); PlayerPrefs.Reset();
         }

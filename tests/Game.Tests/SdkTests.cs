@@ -172,8 +172,8 @@ public class SdkTests : SceneTest
     [Fact]
     public void EveryTenthFocusGainAsksForARating()
     {
+        for (int i = 1; i < 9; i++) Restart();    // each launch is a focus gain: nine so far
         NewGame();
-        for (int i = 1; i < 10; i++) EngineHost.SendApplicationFocus(true);
         Assert.DoesNotContain("Rate Us", Do("screen"));
         EngineHost.SendApplicationFocus(true);
         Assert.Contains("Please Rate Us 5 Stars", Do("screen"));
