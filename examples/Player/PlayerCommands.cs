@@ -1,4 +1,5 @@
-// The start's commands, as design.md gives them: tap, click, drag, pinch, wait, screen, quit.
+// The start's commands, as design.md gives them: tap, click, drag, pinch, wait, screen, quit; and pause, resume
+// (the player leaves the game and comes back).
 // The tests run the same commands, with game time passing at once instead of in real time.
 using System;
 using System.Collections.Generic;
@@ -39,6 +40,14 @@ public class PlayerCommands
                 case "pinch": Pinch(F(words[1])); break;
                 case "wait": Wait(F(words[1])); break;
                 case "screen": Screen(); break;
+                case "pause":
+                    EngineHost.SendApplicationFocus(false);
+                    EngineHost.SendApplicationPause(true);
+                    break;
+                case "resume":
+                    EngineHost.SendApplicationPause(false);
+                    EngineHost.SendApplicationFocus(true);
+                    break;
                 case "quit":
                     EngineHost.SendApplicationQuit();
                     return false;

@@ -144,24 +144,24 @@ public class SdkTests : SceneTest
     }
 
     [Fact]
-    public void FocusLostAndRegainedScheduleReminders()
+    public void PauseAndResumeSaveAndScheduleReminders()
     {
+        Assert.DoesNotContain("Saving Game", Logged(() => Do("pause", "resume")));    // at the main menu: nothing to save
         NewGame();
         NotificationManager.Scheduled.Clear();
-        EngineHost.SendApplicationFocus(false);
+        Do("pause");
         Assert.Empty(NotificationManager.Scheduled);    // the first sheep's wool is full
 
         Sheep sheep = Game.Instance._flock[0].GetComponent<Sheep>();
         sheep.Shave();
         ulong now = Game.Instance.GetAbsoluteMachineTime();
-        EngineHost.SendApplicationFocus(false);
+        Assert.Contains("Saving Game", Logged(() => Do("pause")));
         ScheduledNotification wool = Assert.Single(NotificationManager.Scheduled);
         Assert.Equal("Your sheep's wool has fully grown and is waiting to be sheared!", wool.message);
         Assert.Equal(Math.Max(900, (double)(sheep.GetWoolHarvestTime() - now)), wool.delay.TotalSeconds, 1.0);
 
         NotificationManager.Scheduled.Clear();
-        EngineHost.SendApplicationFocus(true);
-        EngineHost.SendApplicationFocus(true);  // the second replaces the first's reminders
+        Do("resume", "resume");  // the second replaces the first's reminders
         Assert.Equal(new[] { 1.0, 3, 10 }, NotificationManager.Scheduled.Select(n => n.delay.TotalDays));
         Assert.All(NotificationManager.Scheduled, n => Assert.Equal("Your Sheep misses you!", n.message));
         int id = PlayerPrefs.GetInt("last_login");    // the game clock at the focus gain, kept to cancel them by
