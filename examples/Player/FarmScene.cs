@@ -26,7 +26,10 @@ public static class FarmScene
         Obj<GameManager>("GameManager").customAlertPrefab = prefabs.customAlert;
         Obj<PlayerInfo>("PlayerInfo");
         Obj<NetworkManager>("NetworkManager");
-        Obj<DebugSettings>("DebugSettings");
+        DebugSettings debug = Obj<DebugSettings>("DebugSettings");    // from settings; a scene's string is never null
+        debug.forceNewGame = Environment.GetEnvironmentVariable("DEBUG_FORCE_NEW_GAME") == "1";
+        debug.loadDebugGame = Environment.GetEnvironmentVariable("DEBUG_LOAD_GAME") == "1";
+        debug.debugGameUID = Environment.GetEnvironmentVariable("DEBUG_GAME_UID") ?? "";
         Obj<TownInfo>("TownInfo");
         Obj<ObjectCache>("ObjectCache").Objects = new UnityEngine.Object[0];
         Obj<Weather>("Weather");

@@ -6,6 +6,12 @@ using Xunit;
 /// <summary>The start: the main menu, the first taps, quitting, and the camera under a finger.</summary>
 public class StartTests : SceneTest
 {
+    public override void Dispose()
+    {
+        foreach (string s in new[] { "DEBUG_FORCE_NEW_GAME", "DEBUG_LOAD_GAME", "DEBUG_GAME_UID" }) Environment.SetEnvironmentVariable(s, null);
+        base.Dispose();
+    }
+
     [Fact]
     public void MainMenuShowsNewGameAndAsksForFacebook()
     {
@@ -17,6 +23,27 @@ public class StartTests : SceneTest
         screen = Do("tap MainMenu.NewGameButtonTapped", "screen");
         Assert.Contains("Connect with Facebook", screen);
         Assert.Contains("open CustomAlert", screen);
+    }
+
+    [Fact]
+    public void DebugSettingsForceANewGameOrLoadTheGivenOne()
+    {
+        Environment.SetEnvironmentVariable("DEBUG_LOAD_GAME", "1");    // with no uid: the normal path
+        Restart();
+        NewGame();
+        string uid = PlayerInfo.Instance.uid;
+        Do("pause");    // saved on the device and the server
+        RunUntil(() => !GameManager.isSaving);
+
+        Environment.SetEnvironmentVariable("DEBUG_FORCE_NEW_GAME", "1");
+        Restart();
+        Assert.Contains("playButtonLabel: New Game", Do("screen"));
+
+        Environment.SetEnvironmentVariable("DEBUG_GAME_UID", uid);    // a new device's new game loads that one from the server
+        foreach (string f in Directory.GetFiles(Server.Device)) File.Delete(f);
+        Restart();
+        NewGame();
+        Assert.Equal(uid, PlayerInfo.Instance.uid);
     }
 
     [Fact]
