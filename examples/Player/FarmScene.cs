@@ -1,5 +1,6 @@
 // The scene that Unity would load, built by code: the objects it holds, the references between them, and the
-// prefabs whose components the game reads. The start and the tests build it through Build().
+// prefabs whose components the game reads. The start and the tests build it through Build() (the IAPTest screen
+// in its place through BuildIAPTest()).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,17 +20,7 @@ public static class FarmScene
     /// <summary>Builds the scene and starts it: Awake and OnEnable run now, Start on the first frame.</summary>
     public static void Build()
     {
-        scene.Clear();
-        Shown.Clear();
-        Prefabs prefabs = new Prefabs();
-
-        Obj<GameManager>("GameManager").customAlertPrefab = prefabs.customAlert;
-        Obj<PlayerInfo>("PlayerInfo");
-        Obj<NetworkManager>("NetworkManager");
-        DebugSettings debug = Obj<DebugSettings>("DebugSettings");    // from settings; a scene's string is never null
-        debug.forceNewGame = Environment.GetEnvironmentVariable("DEBUG_FORCE_NEW_GAME") == "1";
-        debug.loadDebugGame = Environment.GetEnvironmentVariable("DEBUG_LOAD_GAME") == "1";
-        debug.debugGameUID = Environment.GetEnvironmentVariable("DEBUG_GAME_UID") ?? "";
+        Prefabs prefabs = Managers();
         Obj<TownInfo>("TownInfo");
         Obj<ObjectCache>("ObjectCache").Objects = new UnityEngine.Object[0];
         Obj<Weather>("Weather");
@@ -140,6 +131,42 @@ public static class FarmScene
         detail.woolIcons = Enumerable.Range(0, 5).Select(i => Child(detail.gameObject, "Wool" + i, typeof(Image)).GetComponent<Image>()).ToList();
         detail.ribbonSprites = Sprites("ribbon", 3).ToList();
 
+        Load();
+    }
+
+    /// <summary>The IAPTest screen, in place of the farm: the managers it reads, and the main menu that GameManager
+    /// fetches the products through (hidden: the screen is IAPTest's own), TopPanel for its alerts.</summary>
+    public static void BuildIAPTest()
+    {
+        Managers();
+        Obj<Transform>("TopPanel");
+        Canvas = Obj<RectTransform>("Canvas").gameObject;
+        Ui<MainMenu>("MainMenu");
+        Ui<IAPTest>("IAPTest", true);
+        Load();
+    }
+
+    /// <summary>A new scene's first objects: the managers and the debug settings (from DEBUG_FORCE_NEW_GAME,
+    /// DEBUG_LOAD_GAME, DEBUG_GAME_UID; a scene's string is never null).</summary>
+    static Prefabs Managers()
+    {
+        scene.Clear();
+        Shown.Clear();
+        Prefabs prefabs = new Prefabs();
+
+        Obj<GameManager>("GameManager").customAlertPrefab = prefabs.customAlert;
+        Obj<PlayerInfo>("PlayerInfo");
+        Obj<NetworkManager>("NetworkManager");
+        DebugSettings debug = Obj<DebugSettings>("DebugSettings");
+        debug.forceNewGame = Environment.GetEnvironmentVariable("DEBUG_FORCE_NEW_GAME") == "1";
+        debug.loadDebugGame = Environment.GetEnvironmentVariable("DEBUG_LOAD_GAME") == "1";
+        debug.debugGameUID = Environment.GetEnvironmentVariable("DEBUG_GAME_UID") ?? "";
+        return prefabs;
+    }
+
+    /// <summary>The scene wired and loaded: its objects and shown panels become active together.</summary>
+    static void Load()
+    {
         Wire();
         foreach (GameObject go in scene.Where(g => g.transform.parent == null || g.transform.parent.gameObject == Canvas)) go.SetActive(true);
         foreach (GameObject go in scene.Where(g => g.transform.parent != null && g.transform.parent.gameObject == Canvas && !Shown.Contains(g))) go.SetActive(false);

@@ -1,4 +1,4 @@
-// The start: builds the scene (FarmScene), runs the frame loop in real time and reads commands, one a line,
+// The start: builds the scene (FarmScene; `-- IAPTest`: the IAPTest screen in its place), runs the frame loop in real time and reads commands, one a line,
 // from standard input (see PlayerCommands).
 using System;
 using System.Collections.Concurrent;
@@ -10,7 +10,8 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        FarmScene.Build();
+        if (args.Length > 0 && args[0] == "IAPTest") FarmScene.BuildIAPTest();
+        else FarmScene.Build();
         var commands = new PlayerCommands(Console.Out, true);
         var lines = new BlockingCollection<string>();
         var reader = new Thread(() =>

@@ -57,12 +57,12 @@ public abstract class SceneTest : IDisposable
                 : value.GetType().GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(value.GetType()) : value);
     }
 
-    /// <summary>The game started again on the same device and server: a new process.</summary>
-    protected void Restart()
+    /// <summary>The game started again on the same device and server: a new process (building the farm, or the given screen).</summary>
+    protected void Restart(Action build = null)
     {
         EngineHost.Reset();
         ClearStatics();
-        FarmScene.Build();
+        (build ?? FarmScene.Build)();
         RunUntil(() => GameManager.Instance.gotDefinitions);
     }
 

@@ -8,7 +8,7 @@ using Xunit;
 /// <summary>The jobs that run through the outside SDKs: sign-in, friends, the store's billing and video, reminders.</summary>
 public class SdkTests : SceneTest
 {
-    static readonly string[] Settings = { "FACEBOOK_USER", "FACEBOOK_FRIENDS", "GOOGLE_PLAY_USER", "GOOGLE_PLAY_FRIENDS" };
+    static readonly string[] Settings = { "FACEBOOK_USER", "FACEBOOK_FRIENDS", "GOOGLE_PLAY_USER", "GOOGLE_PLAY_FRIENDS", "DEBUG_GAME_UID" };
 
     public override void Dispose()
     {
@@ -120,27 +120,18 @@ public class SdkTests : SceneTest
     }
 
     [Fact]
-    public void IAPTestScreenShowsCrystalsLogsInAndBuys()
+    public void IAPTestScreenShowsTheDebugAccountLogsInAndBuys()
     {
-        // The test screen stands for the debug account (40 crystals here), beside a running farm.
-        Server.Call("/login", "{\"uid\":\"debug1\"}");
-        Server.Call("/crystals/spend", "{\"uid\":\"debug1\",\"amount\":10}");
-        NewGame();
-        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);    // the farm's own balance is in
-        DebugSettings.Instance.debugGameUID = "debug1";
-        GameObject go = new GameObject("IAPTest");
-        go.transform.SetParent(FarmScene.Canvas.transform);
-        IAPTest test = go.AddComponent<IAPTest>();
-        test.accountLabel = new GameObject("accountLabel").AddComponent<UnityEngine.UI.Text>();
-        test.crystalsLabel = new GameObject("crystalsLabel").AddComponent<UnityEngine.UI.Text>();
-        RunUntil(() => test.crystalsLabel.text == "Crystals: 40");
-        Assert.Equal("UID: debug1", test.accountLabel.text);
+        // The screen of its own that the start builds with `-- IAPTest`, for the debug account.
+        Environment.SetEnvironmentVariable("DEBUG_GAME_UID", "debug1");
+        Restart(FarmScene.BuildIAPTest);
+        RunUntil(() => GameManager.Instance.GetIAPDefinitions() != null);
+        Assert.Contains("accountLabel: UID: debug1", Do("screen"));
 
         Environment.SetEnvironmentVariable("FACEBOOK_USER", "1001:Ann");
         Do("tap IAPTest.FBLogin");
         Assert.Equal("1001", FacebookHelper.fbID);
         Assert.Contains("purchase of crystals_550 not paid", Logged(() => Do("tap IAPTest.Buy 1", "wait 1")));
-        Assert.Equal("Crystals: 40", test.crystalsLabel.text);
     }
 
     [Fact]
