@@ -201,6 +201,6 @@ public class PlayerCommands
             return false;
         if (m is SettingsMenu settings) return settings.settingsPanel.activeSelf;
         Animator animator = m.GetComponent<Animator>();
-        return animator == null || !animator.GetBool("isHidden");
+        return animator == null || !(animator.GetBool("isHidden") || animator.GetBool("hideMe"));    // hideMe: AboutMenu's
     }
 }

@@ -196,6 +196,7 @@ public class HudTests : SceneTest
             ("ShowSettings", "settingsPanel"), ("ShowAbout", "AboutMenu"), ("ShowTown", "TownMenu") };
         foreach (var (handler, panel) in buttons)
             Assert.Contains(panel, Do("tap HUD." + handler, "screen"));
+        Assert.DoesNotContain("AboutMenu", Do("tap AboutMenu.DismissAbout", "screen"));
         Do("tap HUD.ShowBuildMenu buildings");
         Assert.False(Live<BuildMenu>().GetComponent<Animator>().GetBool("isHidden"));
         bool shown = HUD.Instance.buttonPanel.activeSelf;
