@@ -548,7 +548,7 @@ public class PlayerInfo : MonoBehaviour
 	public static void UpdateCrystalBalance(System.Action<int> callback=null)
 	{
 		// Nothing is requested, and callback never runs, until the player has a uid, is
-		// initialized, and the Game is initialized.
+		// initialized, and the Game, where there is one (the IAPTest screen has none), is initialized.
 		if(Instance == null || Instance.uid == null || Instance.uid == string.Empty)
 		{
 			return;
@@ -559,7 +559,7 @@ public class PlayerInfo : MonoBehaviour
 			return;
 		}
 			
-		if(Game.Instance == null || !Game.Instance.isInitialized)
+		if(Game.Instance != null && !Game.Instance.isInitialized)
 		{
 			return;
 		}

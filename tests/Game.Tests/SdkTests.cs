@@ -140,11 +140,15 @@ public class SdkTests : SceneTest
     [Fact]
     public void IAPTestScreenShowsTheDebugAccountLogsInAndBuys()
     {
-        // The screen of its own that the start builds with `-- IAPTest`, for the debug account.
+        // The screen of its own that the start builds with `-- IAPTest`, for the debug account (40 crystals here).
+        Server.Call("/login", "{\"uid\":\"debug1\"}");
+        Server.Call("/crystals/spend", "{\"uid\":\"debug1\",\"amount\":10}");
         Environment.SetEnvironmentVariable("DEBUG_GAME_UID", "debug1");
         Restart(FarmScene.BuildIAPTest);
-        RunUntil(() => GameManager.Instance.GetIAPDefinitions() != null);
-        Assert.Contains("accountLabel: UID: debug1", Do("screen"));
+        RunUntil(() => GameManager.Instance.GetIAPDefinitions() != null && PlayerInfo.GetCrystalCount() == 40);
+        string screen = Do("wait 0.1", "screen");
+        Assert.Contains("accountLabel: UID: debug1", screen);
+        Assert.Contains("crystalsLabel: Crystals: 40", screen);
 
         Environment.SetEnvironmentVariable("FACEBOOK_USER", "1001:Ann");
         Do("tap IAPTest.FBLogin");

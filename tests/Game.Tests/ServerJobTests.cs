@@ -175,25 +175,6 @@ public class ServerJobTests : SceneTest
     }
 
     [Fact]
-    public void ADebugFarmLoadsThatUidsFarmAndInboxFromTheServer()
-    {
-        NewGame();
-        string debugUid = Uid;
-        Player.Execute("quit");
-        RunUntil(() => ServerSave(debugUid) != null);
-        Server.Call("/inbox/send", "{\"uid\":\"" + debugUid + "\",\"fr\":\"0\",\"giftid\":27}");
-        foreach (string file in Directory.GetFiles(Server.Device)) File.Delete(file);
-
-        Restart();
-        DebugSettings.Instance.loadDebugGame = true;
-        DebugSettings.Instance.debugGameUID = debugUid;
-        NewGame();
-        RunUntil(() => GameManager.Instance.inboxItems != null && GameManager.Instance.inboxItems.Count == 1);
-        Assert.Equal(debugUid, Uid);
-        Assert.Single(Game.Instance._flock);
-    }
-
-    [Fact]
     public void AGiftInTheInboxShowsAndAcceptingItGrantsItAndClearsItOnTheServer()
     {
         NewGame();

@@ -39,11 +39,15 @@ public class StartTests : SceneTest
         Restart();
         Assert.Contains("playButtonLabel: New Game", Do("screen"));
 
-        Environment.SetEnvironmentVariable("DEBUG_GAME_UID", uid);    // a new device's new game loads that one from the server
+        // A new device's new game loads that one's farm and inbox from the server.
+        Server.Call("/inbox/send", "{\"uid\":\"" + uid + "\",\"fr\":\"0\",\"giftid\":27}");
+        Environment.SetEnvironmentVariable("DEBUG_GAME_UID", uid);
         foreach (string f in Directory.GetFiles(Server.Device)) File.Delete(f);
         Restart();
         NewGame();
+        RunUntil(() => GameManager.Instance.inboxItems != null && GameManager.Instance.inboxItems.Count == 1);
         Assert.Equal(uid, PlayerInfo.Instance.uid);
+        Assert.Single(Game.Instance._flock);
     }
 
     [Fact]
