@@ -189,25 +189,28 @@ public class NetworkManager : MonoBehaviour
         });
     }
 
-    // The server refuses to spend more than the balance (the cached balance is then refreshed);
-    // onFailure may be null.
+    static int s_spendsInFlight;
+
+    // The server refuses to spend more than the balance; onFailure may be null. Replies to spends
+    // in flight together may come back in any order, so once the last one is answered the cached
+    // balance is asked again.
     public void SpendCrystals(int amount, Action onSuccess, Action onFailure)
     {
         Dictionary<string, object> body = new Dictionary<string, object> { { "uid", PlayerInfo.Instance.uid }, { "amount", amount } };
+        s_spendsInFlight++;
         Call("/crystals/spend", body, resp => {
             Dictionary<string, object> dict = Reply(resp);
             if (dict != null)
             {
                 s_spends++;
                 PlayerInfo.UpdateCachedCrystalBalance(syUtils.GetAsInt(dict["balance"]));
-                onSuccess();
             }
-            else
-            {
+            if (--s_spendsInFlight == 0)
                 PlayerInfo.UpdateCrystalBalance(null);
-                if (onFailure != null)
-                    onFailure();
-            }
+            if (dict != null)
+                onSuccess();
+            else if (onFailure != null)
+                onFailure();
         });
     }
 

@@ -94,18 +94,22 @@ public class ServerJobTests : SceneTest
         RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
         int cash = PlayerInfo.Instance.cash;
         Do("tap HUD.ShowStore gold");
-        Do("tap StoreItemCell[0].buyButtonTapped");
-        RunUntil(() => PlayerInfo.Instance.cash == cash + 1000);
-        Assert.Equal(40, ServerBalance());
+        // Three quick buys, and 5 spent elsewhere once the server took them (their replies wait for the next frame):
+        // whichever reply comes back last, the cached balance ends as the server's.
+        Do("tap StoreItemCell[0].buyButtonTapped", "tap StoreItemCell[0].buyButtonTapped", "tap StoreItemCell[0].buyButtonTapped");
+        for (int i = 0; i < 500 && ServerBalance() != 20; i++) System.Threading.Thread.Sleep(10);
+        Server.Call("/crystals/spend", "{\"uid\":\"" + Uid + "\",\"amount\":5}");
+        RunUntil(() => PlayerInfo.Instance.cash == cash + 3000);
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 15, 2);     // long before the game's own poll (180 s of game time)
 
         Do("tap StoreItemCell[1].buyButtonTapped");
         Assert.Contains("don't have enough crystals to buy this", Do("screen"));
 
-        // Spent elsewhere: the game's cached 40 would allow 10, the server's 5 does not.
-        Server.Call("/crystals/spend", "{\"uid\":\"" + Uid + "\",\"amount\":35}");
+        // Spent elsewhere: the game's cached 15 would allow 10, the server's 5 does not.
+        Server.Call("/crystals/spend", "{\"uid\":\"" + Uid + "\",\"amount\":10}");
         Do("tap StoreItemCell[0].buyButtonTapped");
         RunUntil(() => PlayerInfo.GetCrystalCount() == 5);
-        Assert.Equal(cash + 1000, PlayerInfo.Instance.cash);
+        Assert.Equal(cash + 3000, PlayerInfo.Instance.cash);
         Assert.Equal(5, ServerBalance());
     }
 
