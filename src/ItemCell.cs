@@ -118,8 +118,7 @@ public class ItemCell : MonoBehaviour
 		bool isStored = category != (int)GameEntity.ItemCategory.Category_Food && category != (int)GameEntity.ItemCategory.Category_Dogs;
 		if (isStored && Game.Instance.CheckAvailableStorage(storageType) == null)
 		{
-			string storageName = storageType == 1 ? "warehouse" : "toolshed";
-			HUD.Instance.DisplayMessage("You don't have enough space in your " + storageName + " to store this. Build or upgrade a " + storageName + " to get more space");
+			ShowNoSpace();
 			return;
 		}
 
@@ -153,11 +152,25 @@ public class ItemCell : MonoBehaviour
 			Game.Instance.StartItemPlacement(item);
 			Destroy(item.gameObject);
 		}
+		else if (Item.CreateAndStoreNewItem(itemID))
+		{
+			HUD.Instance.DisplayMessage(_def["name"] + " is now in your " + StorageName());
+		}
 		else
 		{
-			Item.CreateAndStoreNewItem(itemID);
-			HUD.Instance.DisplayMessage(_def["name"] + " is now in your " + (syUtils.GetAsInt(_def["storage_type"]) == 1 ? "warehouse" : "toolshed"));
+			// The storage filled up while a crystal spend was being answered.
+			ShowNoSpace();
 		}
 		GameManager.Instance.SaveGame();
+	}
+
+	string StorageName()
+	{
+		return syUtils.GetAsInt(_def["storage_type"]) == 1 ? "warehouse" : "toolshed";
+	}
+
+	void ShowNoSpace()
+	{
+		HUD.Instance.DisplayMessage("You don't have enough space in your " + StorageName() + " to store this. Build or upgrade a " + StorageName() + " to get more space");
 	}
 }

@@ -76,6 +76,17 @@ public class MenuTests : SceneTest
         Do("tap HUD.ShowBuildMenu dogs");      // 300 crystals, a new account has 50
         Assert.Contains("You don't have enough crystals", Tap<ItemCell>(c => c.nameLabel.text == "Shepherd", "buyButtonTapped"));
         Assert.Single(Game.Instance._dogs);
+
+        // Steroids (10 crystals) bought with one slot left in the tool shed, which a watering can fills while the spend is answered.
+        AddBuilding(44);
+        Store(2, 5);
+        Do("tap CustomAlert.Cancel", "tap HUD.ShowBuildMenu supplies");
+        Tap<ItemCell>(c => c.itemID == 72, "buyButtonTapped");
+        Tap<ItemCell>(c => c.itemID == 2, "buyButtonTapped");
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 40);
+        shown = Do("screen");
+        Assert.Contains("You don't have enough space in your toolshed", shown);
+        Assert.DoesNotContain("Steroids is now in your toolshed", shown);
     }
 
     [Fact]
