@@ -67,6 +67,7 @@ public class HUD : MonoBehaviour
     private bool _placementDone;
     private int _placeCash;
     private int _placeCrystals;
+    private GameObject _placing;
     private List<GameObject> _arrows = new List<GameObject>();
 
     void Awake()
@@ -207,7 +208,8 @@ public class HUD : MonoBehaviour
             ShowNotEnoughCoinsAlert();
             return;
         }
-        if (Game.Instance.StartUnitPlacement(buildingTypeID, 1) == null)
+        _placing = Game.Instance.StartUnitPlacement(buildingTypeID, 1);
+        if (_placing == null)
             return;
         buildMenu.Dismiss();
         _placeCash = cash;
@@ -241,15 +243,21 @@ public class HUD : MonoBehaviour
 
     public void ConfirmPlacement()
     {
+        // A crystal price is spent first, on a free spot: once spent the thing is placed (or, moved
+        // meanwhile onto a taken spot, stays paid under the finger); refused, the placement is cancelled.
+        if (_placeCrystals > 0)
+        {
+            if (Game.Instance.IsPlacementValid(_placing.GetComponent<GameEntity>()))
+                NetworkManager.Instance.SpendCrystals(_placeCrystals, () => { _placeCrystals = 0; ConfirmPlacement(); },
+                    () => { ShowNotEnoughCrystalsAlert(); CancelPlacement(); });
+            return;
+        }
         // On a spot where it can't go the object stays under the finger (tinted red).
         if (!Game.Instance.ConfirmUnitPlacement(interactionMode))
             return;
-        if (_placeCash > 0 || _placeCrystals > 0)
+        if (_placeCash > 0)
         {
-            if (_placeCash > 0)
-                PlayerInfo.Instance.AddCash(-_placeCash);
-            if (_placeCrystals > 0)
-                NetworkManager.Instance.SpendCrystals(_placeCrystals, () => { }, null);
+            PlayerInfo.Instance.AddCash(-_placeCash);
             GameManager.Instance.SaveGame();
         }
         EndPlacement();

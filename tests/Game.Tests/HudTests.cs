@@ -36,6 +36,15 @@ public class HudTests : SceneTest
         Do("tap ItemCell[" + Index<ItemCell>(c => c.itemID == itemID) + "].buyButtonTapped");
     }
 
+    /// <summary>The floating thing moved to a free spot away from the sheep, as a drag would.</summary>
+    static GameObject OnAFreeSpot()
+    {
+        GameObject go = Live<DraggingObject>().gameObject;
+        for (int i = 0; !Game.Instance.IsPlacementValid(go.GetComponent<GameEntity>()); i++)
+            go.transform.position = new Vector3(300 + 96 * (i % 6), 1500 + 96 * (i / 6), 0);
+        return go;
+    }
+
     /// <summary>Picks the tool from the tool shed's menu: it goes in hand.</summary>
     void TakeTool(int itemID)
     {
@@ -75,6 +84,16 @@ public class HudTests : SceneTest
         Do("tap HUD.ShowBuildMenu trees");
         int decoration = Live<ItemCell>().itemID;
         Place("trees", decoration, 1400, 800);
+        Assert.Equal(decorations + 1, Game.Instance._decorations.Count);
+
+        // A rose bush's crystals are spent on confirm; refused by the server (spent elsewhere meanwhile), it isn't placed.
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
+        Buy("special", 122);
+        GameObject rose = OnAFreeSpot();
+        Server.Call("/crystals/spend", "{\"uid\":\"" + PlayerInfo.Instance.uid + "\",\"amount\":45}");
+        Do("tap HUD.ConfirmPlacement");
+        RunUntil(() => Do("screen").Contains("You don't have enough crystals"));
+        Assert.False(rose != null && rose.activeInHierarchy);
         Assert.Equal(decorations + 1, Game.Instance._decorations.Count);
     }
 
