@@ -27,8 +27,8 @@ public class InboxItem : MonoBehaviour {
         acceptButtonLabel.text = "Accept";
 
         object fr_obj = dict["fr"];
-        // The friend photo is only looked up while logged in; otherwise the icon keeps its prefab
-        // sprite.
+        // The friend's name and photo are only looked up while logged in; otherwise the label and
+        // the icon keep the prefab's.
         if ( FacebookHelper.loggedIn ) {
             string fr_id = string.Empty;
             if ( fr_obj is System.Collections.IList ) {
@@ -39,6 +39,7 @@ public class InboxItem : MonoBehaviour {
 
             Dictionary<string, object> fr_dict = FacebookHelper.FindFriendWithID(fr_id);
             if ( fr_dict != null ){
+                friendNameLabel.text = fr_dict["name"].ToString();
                 Dictionary<string, object> data_info_dict = (Dictionary<string, object>)fr_dict["picture"];
                 Dictionary<string, object> url_dict = (Dictionary<string, object>)data_info_dict["data"];
                 string url = url_dict["url"].ToString();

@@ -177,6 +177,14 @@ public class NetworkManager : MonoBehaviour
         Call("/inbox/accept", body, resp => Reply(resp));
     }
 
+    // A gift from the player to a friend found by Facebook id; the friend's inbox shows it as from
+    // the player's own Facebook id.
+    public void SendGift(string friendFbId, int giftId)
+    {
+        Dictionary<string, object> body = new Dictionary<string, object> { { "fbid", friendFbId }, { "fr", FacebookHelper.fbID }, { "giftid", giftId } };
+        Call("/inbox/send", body, resp => Reply(resp));
+    }
+
     static int s_spends;   // spends answered so far: a balance asked before one of them is out of date
 
     public static void UpdateCrystalBalance(Action<int> balanceCallback)

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Post office (town plot 1): lists the gifts up to the next level (that level's shown locked) and
-/// sends one, which starts the post office's cooldown.
+/// sends one to each Facebook friend, which starts the post office's cooldown.
 /// </summary>
 public class PostOfficeMenu : TownPlotMenu
 {
@@ -53,6 +53,9 @@ public class PostOfficeMenu : TownPlotMenu
 			return;
 		}
 
+		if (FacebookHelper.friendsList != null)
+			foreach (Dictionary<string, object> friend in FacebookHelper.friendsList)
+				NetworkManager.Instance.SendGift(friend["id"].ToString(), cell.itemID);
 		// Starts the cooldown, tells the quests and saves.
 		TownInfo.Instance.UsePostOffice();
 		AudioManager.GetInstance().PlaySound("11_buyingConfirm");

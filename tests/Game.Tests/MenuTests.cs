@@ -183,9 +183,19 @@ public class MenuTests : SceneTest
     }
 
     [Fact]
-    public void PostOfficeSendsGiftThenWaits()
+    public void PostOfficeSendsGiftToTheFacebookFriendsThenWaits()
     {
         OpenPlot(1);
+        // Signed in to Facebook as Ann (100), whose friend Bob (200) has an account.
+        Server.Call("/login", "{\"uid\":\"bob\",\"fbid\":\"200\"}");
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", "100:Ann");
+        Environment.SetEnvironmentVariable("FACEBOOK_FRIENDS", "200:Bob");
+        try { Do("tap HUD.ShowSocial", "tap SocialMenu.ConnectToFBButtonTapped", "tap SocialMenu.Dismiss"); }
+        finally
+        {
+            Environment.SetEnvironmentVariable("FACEBOOK_USER", null);
+            Environment.SetEnvironmentVariable("FACEBOOK_FRIENDS", null);
+        }
         Assert.Contains("Upgrade the post office to level 2", Tap<StoreItemCell>(c => c.itemID == 29, "buyButtonTapped"));
         Assert.Equal(0ul, TownInfo.Instance.postOfficeLastUsedTime);
 
@@ -194,6 +204,13 @@ public class MenuTests : SceneTest
         Assert.True(TownInfo.Instance.postOfficeLastUsedTime > 0);
         Assert.Contains("Closed! Come back in 6h", Do("tap PostOfficeMenu.Dismiss", "tap TownMenu.PlotTapped 1", "screen"));
         Assert.Equal(-1, Index<StoreItemCell>(c => true));
+        RunUntil(() => Server.Call("/inbox?uid=bob")["inbox"].ToJsonString().Contains("\"fr\":\"100\",\"giftid\":[27]"));
+
+        // Bob's gift in return shows in the inbox as his.
+        Server.Call("/inbox/send", "{\"uid\":\"" + PlayerInfo.Instance.uid + "\",\"fr\":\"200\",\"giftid\":27}");
+        EngineHost.Run(61);
+        RunUntil(() => GameManager.Instance.inboxItems != null && GameManager.Instance.inboxItems.Count == 1);
+        Assert.Contains("friendNameLabel: Bob", Do("tap HUD.ShowInbox", "screen"));
     }
 
     [Fact]
