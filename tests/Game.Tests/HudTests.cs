@@ -161,7 +161,7 @@ public class HudTests : SceneTest
     {
         Start();
         Place("buildings", 44, 1400, 1300);
-        foreach (int tool in new[] { 2, 34, 32, 36 }) Buy("supplies", tool);
+        foreach (int tool in new[] { 2, 34, 32, 36, 105 }) Buy("supplies", tool);
 
         TakeTool(2);
         Do("click 700 700");
@@ -184,6 +184,18 @@ public class HudTests : SceneTest
         TakeTool(36);
         Do("click " + At(Game.Instance._wolves[0]));
         Assert.Equal(2, Game.Instance.activeItem.value);
+
+        // The ice melter melts a snow decoration, and does nothing on grass or another decoration.
+        Buy("misc", 157);
+        GameObject snow = OnAFreeSpot();
+        Do("tap HUD.ConfirmPlacement");
+        int decorations = Game.Instance._decorations.Count;
+        TakeTool(105);
+        Do("click 700 700", "click " + At(Game.Instance._decorations[0]));
+        Assert.Equal(decorations, Game.Instance._decorations.Count);
+        Do("click " + At(snow), "wait 0.1");
+        Assert.Equal(decorations - 1, Game.Instance._decorations.Count);
+        Assert.DoesNotContain(snow, Game.Instance._decorations);
         Do("tap HUD.HideActiveItem");
         Assert.Equal(HUD.InteractionMode.Mode_Normal, HUD.Instance.interactionMode);
     }
