@@ -177,6 +177,14 @@ public class NetworkManager : MonoBehaviour
         Call("/inbox/accept", body, resp => Reply(resp));
     }
 
+    // A gift from the player to a friend found by Facebook id; the friend's inbox shows it as from
+    // the player's own Facebook id.
+    public void SendGift(string friendFbId, int giftId)
+    {
+        Dictionary<string, object> body = new Dictionary<string, object> { { "fbid", friendFbId }, { "fr", FacebookHelper.fbID }, { "giftid", giftId } };
+        Call("/inbox/send", body, resp => Reply(resp));
+    }
+
     static int s_spends;   // spends answered so far: a balance asked before one of them is out of date
 
     public static void UpdateCrystalBalance(Action<int> balanceCallback)
@@ -189,25 +197,28 @@ public class NetworkManager : MonoBehaviour
         });
     }
 
-    // The server refuses to spend more than the balance (the cached balance is then refreshed);
-    // onFailure may be null.
+    static int s_spendsInFlight;
+
+    // The server refuses to spend more than the balance; onFailure may be null. Replies to spends
+    // in flight together may come back in any order, so once the last one is answered the cached
+    // balance is asked again.
     public void SpendCrystals(int amount, Action onSuccess, Action onFailure)
     {
         Dictionary<string, object> body = new Dictionary<string, object> { { "uid", PlayerInfo.Instance.uid }, { "amount", amount } };
+        s_spendsInFlight++;
         Call("/crystals/spend", body, resp => {
             Dictionary<string, object> dict = Reply(resp);
             if (dict != null)
             {
                 s_spends++;
                 PlayerInfo.UpdateCachedCrystalBalance(syUtils.GetAsInt(dict["balance"]));
-                onSuccess();
             }
-            else
-            {
+            if (--s_spendsInFlight == 0)
                 PlayerInfo.UpdateCrystalBalance(null);
-                if (onFailure != null)
-                    onFailure();
-            }
+            if (dict != null)
+                onSuccess();
+            else if (onFailure != null)
+                onFailure();
         });
     }
 

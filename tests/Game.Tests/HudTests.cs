@@ -37,6 +37,15 @@ public class HudTests : SceneTest
         Do("tap ItemCell[" + Index<ItemCell>(c => c.itemID == itemID) + "].buyButtonTapped");
     }
 
+    /// <summary>The floating thing moved to a free spot away from the sheep, as a drag would.</summary>
+    static GameObject OnAFreeSpot()
+    {
+        GameObject go = Live<DraggingObject>().gameObject;
+        for (int i = 0; !Game.Instance.IsPlacementValid(go.GetComponent<GameEntity>()); i++)
+            go.transform.position = new Vector3(300 + 96 * (i % 6), 1500 + 96 * (i / 6), 0);
+        return go;
+    }
+
     /// <summary>Picks the tool from the tool shed's menu: it goes in hand.</summary>
     void TakeTool(int itemID)
     {
@@ -76,6 +85,16 @@ public class HudTests : SceneTest
         Do("tap HUD.ShowBuildMenu trees");
         int decoration = Live<ItemCell>().itemID;
         Place("trees", decoration, 1400, 800);
+        Assert.Equal(decorations + 1, Game.Instance._decorations.Count);
+
+        // A rose bush's crystals are spent on confirm; refused by the server (spent elsewhere meanwhile), it isn't placed.
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
+        Buy("special", 122);
+        GameObject rose = OnAFreeSpot();
+        Server.Call("/crystals/spend", "{\"uid\":\"" + PlayerInfo.Instance.uid + "\",\"amount\":45}");
+        Do("tap HUD.ConfirmPlacement");
+        RunUntil(() => Do("screen").Contains("You don't have enough crystals"));
+        Assert.False(rose != null && rose.activeInHierarchy);
         Assert.Equal(decorations + 1, Game.Instance._decorations.Count);
     }
 
@@ -145,7 +164,7 @@ public class HudTests : SceneTest
         Place("buildings", 44, 1400, 1300);
         Do("tap HUD.ShowBuildMenu trees");
         Place("trees", Live<ItemCell>().itemID, 700, 1300);
-        foreach (int tool in new[] { 2, 34, 32, 36 }) Buy("supplies", tool);
+        foreach (int tool in new[] { 2, 34, 32, 36, 105 }) Buy("supplies", tool);
 
         TakeTool(2);
         Do("click 700 700");
@@ -168,6 +187,18 @@ public class HudTests : SceneTest
         TakeTool(36);
         Do("click " + At(Game.Instance._wolves[0]));
         Assert.Equal(2, Game.Instance.activeItem.value);
+
+        // The ice melter melts a snow decoration, and does nothing on grass or another decoration.
+        Buy("misc", 157);
+        GameObject snow = OnAFreeSpot();
+        Do("tap HUD.ConfirmPlacement");
+        int decorations = Game.Instance._decorations.Count;
+        TakeTool(105);
+        Do("click 700 700", "click " + At(Game.Instance._decorations[0]));
+        Assert.Equal(decorations, Game.Instance._decorations.Count);
+        Do("click " + At(snow), "wait 0.1");
+        Assert.Equal(decorations - 1, Game.Instance._decorations.Count);
+        Assert.DoesNotContain(snow, Game.Instance._decorations);
         Do("tap HUD.HideActiveItem");
         Assert.Equal(HUD.InteractionMode.Mode_Normal, HUD.Instance.interactionMode);
     }

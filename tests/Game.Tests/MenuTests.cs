@@ -76,6 +76,17 @@ public class MenuTests : SceneTest
         Do("tap HUD.ShowBuildMenu dogs");      // 300 crystals, a new account has 50
         Assert.Contains("You don't have enough crystals", Tap<ItemCell>(c => c.nameLabel.text == "Shepherd", "buyButtonTapped"));
         Assert.Single(Game.Instance._dogs);
+
+        // Steroids (10 crystals) bought with one slot left in the tool shed, which a watering can fills while the spend is answered.
+        AddBuilding(44);
+        Store(2, 5);
+        Do("tap CustomAlert.Cancel", "tap HUD.ShowBuildMenu supplies");
+        Tap<ItemCell>(c => c.itemID == 72, "buyButtonTapped");
+        Tap<ItemCell>(c => c.itemID == 2, "buyButtonTapped");
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 40);
+        shown = Do("screen");
+        Assert.Contains("You don't have enough space in your toolshed", shown);
+        Assert.DoesNotContain("Steroids is now in your toolshed", shown);
     }
 
     [Fact]
@@ -172,9 +183,19 @@ public class MenuTests : SceneTest
     }
 
     [Fact]
-    public void PostOfficeSendsGiftThenWaits()
+    public void PostOfficeSendsGiftToTheFacebookFriendsThenWaits()
     {
         OpenPlot(1);
+        // Signed in to Facebook as Ann (100), whose friend Bob (200) has an account.
+        Server.Call("/login", "{\"uid\":\"bob\",\"fbid\":\"200\"}");
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", "100:Ann");
+        Environment.SetEnvironmentVariable("FACEBOOK_FRIENDS", "200:Bob");
+        try { Do("tap HUD.ShowSocial", "tap SocialMenu.ConnectToFBButtonTapped", "tap SocialMenu.Dismiss"); }
+        finally
+        {
+            Environment.SetEnvironmentVariable("FACEBOOK_USER", null);
+            Environment.SetEnvironmentVariable("FACEBOOK_FRIENDS", null);
+        }
         Assert.Contains("Upgrade the post office to level 2", Tap<StoreItemCell>(c => c.itemID == 29, "buyButtonTapped"));
         Assert.Equal(0ul, TownInfo.Instance.postOfficeLastUsedTime);
 
@@ -183,6 +204,13 @@ public class MenuTests : SceneTest
         Assert.True(TownInfo.Instance.postOfficeLastUsedTime > 0);
         Assert.Contains("Closed! Come back in 6h", Do("tap PostOfficeMenu.Dismiss", "tap TownMenu.PlotTapped 1", "screen"));
         Assert.Equal(-1, Index<StoreItemCell>(c => true));
+        RunUntil(() => Server.Call("/inbox?uid=bob")["inbox"].ToJsonString().Contains("\"fr\":\"100\",\"giftid\":[27]"));
+
+        // Bob's gift in return shows in the inbox as his.
+        Server.Call("/inbox/send", "{\"uid\":\"" + PlayerInfo.Instance.uid + "\",\"fr\":\"200\",\"giftid\":27}");
+        EngineHost.Run(61);
+        RunUntil(() => GameManager.Instance.inboxItems != null && GameManager.Instance.inboxItems.Count == 1);
+        Assert.Contains("friendNameLabel: Bob", Do("tap HUD.ShowInbox", "screen"));
     }
 
     [Fact]
