@@ -202,7 +202,7 @@ public class MenuTests : SceneTest
         Tap<StoreItemCell>(c => c.itemID == 27, "Highlight");
         Assert.Contains("has been sent to your friends", Tap<StoreItemCell>(c => c.itemID == 27, "buyButtonTapped"));
         Assert.True(TownInfo.Instance.postOfficeLastUsedTime > 0);
-        Assert.Contains("Closed! Come back in 6h", Do("tap PostOfficeMenu.Dismiss", "tap TownMenu.PlotTapped 1", "screen"));
+        Assert.Matches("Closed! Come back in (6h|5h 59m 59s)", Do("tap PostOfficeMenu.Dismiss", "tap TownMenu.PlotTapped 1", "screen"));    // a second may have passed
         Assert.Equal(-1, Index<StoreItemCell>(c => true));
         RunUntil(() => Server.Call("/inbox?uid=bob")["inbox"].ToJsonString().Contains("\"fr\":\"100\",\"giftid\":[27]"));
 
