@@ -181,6 +181,7 @@ public class HudTests : SceneTest
         Assert.Equal(HUD.InteractionMode.Mode_MoveBuilding, HUD.Instance.interactionMode);
         Do("tap HUD.CancelPlacement");
 
+        Grass.Instance.Pathing.InsertSheep(sheep.gameObject, sheep.transform.position);    // the wolf finds it (else it leaves at once)
         Game.Instance.SpawnWolf();
         Assert.Contains("wolfAlertButton", Do("screen"));
         Do("tap HUD.WolfAlertTapped");
