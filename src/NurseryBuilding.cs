@@ -186,9 +186,6 @@ public class NurseryBuilding : Building
 			Game.Instance.SellItem(i, false);
 		}
 
-		// change value
-		_boosters[slotID] = itemID;
-
 		// store away the stuff that we took out
 		if (oldValue > 0 && oldValue != itemID)
 		{
@@ -201,8 +198,9 @@ public class NurseryBuilding : Building
 
 				building = Game.Instance.CheckAvailableStorage(storageType);
             
-				// With no free storage this returns after the slot has already changed and the new
-				// item was already sold, so the old booster is dropped.
+				// With no free storage this returns before the slot changes, so the old booster
+				// stays in it. A new item taken out above has freed its space, so this happens only
+				// when a slot is cleared.
 				if (!building)
 				{
 					string bldgName = storageType == 1 ? "warehouse" : "toolshed";
@@ -229,6 +227,9 @@ public class NurseryBuilding : Building
 				}
 			}
 		}
+
+		// change value
+		_boosters[slotID] = itemID;
 	}
 
 	/// <summary>
@@ -252,11 +253,20 @@ public class NurseryBuilding : Building
 	}
 
 	/// <summary>
-	/// Sheep in finished and running jobs are set free. A sheep waiting alone in _currentJob is not
-	/// released here.
+	/// Sheep in finished and running jobs are set free, and so is a sheep waiting alone in
+	/// _currentJob.
 	/// </summary>
 	public override void OnBulldoze()
 	{
+		if (_currentJob != null && _currentJob.ContainsKey("client1"))
+		{
+			GameObject waitingSheep = Game.Instance.GetSheepWithUID(syUtils.GetAsLong(_currentJob["client1"]));
+
+			if (waitingSheep != null)
+			{
+				ReleaseSheep(waitingSheep);
+			}
+		}
 
 		foreach (Dictionary<string, object> job in _finishedJobs)
 		{
@@ -336,11 +346,16 @@ public class NurseryBuilding : Building
 	}
 
 	/// <summary>
-	/// Full only when the pending job already holds two sheep. A running job does not block a new
-	/// pair from forming.
+	/// Full while a job runs, or when the pending job already holds two sheep: one pair breeds at a
+	/// time.
 	/// </summary>
 	public override bool HasCapacity()
 	{
+		if (_jobsInProgress.Count > 0)
+		{
+			return false;
+		}
+
 		if (_currentJob != null)
 		{
 			ulong client1Sheep = 0;
@@ -579,8 +594,8 @@ public class NurseryBuilding : Building
 		Sheep female = null;
 		Sheep male = null;
       
-		// Roles come from gender. If both sheep share a gender, the second overwrites the first
-		// and only one is released.
+		// Roles come from gender. The second sheep takes the role the first left free, so a pair
+		// of one gender is released too.
 		if (null != owner)
 		{
 			if (owner.gender == SheepGender.Gender_Female)
@@ -595,7 +610,7 @@ public class NurseryBuilding : Building
 
 		if (null != client2)
 		{
-			if (client2.gender == SheepGender.Gender_Female)
+			if (null != male || (null == female && client2.gender == SheepGender.Gender_Female))
 			{
 				female = client2;
 			}
@@ -718,8 +733,8 @@ public class NurseryBuilding : Building
 	public override bool CanUpgrade()
 	{
 
-		// Cant upgrade while there are sheep in progress
-		return _jobsInProgress.Count == 0;
+		// Cant upgrade while there are sheep in progress, or one waiting for its partner
+		return _jobsInProgress.Count == 0 && _currentJob == null;
 	}
 	
 	/// <summary>

@@ -147,12 +147,19 @@ public class BuildingTests : SceneTest
         Do("tap InventoryItem[3].Highlight", "tap NurseryMenu.SelectButtonTapped", "tap NurseryMenu.Dismiss");
         Assert.Equal(111, nursery.GetBoosterSlots()[0]);
         Assert.Empty(warehouse.GetInventory());
+        for (int i = 0; i < 10; i++) Item.CreateAndStoreNewItem(109);    // cleared while the warehouse is full, it stays
+        Click(nursery);
+        Assert.Contains("You don't have enough space in your warehouse", Do("tap NurseryMenu.BoosterSlotTapped 0", "tap InventoryItem[0].Highlight", "tap NurseryMenu.SelectButtonTapped", "screen"));
+        Assert.Equal(111, nursery.GetBoosterSlots()[0]);
+        Do("tap CustomAlert.Confirm", "tap NurseryMenu.Dismiss");
 
         DropOn(rams[0], nursery);
         Assert.Contains("A female sheep is needed here", DropOn(rams[1], nursery));
         Assert.False(rams[1].isInBuilding);
         DropOn(ewe, nursery);
         Assert.Equal(GameEntity.BuildStatus.BuildStatus_Breeding, nursery.buildStatus);
+        DropOn(rams[1], nursery);    // one pair at a time
+        Assert.False(rams[1].isInBuilding);
 
         Later(3 * 3600 - 630);    // 10 minutes and a half left: 10 crystals
         Click(nursery);
@@ -162,6 +169,34 @@ public class BuildingTests : SceneTest
         Assert.True(Flock()[3].isBaby);
         Assert.Equal(40, PlayerInfo.GetCrystalCount());
         Assert.False(ewe.isInBuilding || rams[0].isInBuilding);
+    }
+
+    [Fact]
+    public void NurseryLetsOutEverySheepItHolds()
+    {
+        NewGame();
+        RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
+        BuySheep(0);
+        Sheep[] flock = BuySheep(2);
+        Sheep ewe = flock.Single(s => s.gender == SheepGender.Gender_Female);
+        Sheep[] rams = flock.Where(s => s.gender == SheepGender.Gender_Male).ToArray();
+        DragSheep(flock[2], new Vector3(900, 1250, 0));
+        DragSheep(flock[1], new Vector3(1250, 1250, 0));
+        NurseryBuilding nursery = Build<NurseryBuilding>(45);
+
+        DropOn(ewe, nursery);    // waiting for a ram
+        Click(nursery);
+        Assert.Contains("Can't upgrade while building is in use", Do("tap NurseryMenu.UpgradeButtonTapped", "screen"));
+        Do("tap NurseryMenu.BulldozeBuilding");    // confirmed
+        Assert.False(ewe.isInBuilding);
+
+        nursery = Build<NurseryBuilding>(45);
+        DropOn(rams[0], nursery);
+        nursery.buildStatus = GameEntity.BuildStatus.BuildStatus_MaleNeeded;    // as games saved when a ram asked for a ram
+        DropOn(rams[1], nursery);
+        Later(3 * 3600);
+        Click(nursery);
+        Assert.False(rams[0].isInBuilding || rams[1].isInBuilding);
     }
 
     [Fact]
