@@ -161,8 +161,8 @@ public class Building : GameEntity
 				//Update the collider - default to sprite size.
 				BoxCollider2D collider = gameObject.GetComponent<BoxCollider2D> ();
 				collider.size = sprite.bounds.size;
-				// Offset is half the sprite width in x only.
-				collider.offset = new Vector2(sprite.bounds.size.x / 2.0f, 0);
+				// Centred on the sprite, so the collider covers it whatever its pivot.
+				collider.offset = sprite.bounds.center;
 				
 				//Check for a manual size - in units
 				if (dict.ContainsKey("aabb_unity"))

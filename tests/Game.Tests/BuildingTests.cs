@@ -8,11 +8,12 @@ using Xunit;
 /// <summary>The farm buildings' jobs and buying sheep, from the start's scene: sheep dragged onto buildings.</summary>
 public class BuildingTests : SceneTest
 {
-    /// <summary>A building placed as the build menu places it: floated, moved to a free spot, confirmed.</summary>
+    /// <summary>A building placed as the build menu places it: floated, moved to a free spot away from the first
+    /// sheep in the middle, confirmed.</summary>
     T Build<T>(int typeID, int level = 1) where T : Building
     {
         GameObject go = Game.Instance.StartUnitPlacement(typeID, level);
-        for (int i = 0; !Game.Instance.IsPlacementValid(go.GetComponent<GameEntity>()); i++)
+        for (int i = 0; i == 0 || !Game.Instance.IsPlacementValid(go.GetComponent<GameEntity>()); i++)
             go.transform.position = new Vector3(500 + 160 * (i % 7), 760 + 160 * (i / 7), 0);
         Do("wait 0.1", "tap HUD.ConfirmPlacement");
         Assert.Contains(go, Game.Instance._buildings);
@@ -197,6 +198,14 @@ public class BuildingTests : SceneTest
         Later(3 * 3600);
         Click(nursery);
         Assert.False(rams[0].isInBuilding || rams[1].isInBuilding);
+    }
+
+    [Fact]
+    public void ABuildingIsTappedAnywhereOnItsSprite()
+    {
+        NewGame();
+        Bounds sprite = Build<WarehouseBuilding>(42).GetComponent<SpriteRenderer>().bounds;
+        Assert.Contains("open BuildingMenu", Do("click " + At(sprite.min + sprite.extents / 2), "screen"));
     }
 
     [Fact]
