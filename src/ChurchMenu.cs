@@ -281,6 +281,14 @@ public class ChurchMenu : MonoBehaviour
 
 		ulong absTime = Game.Instance.GetAbsoluteMachineTime();
 
+		// A wait view left open past the cooldown opens the prayers at no charge; the unsigned
+		// difference below would wrap.
+		if(absTime >= startTime + waitTime)
+		{
+			ShowPrayerView();
+			return;
+		}
+
 		// Recomputed at tap time, so the charge can be lower than the label built when the menu
 		// opened.
 		ulong delta = (startTime + waitTime) - absTime;

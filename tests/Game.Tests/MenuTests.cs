@@ -183,6 +183,20 @@ public class MenuTests : SceneTest
     }
 
     [Fact]
+    public void ChurchWaitViewLeftOpenPastTheCooldownOpensTheWishesFree()
+    {
+        OpenPlot(4);
+        PlayerInfo.Instance.cash = 5000;
+        Do("tap ChurchMenu.HandlePrayer rain", "tap ChurchMenu.HandleDonation 1000", "tap TownMenu.PlotTapped 4");
+        int crystals = PlayerInfo.GetCrystalCount();
+        Game.Instance.serverTimeStamp += 3 * 3600 + 60;
+        Do("tap ChurchMenu.HurryButtonTapped");
+        RunUntil(() => All<ChurchMenu>()[0].hurryButton.interactable);
+        Assert.True(All<ChurchMenu>()[0].scrollView.activeSelf);
+        Assert.Equal(crystals, PlayerInfo.GetCrystalCount());
+    }
+
+    [Fact]
     public void PostOfficeSendsGiftToTheFacebookFriendsThenWaits()
     {
         OpenPlot(1);
