@@ -94,6 +94,8 @@ public class NurseryMenu : BuildingMenu
 		// on what it needs.
 		sheepIcons [0].sprite = null;
 		sheepIcons [1].sprite = null;
+		backgrounds [0].sprite = emptyBGSprite;
+		backgrounds [1].sprite = emptyBGSprite;
 
 		heartIcon.gameObject.SetActive (false);
 		timeLabel.gameObject.SetActive (false);
@@ -858,8 +860,6 @@ public class NurseryMenu : BuildingMenu
 			// granted after the server confirms the spend.
 			if ( cash > 0 ) {
 				PlayerInfo.Instance.AddCash (-cash);
-				//let the quest manager know too
-				QuestManager.Instance.Notify (QuestManager.QuestRequireType.QuestRequirement_BuyItem, itemID, 1);
 				FinishPurchasing (itemID, 1,targetBuilding);
 
 				Dictionary<string, object> eventProperties = new Dictionary<string, object> { 

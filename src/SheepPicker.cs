@@ -63,6 +63,9 @@ public class SheepPicker : MonoBehaviour {
             GameObject.Destroy(itemsList[i]);
         }
         itemsList.Clear();
+        // The selected cell is gone with them.
+        _selected = null;
+        enterButton.interactable = false;
     }
     
 		public void HighlightSheep(SheepPickerCell sheepCell){
