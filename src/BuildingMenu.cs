@@ -277,7 +277,7 @@ public class BuildingMenu : MonoBehaviour
 
                         // Shows the balance in the cost's currency, e.g. "120/500" with 120 cash
                         // and a 500 cash price.
-                        int amt_curr = cost_c > 0 ? PlayerInfo.GetCrystalCount() : PlayerInfo.Instance.cash;
+                        int amt_curr = price == 0 && cost_c > 0 ? PlayerInfo.GetCrystalCount() : PlayerInfo.Instance.cash;
                         upgradeCount1.text = amt_curr + "/" + price_c;
                     }
                 }

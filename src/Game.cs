@@ -1159,7 +1159,7 @@ public class Game : MonoBehaviour
 			
 			// Only a sale destroys the item. A removal for use leaves destruction to the caller.
 			if (bSell) {
-				Destroy(item);
+				Destroy(item.gameObject);
 			}
 			
 			if (!found) {

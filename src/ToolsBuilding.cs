@@ -40,8 +40,7 @@ public class ToolsBuilding : Building
                     Item itemComponent = itemGO.GetComponent<Item>();
                     itemComponent.Init(itemDict);
 
-                    // Entries with a typeID of zero or less are dropped, but their GameObject is
-                    // still created and never destroyed.
+                    // Entries with a typeID of zero or less are dropped with their GameObject.
                     if (itemComponent.typeID > 0)
                     {
                         // Give it a UID if it doesn't already have one
@@ -49,6 +48,10 @@ public class ToolsBuilding : Building
                             itemComponent.uid = GameManager.GenerateUID();
 
                         _inventory.Add(itemComponent);
+                    }
+                    else
+                    {
+                        Destroy(itemGO);
                     }
                 }
             }
@@ -73,6 +76,10 @@ public class ToolsBuilding : Building
                             itemComponent.uid = GameManager.GenerateUID();
 
                         _inventory.Add(itemComponent);
+                    }
+                    else
+                    {
+                        Destroy(itemGO);
                     }
                 }
             }
