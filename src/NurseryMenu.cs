@@ -911,13 +911,14 @@ public class NurseryMenu : BuildingMenu
 
 
 		// Storage types other than 1 and 2 create the item without placing it in any building.
+		bool stored = true;
 		if (storeType == 1) {
 			WarehouseBuilding warehouse = targetBuilding.GetComponent<WarehouseBuilding> ();
-			warehouse.AddItem (newItem);
+			stored = warehouse.AddItem (newItem);
 
 		} else if (storeType == 2) {		
 			ToolsBuilding Toolsheds = targetBuilding.GetComponent<ToolsBuilding> ();
-			Toolsheds.AddItem (newItem);
+			stored = Toolsheds.AddItem (newItem);
 
 		}  
 			
@@ -926,6 +927,10 @@ public class NurseryMenu : BuildingMenu
 		string name = (storeType == 1) ? "warehouse" : "toolshed";
 
 		string msg = "Thank you! This item is now in your " + name;
+		// The storage filled up while a crystal spend was being answered.
+		if (!stored) {
+			msg = "You don't have enough space in your " + name + " to store this. Build or upgrade a " + name + " to get more space";
+		}
 		HUD.Instance.DisplayMessage(msg);
 
 		//let the quest manager know too
