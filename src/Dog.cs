@@ -112,8 +112,7 @@ public class Dog : GameEntity
 	}
     
     /// <summary>
-    /// Restores a saved dog. These keys must exist except "birthdate"; "is_baby" and
-    /// "sick_timestamp" are saved but not read back, so isBaby keeps its default after loading.
+    /// Restores a saved dog. These keys must exist except "birthdate".
     /// </summary>
     public void Init(Dictionary<string, object> dogInfo)
     {
@@ -133,6 +132,8 @@ public class Dog : GameEntity
         _walkingGoal.x = syUtils.GetAsFloat(dogInfo["walking_goal_x"]);
         _walkingGoal.y = syUtils.GetAsFloat(dogInfo["walking_goal_y"]);
         isSick = syUtils.GetAsBool(dogInfo["sick"]);
+        isBaby = syUtils.GetAsBool(dogInfo["is_baby"]);
+        _sickBeginTimestamp = syUtils.GetAsLong(dogInfo["sick_timestamp"]);
         isInBuilding = syUtils.GetAsBool(dogInfo["in_building"]);
         
         if(dogInfo.ContainsKey("birthdate"))
@@ -269,12 +270,12 @@ public class Dog : GameEntity
     }
 
     /// <summary>
-    /// Start runs after Init, so every dog starts as Idle whatever state was loaded.
+    /// Start runs after Init and enters again the state that Init set (Idle, or the one loaded).
     /// </summary>
     void Start() {
         animator = GetComponent<Animator>();
         lastPosition = transform.position;
-        _SetState(DogStateEnum.DogStateType_Idle);
+        _SetState(currentState);
     }
 
     /// <summary>
@@ -654,7 +655,7 @@ public class Dog : GameEntity
     public void Injure() {
 		isSick = true;
 		health = Mathf.Min(10.0f, health);
-        _stateMachine.ChangeState(DogState.Dog_Sick.Instance());
+        _SetState(DogStateEnum.DogStateType_Sick);
     }
 
     /// <summary>
@@ -665,7 +666,7 @@ public class Dog : GameEntity
 		tireness = 50.0f;
 		health = kMAX_DOG_TIRENESS;
         _sickBeginTimestamp = 0;
-        _stateMachine.ChangeState(DogState.Dog_Idle.Instance());
+        _SetState(DogStateEnum.DogStateType_Idle);
         // Range(1,4) picks 1 to 3, giving "26_dog_01" to "26_dog_03".
         string strDogSound = string.Format("26_dog_0{0}", UnityEngine.Random.Range(1,4));
         AudioManager.GetInstance().PlaySound(strDogSound);
@@ -684,7 +685,7 @@ public class Dog : GameEntity
     public void BecomeSick() {
         isSick = true;
         _sickBeginTimestamp = Game.Instance.GetAbsoluteMachineTime();
-        _stateMachine.ChangeState(DogState.Dog_Sick.Instance());
+        _SetState(DogStateEnum.DogStateType_Sick);
     }
 
     /// <summary>

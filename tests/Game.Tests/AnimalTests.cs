@@ -180,6 +180,26 @@ public class AnimalTests : SceneTest
     }
 
     [Fact]
+    public void ASickBabyDogIsStillASickBabyOnceReloaded()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        dog.isBaby = true;
+        dog.health = 5;
+        Assert.True(Until(() => dog.isSick, 10));
+        object since = dog.Encode()["sick_timestamp"];
+        Do("quit");
+        Restart();
+        Do("tap MainMenu.NewGameButtonTapped");
+        RunUntil(() => Game.Instance.isInitialized);
+        EngineHost.Run(1);
+        dog = Game.Instance._dogs.Single().GetComponent<Dog>();
+        Assert.True(dog.isBaby);
+        Assert.Equal(since, dog.Encode()["sick_timestamp"]);
+        Assert.Equal("Dog_Sick", State(dog));
+    }
+
+    [Fact]
     public void WolfComesAtNightAttacksASheepAndLeaves()
     {
         Farm();
