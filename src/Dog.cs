@@ -477,9 +477,9 @@ public class Dog : GameEntity
     /// Ends a drag, or on a simple click in normal mode shows the dog's info box.
     /// </summary>
     void OnMouseUp() {
-        if (EventSystem.current.IsPointerOverGameObject())
-            return;
         timer = 0;
+        if (EventSystem.current.IsPointerOverGameObject() && !_isBeingDragged)
+            return;
         if (_isBeingDragged) {
             Camera.main.gameObject.GetComponent<CameraMovement>().pause = false;
             Drop();

@@ -200,6 +200,20 @@ public class AnimalTests : SceneTest
     }
 
     [Fact]
+    public void ADogDroppedOverTheHudLandsAndTheCameraMovesAgain()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        RectTransform label = (RectTransform)HUD.Instance.cashLabel.transform;
+        label.position = Camera.main.WorldToScreenPoint(new Vector3(1300, 1000, 0));
+        label.sizeDelta = new Vector2(100, 100);
+        Do("drag " + At(dog) + " 1300 1000");
+        Assert.Equal("Dog_Idle", State(dog));
+        Assert.False(Camera.main.GetComponent<CameraMovement>().pause);
+        Assert.Equal(HUD.InteractionMode.Mode_Normal, HUD.Instance.interactionMode);
+    }
+
+    [Fact]
     public void WolfComesAtNightAttacksASheepAndLeaves()
     {
         Farm();
