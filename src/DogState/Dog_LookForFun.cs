@@ -30,9 +30,7 @@ namespace DogState {
                     else if (null != node.occupier.GetComponent<Dog>()) {
                         Dog d = node.occupier.GetComponent<Dog>();
                         
-                        // The comparison is between a Dog and a GameObject; it is true only if
-                        // both refer to the same object.
-                        if (!d.isInBuilding && d != dog) {
+                        if (!d.isInBuilding && d.gameObject != dog) {
                             check = true;
                         }
                     }

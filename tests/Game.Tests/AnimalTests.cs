@@ -146,6 +146,7 @@ public class AnimalTests : SceneTest
         Assert.Equal("Dog_Idle", State(dog));
         Game.Instance.serverTimeStamp += 181;
         Assert.True(Until(() => dog.goal == DogGoal.DogGoal_Fun, 1));
+        Assert.Same(sheep.gameObject, dog.GetNavPath().Last().occupier);
         Assert.True(Until(() => State(dog) == "Dog_Arrive" || State(dog) == "Dog_Idle", 30));
 
         dog.tireness = 75;
