@@ -374,10 +374,11 @@ public class Dog : GameEntity
             int minAge = 365 * 24 * 60 * 60; // 1 year
             int randomAge = UnityEngine.Random.Range(minAge, minAge * 2);
             TimeSpan birthdaySpan = new TimeSpan(0, 0, randomAge);
+            dateTime = dateTime.Add(-birthdaySpan);
             // Ticks are 100 ns, so dividing by 10,000,000 gives whole seconds.
-            _birthTime = (ulong)dateTime.Add(-birthdaySpan).Ticks / 10000000;
+            _birthTime = (ulong)dateTime.Ticks / 10000000;
         }
-        // Stores today's date for both adults and babies.
+        // Stores the birth day: today for a baby.
         _birthDate = dateTime.ToString("MM-dd-yyyy");
     }
 
@@ -452,7 +453,7 @@ public class Dog : GameEntity
             return;
         timer += Time.deltaTime;
         if (timer > 0.2f) {
-            if(OnDragDog != null) {
+            if(OnDragDog != null && !_isBeingDragged) {
                 OnDragDog();
             }
             if (!_isBeingDragged) {

@@ -857,8 +857,8 @@ public class Game : MonoBehaviour
 		dog.Init(typeID, GameManager.GenerateUID(), false);
 		dog.InitBirthDate();
 		
-		// The dog's gender is a direct roll of 0 or 1, cast to SheepGender.
-		SheepGender gender = (SheepGender)UnityEngine.Random.Range(0,2);
+		// The dog's gender is a 50/50 roll between values 2 and 1.
+		SheepGender gender = (SheepGender) ((UnityEngine.Random.Range(0,2) > 0 ? 2 : 1));
 		dog.gender = gender;
 		
 		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
