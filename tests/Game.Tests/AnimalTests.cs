@@ -146,6 +146,7 @@ public class AnimalTests : SceneTest
         Assert.Equal("Dog_Idle", State(dog));
         Game.Instance.serverTimeStamp += 181;
         Assert.True(Until(() => dog.goal == DogGoal.DogGoal_Fun, 1));
+        Assert.Same(sheep.gameObject, dog.GetNavPath().Last().occupier);
         Assert.True(Until(() => State(dog) == "Dog_Arrive" || State(dog) == "Dog_Idle", 30));
 
         dog.tireness = 75;
@@ -177,6 +178,40 @@ public class AnimalTests : SceneTest
         Assert.False(dog.isSick);
         Assert.Equal(100, dog.health);
         Assert.NotEqual("Dog_Sick", State(dog));
+    }
+
+    [Fact]
+    public void ASickBabyDogIsStillASickBabyOnceReloaded()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        dog.isBaby = true;
+        dog.health = 5;
+        Assert.True(Until(() => dog.isSick, 10));
+        object since = dog.Encode()["sick_timestamp"];
+        Do("quit");
+        Restart();
+        Do("tap MainMenu.NewGameButtonTapped");
+        RunUntil(() => Game.Instance.isInitialized);
+        EngineHost.Run(1);
+        dog = Game.Instance._dogs.Single().GetComponent<Dog>();
+        Assert.True(dog.isBaby);
+        Assert.Equal(since, dog.Encode()["sick_timestamp"]);
+        Assert.Equal("Dog_Sick", State(dog));
+    }
+
+    [Fact]
+    public void ADogDroppedOverTheHudLandsAndTheCameraMovesAgain()
+    {
+        Farm();
+        Dog dog = BuyDog();
+        RectTransform label = (RectTransform)HUD.Instance.cashLabel.transform;
+        label.position = Camera.main.WorldToScreenPoint(new Vector3(1300, 1000, 0));
+        label.sizeDelta = new Vector2(100, 100);
+        Do("drag " + At(dog) + " 1300 1000");
+        Assert.Equal("Dog_Idle", State(dog));
+        Assert.False(Camera.main.GetComponent<CameraMovement>().pause);
+        Assert.Equal(HUD.InteractionMode.Mode_Normal, HUD.Instance.interactionMode);
     }
 
     [Fact]
