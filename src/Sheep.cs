@@ -332,10 +332,13 @@ public class Sheep : GameEntity
 	{
 		animator = GetComponent<Animator>();		
 		lastPosition = transform.position;		    
-	    _SetState( SheepStateEnum.SheepStateType_Idle );		
+		// A sheep given its state by Init (new or loaded) keeps it and its stats.
+		if (_stateMachine == null) {
+		    _SetState( SheepStateEnum.SheepStateType_Idle );		
 
-		hunger = 0;
-		dirtiness = 0;
+			hunger = 0;
+			dirtiness = 0;
+		}
 	}	    
 	    
     public void Tick()

@@ -317,6 +317,25 @@ public class AnimalTests : SceneTest
     // ---- rules ----
 
     [Fact]
+    public void ASavedSheepIsLoadedInTheStateItWasLeft()
+    {
+        Farm();
+        sheep.hunger = 40;
+        sheep.dirtiness = 45;
+        sheep.ToDying();
+        Player.Execute("quit");
+
+        Restart();
+        Do("tap MainMenu.NewGameButtonTapped");
+        RunUntil(() => Game.Instance != null && Game.Instance.isInitialized);
+        EngineHost.Run(1);
+        sheep = Game.Instance._flock.Single().GetComponent<Sheep>();
+        Assert.Equal("Dying", State(sheep));
+        Assert.Equal(40, sheep.hunger);
+        Assert.Equal(45, sheep.dirtiness);
+    }
+
+    [Fact]
     public void AStateChangedInsideEnterWinsAndTheStateLeftLetsGo()
     {
         Farm();
