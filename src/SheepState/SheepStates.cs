@@ -1006,6 +1006,11 @@ namespace SheepState
                     }
                 }
             }
+            else
+            {
+                // Full: grazing ends.
+                s.GetFSM().ChangeState(Idle.Instance());
+            }
         }
 
         public override void Exit(Sheep s) { }

@@ -336,6 +336,16 @@ public class AnimalTests : SceneTest
     }
 
     [Fact]
+    public void AFullSheepStopsGrazing()
+    {
+        Farm();
+        sheep.hunger = 60;
+        Assert.True(Until(() => State(sheep) == "Eating", 1));
+        sheep.hunger = 1;
+        Assert.True(Until(() => State(sheep) == "Idle", 1));
+    }
+
+    [Fact]
     public void AStateChangedInsideEnterWinsAndTheStateLeftLetsGo()
     {
         Farm();
