@@ -292,7 +292,7 @@ namespace SheepState
             float minDist = 10000;
             foreach (GameObject otherSheep in flock)
             {
-                if (otherSheep.GetComponent<Sheep>().isInBuilding)
+                if (otherSheep == s.gameObject || otherSheep.GetComponent<Sheep>().isInBuilding)
                 {
                     continue;
                 }
@@ -486,11 +486,12 @@ namespace SheepState
                     {
                         s.ShowEmoticon(SheepEmo.SheepEmo_Bath);
                     }
-                    // Any goal other than food, grouping included, sends the sheep to LookForFood
-                    // on its first walking tick.
+                    // Any goal other than food or grouping sends the sheep to LookForFood on its
+                    // first walking tick.
                     switch (s._goal)
                     {
                         case SheepGoal.Goal_Food: break;
+                        case SheepGoal.Goal_Grouping: break;
                         default:
                         {
                             s.GetFSM().ChangeState(LookForFood.Instance());

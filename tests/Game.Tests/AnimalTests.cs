@@ -71,6 +71,7 @@ public class AnimalTests : SceneTest
         Assert.Contains(Grass.Instance.GetGrassPatches(), p => p.Health < 100);
 
         sheep.tireness = 75;
+        sheep.loneliness = 0;    // a lonely sheep goes looking for company before it lies down
         Assert.True(Until(() => State(sheep) == "Lying", 60));
         Night();
         Assert.True(Until(() => State(sheep) == "Sleeping", 1));
@@ -343,6 +344,18 @@ public class AnimalTests : SceneTest
         Assert.True(Until(() => State(sheep) == "Eating", 1));
         sheep.hunger = 1;
         Assert.True(Until(() => State(sheep) == "Idle", 1));
+    }
+
+    [Fact]
+    public void ALonelySheepWalksOverToTheFlock()
+    {
+        Farm();
+        Do("tap HUD.ShowBuySheepMenu", "tap StoreItemCell[0].buyButtonTapped");
+        Sheep other = Game.Instance._flock.Last().GetComponent<Sheep>();
+        other.transform.position = sheep.transform.position + new Vector3(320, 0, 0);
+        Grass.Instance.Pathing.InsertSheep(other.gameObject, other.transform.position);
+        Assert.True(Until(() => sheep.isLonely, 30));
+        Assert.True(Until(() => Vector2.Distance(sheep.transform.position, other.transform.position) < 200, 30));
     }
 
     [Fact]
