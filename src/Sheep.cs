@@ -406,7 +406,8 @@ public class Sheep : GameEntity
 
         // Check if there will be any wolves.
 	    List<GameObject> wolves = Game.Instance._wolves;
-        if (wolves.Count > 0)
+        // A scared sheep is checked too once the last wolf is gone, so it calms down.
+        if (wolves.Count > 0 || isScared)
         {
             Vector2 sheepPos = new Vector2(transform.position.x, transform.position.y);
 			bool shouldScare = false;            

@@ -207,15 +207,19 @@ public class AnimalTests : SceneTest
     public void ShotgunChasesTheWolfAway()
     {
         Farm();
+        sheep.transform.position = new Vector3(736, 1056, 0);    // near where the wolf comes in and leaves
+        Grass.Instance.Pathing.InsertSheep(sheep.gameObject, sheep.transform.position);
         Night();
         EngineHost.Run(2);
         Wolf wolf = Game.Instance._wolves.Single().GetComponent<Wolf>();
+        Assert.True(sheep.isScared);
         Item gun = InHand(36, 3);
         Do("click " + At(wolf));
         Assert.Equal(2, gun.value);
         Assert.True(wolf.isLeaving);
         Assert.True(Until(() => wolf == null, 30));
         Assert.False(sheep.isSick);
+        Assert.True(Until(() => !sheep.isScared, 1));
     }
 
     [Fact]
