@@ -611,13 +611,11 @@ public class Sheep : GameEntity
     	
 	public void ShowEmoticon(SheepEmo emo) {
 
-		_emoticon.SetActive(true);
-	
-		// The emoticon is activated just above, so this early return triggers whenever the same
-		// emo is requested again.
-		if (emo == _currentEmo && _emoticon.activeSelf) {
+		// The same emo still on screen is left as it is; None always hides the icon.
+		if (emo != SheepEmo.SheepEmo_None && emo == _currentEmo && _emoticon.activeSelf) {
 			return;
 		}
+		_emoticon.SetActive(true);
 		
 
         if (emo != SheepEmo.SheepEmo_None)

@@ -363,6 +363,21 @@ public class AnimalTests : SceneTest
     }
 
     [Fact]
+    public void AnEmoticonHidesTenSecondsAfterEachTimeItShows()
+    {
+        Farm();
+        Assert.False(sheep._emoticon.activeSelf);
+        sheep.tireness = 100;
+        Assert.True(Until(() => State(sheep) == "Lying", 1));
+        for (int i = 0; i < 2; i++)
+        {
+            sheep.ShowEmoticon(SheepEmo.SheepEmo_Hungry);
+            Assert.True(sheep._emoticon.activeSelf);
+            Assert.True(Until(() => !sheep._emoticon.activeSelf, 11));
+        }
+    }
+
+    [Fact]
     public void AStateChangedInsideEnterWinsAndTheStateLeftLetsGo()
     {
         Farm();
