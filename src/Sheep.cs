@@ -157,9 +157,8 @@ public class Sheep : GameEntity
 
 	    SheepTypeDefinition def = GameManager.Instance.GetSheepDefinition(typeID);
 	    List<int> favFoods = def.favFoodID;
-	    // Range(int, int) excludes the upper bound, so the last favourite food is never picked. A
-	    // list with a single entry still yields index 0.
-	    int favFoodIndex = UnityEngine.Random.Range(0, favFoods.Count - 1);	    
+	    // Range(int, int) excludes the upper bound, so any favourite food may be picked.
+	    int favFoodIndex = UnityEngine.Random.Range(0, favFoods.Count);	    
 		favFoodTypeID = favFoods[favFoodIndex];
 	   	
 	   	_name = "Sheepie";	   
@@ -712,15 +711,15 @@ public class Sheep : GameEntity
 	}
 	
 	public void UseElixir() {
-	    hunger = 0;
-	    tireness = 0;
-        dirtiness = 0;
-
         if (isSick || isDying)
         {
             Cure();
         }
         
+	    hunger = 0;
+	    tireness = 0;
+        dirtiness = 0;
+
 		UpdateWool();
 		// The elixir makes the sheep invincible, which blocks the seven-day death check in Tick
 		// from then on.
@@ -885,9 +884,8 @@ public class Sheep : GameEntity
 	        case 13:
                 return 82;
 	        case 14:
-                // Range(0, 1) always returns 0, so type 14 always yields 81. The other random
-                // cases pick their first item on 1 of 3 rolls.
-                int res = UnityEngine.Random.Range(0, 1);
+                // The random cases pick their first item on 1 of 3 rolls.
+                int res = UnityEngine.Random.Range(0, 3);
                 return res == 1 ? 78 : 81;
 	        case 15:
                 int res2 = UnityEngine.Random.Range(0, 3);
@@ -966,8 +964,7 @@ public class Sheep : GameEntity
 		IncreaseHunger(50);
 		
 		if (AudioManager.GetInstance().isEnabled) {
-			// The exclusive upper bound means the last attacked sound is never chosen.
-			int sound = UnityEngine.Random.Range(0, sheepAttackedSounds.Length - 1);
+			int sound = UnityEngine.Random.Range(0, sheepAttackedSounds.Length);
 			GetComponent<AudioSource>().clip = sheepAttackedSounds[sound];
 			GetComponent<AudioSource>().Play();
 		}

@@ -143,11 +143,10 @@ public class SheepDetail : MonoBehaviour {
         foodIcon.sprite = sprite;
 
         int woolLvl = sheep.wooliness;
-        // Icon i is shown when wooliness is at least i, so wooliness 0 already shows one icon and
-        // 4 or more shows all five.
+        // Icon i is shown when wooliness is above i: one icon a level, none at 0.
         for(int i=0;i<5;i++)
         {
-            if ( woolLvl >=i)
+            if ( woolLvl >i)
             {
                 woolIcons[i].gameObject.SetActive(true);
             }

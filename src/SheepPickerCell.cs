@@ -106,10 +106,10 @@ public class SheepPickerCell : MonoBehaviour {
         }
         
         int woolLvl = sheep.wooliness;
-        // Icon i is shown when wooliness is at least i, so a wooliness of 0 still shows one icon.
+        // Icon i is shown when wooliness is above i: one icon a level, none at 0.
         for(int i=0;i<5;i++)
         {
-            if ( woolLvl >=i)
+            if ( woolLvl >i)
             {
                 woolLevels[i].gameObject.SetActive(true);
             }

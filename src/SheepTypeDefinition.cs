@@ -37,9 +37,7 @@ public class SheepTypeDefinition
 
         SheepTypeDefinition def = new SheepTypeDefinition();
 		def.uid 			= syUtils.GetAsInt(item["uid"]);
-        // walkingSpeed is read as an int, so any fraction in the data is dropped, unlike in
-        // DogTypeDefinition.
-        def.walkingSpeed    = syUtils.GetAsInt(item["walkingSpeed"]);
+        def.walkingSpeed    = syUtils.GetAsFloat(item["walkingSpeed"]);
         def.woolGrowRate = syUtils.GetAsInt(item["woolGrowRate"]);
         def.costInCash = syUtils.GetAsInt(item["cash"]);
         def.costInFavors = syUtils.GetAsInt(item["favors"]);
