@@ -157,9 +157,8 @@ public class Sheep : GameEntity
 
 	    SheepTypeDefinition def = GameManager.Instance.GetSheepDefinition(typeID);
 	    List<int> favFoods = def.favFoodID;
-	    // Range(int, int) excludes the upper bound, so the last favourite food is never picked. A
-	    // list with a single entry still yields index 0.
-	    int favFoodIndex = UnityEngine.Random.Range(0, favFoods.Count - 1);	    
+	    // Range(int, int) excludes the upper bound, so any favourite food may be picked.
+	    int favFoodIndex = UnityEngine.Random.Range(0, favFoods.Count);	    
 		favFoodTypeID = favFoods[favFoodIndex];
 	   	
 	   	_name = "Sheepie";	   
@@ -332,10 +331,13 @@ public class Sheep : GameEntity
 	{
 		animator = GetComponent<Animator>();		
 		lastPosition = transform.position;		    
-	    _SetState( SheepStateEnum.SheepStateType_Idle );		
+		// A sheep given its state by Init (new or loaded) keeps it and its stats.
+		if (_stateMachine == null) {
+		    _SetState( SheepStateEnum.SheepStateType_Idle );		
 
-		hunger = 0;
-		dirtiness = 0;
+			hunger = 0;
+			dirtiness = 0;
+		}
 	}	    
 	    
     public void Tick()
@@ -403,7 +405,8 @@ public class Sheep : GameEntity
 
         // Check if there will be any wolves.
 	    List<GameObject> wolves = Game.Instance._wolves;
-        if (wolves.Count > 0)
+        // A scared sheep is checked too once the last wolf is gone, so it calms down.
+        if (wolves.Count > 0 || isScared)
         {
             Vector2 sheepPos = new Vector2(transform.position.x, transform.position.y);
 			bool shouldScare = false;            
@@ -607,13 +610,11 @@ public class Sheep : GameEntity
     	
 	public void ShowEmoticon(SheepEmo emo) {
 
-		_emoticon.SetActive(true);
-	
-		// The emoticon is activated just above, so this early return triggers whenever the same
-		// emo is requested again.
-		if (emo == _currentEmo && _emoticon.activeSelf) {
+		// The same emo still on screen is left as it is; None always hides the icon.
+		if (emo != SheepEmo.SheepEmo_None && emo == _currentEmo && _emoticon.activeSelf) {
 			return;
 		}
+		_emoticon.SetActive(true);
 		
 
         if (emo != SheepEmo.SheepEmo_None)
@@ -710,15 +711,15 @@ public class Sheep : GameEntity
 	}
 	
 	public void UseElixir() {
-	    hunger = 0;
-	    tireness = 0;
-        dirtiness = 0;
-
         if (isSick || isDying)
         {
             Cure();
         }
         
+	    hunger = 0;
+	    tireness = 0;
+        dirtiness = 0;
+
 		UpdateWool();
 		// The elixir makes the sheep invincible, which blocks the seven-day death check in Tick
 		// from then on.
@@ -883,9 +884,8 @@ public class Sheep : GameEntity
 	        case 13:
                 return 82;
 	        case 14:
-                // Range(0, 1) always returns 0, so type 14 always yields 81. The other random
-                // cases pick their first item on 1 of 3 rolls.
-                int res = UnityEngine.Random.Range(0, 1);
+                // The random cases pick their first item on 1 of 3 rolls.
+                int res = UnityEngine.Random.Range(0, 3);
                 return res == 1 ? 78 : 81;
 	        case 15:
                 int res2 = UnityEngine.Random.Range(0, 3);
@@ -964,8 +964,7 @@ public class Sheep : GameEntity
 		IncreaseHunger(50);
 		
 		if (AudioManager.GetInstance().isEnabled) {
-			// The exclusive upper bound means the last attacked sound is never chosen.
-			int sound = UnityEngine.Random.Range(0, sheepAttackedSounds.Length - 1);
+			int sound = UnityEngine.Random.Range(0, sheepAttackedSounds.Length);
 			GetComponent<AudioSource>().clip = sheepAttackedSounds[sound];
 			GetComponent<AudioSource>().Play();
 		}

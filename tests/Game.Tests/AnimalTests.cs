@@ -71,6 +71,7 @@ public class AnimalTests : SceneTest
         Assert.Contains(Grass.Instance.GetGrassPatches(), p => p.Health < 100);
 
         sheep.tireness = 75;
+        sheep.loneliness = 0;    // a lonely sheep goes looking for company before it lies down
         Assert.True(Until(() => State(sheep) == "Lying", 60));
         Night();
         Assert.True(Until(() => State(sheep) == "Sleeping", 1));
@@ -241,15 +242,19 @@ public class AnimalTests : SceneTest
     public void ShotgunChasesTheWolfAway()
     {
         Farm();
+        sheep.transform.position = new Vector3(736, 1056, 0);    // near where the wolf comes in and leaves
+        Grass.Instance.Pathing.InsertSheep(sheep.gameObject, sheep.transform.position);
         Night();
         EngineHost.Run(2);
         Wolf wolf = Game.Instance._wolves.Single().GetComponent<Wolf>();
+        Assert.True(sheep.isScared);
         Item gun = InHand(36, 3);
         Do("click " + At(wolf));
         Assert.Equal(2, gun.value);
         Assert.True(wolf.isLeaving);
         Assert.True(Until(() => wolf == null, 30));
         Assert.False(sheep.isSick);
+        Assert.True(Until(() => !sheep.isScared, 1));
     }
 
     [Fact]
@@ -350,6 +355,62 @@ public class AnimalTests : SceneTest
     }
 
     // ---- rules ----
+
+    [Fact]
+    public void ASavedSheepIsLoadedInTheStateItWasLeft()
+    {
+        Farm();
+        sheep.hunger = 40;
+        sheep.dirtiness = 45;
+        sheep.ToDying();
+        Player.Execute("quit");
+
+        Restart();
+        Do("tap MainMenu.NewGameButtonTapped");
+        RunUntil(() => Game.Instance != null && Game.Instance.isInitialized);
+        EngineHost.Run(1);
+        sheep = Game.Instance._flock.Single().GetComponent<Sheep>();
+        Assert.Equal("Dying", State(sheep));
+        Assert.Equal(40, sheep.hunger);
+        Assert.Equal(45, sheep.dirtiness);
+    }
+
+    [Fact]
+    public void AFullSheepStopsGrazing()
+    {
+        Farm();
+        sheep.hunger = 60;
+        Assert.True(Until(() => State(sheep) == "Eating", 1));
+        sheep.hunger = 1;
+        Assert.True(Until(() => State(sheep) == "Idle", 1));
+    }
+
+    [Fact]
+    public void ALonelySheepWalksOverToTheFlock()
+    {
+        Farm();
+        Do("tap HUD.ShowBuySheepMenu", "tap StoreItemCell[0].buyButtonTapped");
+        Sheep other = Game.Instance._flock.Last().GetComponent<Sheep>();
+        other.transform.position = sheep.transform.position + new Vector3(320, 0, 0);
+        Grass.Instance.Pathing.InsertSheep(other.gameObject, other.transform.position);
+        Assert.True(Until(() => sheep.isLonely, 30));
+        Assert.True(Until(() => Vector2.Distance(sheep.transform.position, other.transform.position) < 200, 30));
+    }
+
+    [Fact]
+    public void AnEmoticonHidesTenSecondsAfterEachTimeItShows()
+    {
+        Farm();
+        Assert.False(sheep._emoticon.activeSelf);
+        sheep.tireness = 100;
+        Assert.True(Until(() => State(sheep) == "Lying", 1));
+        for (int i = 0; i < 2; i++)
+        {
+            sheep.ShowEmoticon(SheepEmo.SheepEmo_Hungry);
+            Assert.True(sheep._emoticon.activeSelf);
+            Assert.True(Until(() => !sheep._emoticon.activeSelf, 11));
+        }
+    }
 
     [Fact]
     public void AStateChangedInsideEnterWinsAndTheStateLeftLetsGo()
