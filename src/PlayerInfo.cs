@@ -113,7 +113,7 @@ public class PlayerInfo : MonoBehaviour
 					Debug.Log ("FacebookLogin: " + FacebookHelper.fbID);
 
 					bool checkAcountCompleted = false;
-					// If the lookup returns null, callback is not invoked.
+					// A null lookup (no answer from the server) ends in callback(false), as no account found does.
 					NetworkManager.Instance.RequestCheckForExistingAccount(string.Empty, FacebookHelper.fbID, string.Empty, string.Empty, (accounts)=>
 					{
 						if(accounts != null)
@@ -140,6 +140,10 @@ public class PlayerInfo : MonoBehaviour
 									callback(false);
 								}
 							}
+						}
+						else if(callback != null)
+						{
+							callback(false);
 						}
 					});
 				}

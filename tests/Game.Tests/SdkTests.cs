@@ -59,7 +59,7 @@ public class SdkTests : SceneTest
     }
 
     [Fact]
-    public void ContinueWithNoUserFindsNoGame()
+    public void ContinueWithNoUserOrNoServerFindsNoGame()
     {
         string screen = Do("tap MainMenu.ReturningButtonTapped", "tap MainMenu.FacebookButtonTapped", "screen");
         Assert.Contains("Cannot find any games tied to this Facebook account.", screen);
@@ -68,6 +68,11 @@ public class SdkTests : SceneTest
 
         screen = Do("tap CustomAlert.Confirm", "tap MainMenu.ReturningButtonTapped", "tap MainMenu.GooglePlaybuttonTapped", "screen");
         Assert.Contains("open MainMenu: playButton returningButton splashScreen", screen);
+
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", "1001:Ann");
+        Server.Server.Stop();    // signed in, but the account lookup gets no answer
+        Do("tap MainMenu.ReturningButtonTapped", "tap MainMenu.FacebookButtonTapped");
+        RunUntil(() => Do("screen").Contains("open MainMenu: playButton returningButton splashScreen"));
     }
 
     [Fact]
