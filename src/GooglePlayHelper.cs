@@ -73,8 +73,8 @@ public class GooglePlayHelper : MonoBehaviour {
 			
 			Debug.Log ("Friends loaded OK: " + ok);
 			
-			// If friends is null the callback is never invoked, so a caller waiting on it gets no
-			// answer.
+			// friendsList is set only when the platform has a friends list; the callback runs
+			// either way.
 			if (Social.localUser.friends != null)
 			{
 				
@@ -86,9 +86,9 @@ public class GooglePlayHelper : MonoBehaviour {
 					Debug.Log (friend.userName + " is a friend");
 					
 				}
-				if(callback != null)
-					callback(ok);
 			}
+			if(callback != null)
+				callback(ok);
 		});
 	}
 
