@@ -178,12 +178,12 @@ public class StoreMenu : MonoBehaviour
 
 		// Get the definitions
 		List<object> defs = new List<object> ();
-		// An unknown category leaves defs empty, producing an empty table.
+		// "other" and an unknown category leave defs empty, producing an empty table.
 		if (_viewingCategory == "gold")
 		{
 			defs = GameManager.Instance.GetStoreDefinitions ();
 		}
-		else if (_viewingCategory == "crystals" || _viewingCategory == "other")
+		else if (_viewingCategory == "crystals")
 		{
 			defs = GameManager.Instance.GetIAPDefinitions ();
 		}

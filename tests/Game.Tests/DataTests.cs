@@ -32,6 +32,7 @@ public class DataTests : SceneTest
             Assert.True(Cells<ItemCell>("BuildMenu", "tap HUD.ShowBuildMenu " + tab) > 0, tab);
         Assert.Equal(2, Cells<StoreItemCell>("StoreMenu", "tap BuildMenu.Dismiss", "tap HUD.ShowStore gold"));
         Assert.True(Cells<StoreItemCell>("StoreMenu", "tap StoreMenu.TabPressed crystals") >= 3);
+        Assert.Equal(0, Cells<StoreItemCell>("StoreMenu", "tap StoreMenu.TabPressed other", "wait 0.1"));    // the restore button only
         Assert.Equal(4, Cells<StoreItemCell>("BuySheepMenu", "tap StoreMenu.Dismiss", "tap HUD.ShowBuySheepMenu"));
         Assert.True(Cells<QuestItemCell>("QuestMenu", "tap BuySheepMenu.Dismiss", "tap HUD.ShowQuests") > 0);
 
