@@ -26,8 +26,9 @@ public class AboutMenu : MonoBehaviour
     
     public void OpenURL(string url)
     {
-        // The URL is passed to the HUD as particle text at the screen center, with a scale of 1
-        // and no delay.
+        // The URL is opened, and also passed to the HUD as particle text at the screen center,
+        // with a scale of 1 and no delay.
+        Application.OpenURL(url);
         HUD.Instance.AddParticle(null, url, HUD.Instance.GetCenter(), 1.0f, 0.0f);
     }
     

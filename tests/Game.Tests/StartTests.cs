@@ -78,12 +78,13 @@ public class StartTests : SceneTest
         Console.SetOut(log);
         try
         {
-            Do("tap MainMenu.PlayMovie", "tap ShowMoreGames.Show");
+            Do("tap MainMenu.PlayMovie", "tap ShowMoreGames.Show", "tap HUD.ShowAbout", "tap AboutMenu.OpenURL http://example.org");
             FarmScene.Canvas.AddComponent<MovieQuad>();
             EngineHost.Step(0.05f);
         }
         finally { Console.SetOut(was); }
         Assert.Contains("PlayFullScreenMovie", log.ToString());
         Assert.Contains("OpenURL", log.ToString());
+        Assert.Contains("OpenURL: http://example.org", log.ToString());    // the about screen's link
     }
 }
