@@ -17,6 +17,8 @@ public class FriendsMenu : MonoBehaviour
 
 	public void Show()
 	{
+		// A hide still pending from a Dismiss within the last second would deactivate the shown menu.
+		StopCoroutine("MenuDidHideCallback");
 		this.GetComponent<Animator>().enabled = true;
 		// The object is activated before filling the table so the new cells start under an active
 		// parent.
