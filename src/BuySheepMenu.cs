@@ -96,12 +96,16 @@ public class BuySheepMenu : MonoBehaviour
 		var def = GameManager.Instance.GetBuySheepDefinition(itemCell.itemID);
 		if(def != null)
 		{
-			// An empty desc leaves the label's current text in place, and the sheep type's
-			// description is still appended to it.
+			// An empty desc clears the label, so the sheep type's description appended below
+			// does not follow another offer's text.
 			string desc = def["desc"].ToString();
 			if(desc != null && desc.Length > 0)
 			{
 				descriptionLabel.text = desc;
+			}
+			else
+			{
+				descriptionLabel.text = string.Empty;
 			}
 
 			int sheepTypeID = syUtils.GetAsInt(def["sheepType"]);
