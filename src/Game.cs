@@ -192,8 +192,8 @@ public class Game : MonoBehaviour
 			// the server timestamp was last refreshed, so the game clock advances between server
 			// syncs.
 			long currentime = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
-			ulong elapsed = (ulong)currentime - serverTimestampUpdateTime;
-			return Math.Max(0, elapsed);
+			long elapsed = currentime - (long)serverTimestampUpdateTime;
+			return (ulong)Math.Max(0, elapsed);
 		}
 	}
 	
@@ -710,7 +710,11 @@ public class Game : MonoBehaviour
 			UnityEngine.Object.Destroy(draggingObject.GetComponent<DraggingObject>());
 			// A cancelled move puts the object back into pathing at its original position,
 			// reversing the removal done in StartMovingBuilding.
-			Grass.Instance.Pathing.InsertBuilding(draggingObject.GetComponent<Building>(), _selectedStartingCenter);
+			if (draggingObject.GetComponent<GameEntity>().type == GameEntity.ObjectType.Object_Decoration) {
+				Grass.Instance.Pathing.InsertItem(draggingObject, _selectedStartingCenter);
+			} else {
+				Grass.Instance.Pathing.InsertBuilding(draggingObject.GetComponent<Building>(), _selectedStartingCenter);
+			}
 		}
 	}
 	
@@ -2092,7 +2096,7 @@ public class Game : MonoBehaviour
 			string notifyText = "Your sheep's wool has fully grown and is waiting to be sheared!";
 			// The countdown is relative to server time. It uses the latest harvest time in the
 			// flock, so the reminder goes out only when every adult sheep's wool is ready.
-			ulong countdowntime = maxMatureTime - GetAbsoluteMachineTime();
+			ulong countdowntime = maxMatureTime > GetAbsoluteMachineTime() ? maxMatureTime - GetAbsoluteMachineTime() : 0;
 			// Waits under 15 minutes are raised to 900 seconds, so the reminder never fires sooner
 			// than that. For example, wool ready 120 seconds from now still gives a 900-second
 			// countdown.
