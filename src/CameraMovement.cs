@@ -92,9 +92,9 @@ public class CameraMovement : MonoBehaviour
         if (!_targetReached)
         {
             Vector2 diff = _target - new Vector2(transform.position.x, transform.position.y);
-            // Gliding stops once within 1000 units of the target, so the camera never settles
+            // Gliding stops once within 1 unit of the target, so the camera never settles
             // exactly on it.
-            if (diff.magnitude < 1000.0f)
+            if (diff.magnitude < 1.0f)
             {
                 _targetReached = true;
             }
@@ -197,8 +197,11 @@ public class CameraMovement : MonoBehaviour
 
     public void PanTo(Vector3 pos)
     {
-        // Only x and y are used; the camera's z is kept.
-        _target = new Vector2(pos.x, pos.y);
+        // Only x and y are used; the camera's z is kept. The target is held within the bounds
+        // that ConstrainCenter keeps the centre in, so a glide toward the edge still ends.
+        Vector3 centerOffset = GetCamOffsetFromCenter();
+        _target = new Vector2(Mathf.Clamp(pos.x, backgroundMin.x + centerOffset.x, backgroundMax.x - centerOffset.x),
+            Mathf.Clamp(pos.y, backgroundMin.y + centerOffset.y, backgroundMax.y - centerOffset.y));
         _targetReached = false;
     }
 
