@@ -179,12 +179,16 @@ public class HudTests : SceneTest
         TakeTool(32);
         Do("click " + At(Game.Instance._decorations[0]));
         Assert.Equal(HUD.InteractionMode.Mode_MoveBuilding, HUD.Instance.interactionMode);
-        Do("tap HUD.CancelPlacement");
+        Do("tap HUD.CancelPlacement");    // the tree keeps its spot in pathing
+        Assert.Same(Game.Instance._decorations[0], Grass.Instance.Pathing.FindNodeAt(Game.Instance._decorations[0].transform.position).occupier);
 
         Grass.Instance.Pathing.InsertSheep(sheep.gameObject, sheep.transform.position);    // the wolf finds it (else it leaves at once)
         Game.Instance.SpawnWolf();
         Assert.Contains("wolfAlertButton", Do("screen"));
-        Do("tap HUD.WolfAlertTapped");
+        float x = Camera.main.transform.position.x;
+        Do("tap HUD.WolfAlertTapped");    // the view glides toward the wolf at the left edge, as far as the field lets it
+        RunUntil(() => Camera.main.GetComponent<CameraMovement>()._targetReached);
+        Assert.True(Camera.main.transform.position.x < x - 300);
         TakeTool(36);
         Do("click " + At(Game.Instance._wolves[0]));
         Assert.Equal(2, Game.Instance.activeItem.value);

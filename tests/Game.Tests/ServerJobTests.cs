@@ -48,6 +48,8 @@ public class ServerJobTests : SceneTest
         RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
         Assert.Equal(50, ServerBalance());
         Assert.True(Game.Instance.GetAbsoluteMachineTime() < 4000000000UL);
+        Game.Instance.serverTimestampUpdateTime += 3600;    // the device's clock set back an hour: no time has passed
+        Assert.Equal(Game.Instance.serverTimeStamp, Game.Instance.GetAbsoluteMachineTime());
     }
 
     [Fact]
