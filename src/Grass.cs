@@ -252,7 +252,8 @@ public class Grass : MonoBehaviour {
     }
 
     public GrassPatch GetGrassPatchAt(Vector2 pos) {
-        Vector2 orig = _GetCoordinatesOfPatch(0, 0);
+        // The lower-left corner of display patch (0,0), half a tile from its centre.
+        Vector2 orig = _GetCoordinatesOfPatch(0, 0) - new Vector3(TILE_WIDTH / 2, TILE_WIDTH / 2, 0f);
         Vector2 d = pos - orig;
 
         // Floor division keeps negative offsets negative, so positions left of or below the grid
