@@ -52,11 +52,11 @@ public class MusicController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Fades from 1 in steps of 0.1 every 0.1 s, about 1.1 s over 11 steps, then restarts at half
-    /// volume.
+    /// Fades from the current volume in steps of 0.1 every 0.1 s (about 0.6 s from half volume),
+    /// then restarts at half volume.
     /// </summary>
     IEnumerator Fade() {
-        float volume = 1f;
+        float volume = GetComponent<AudioSource>().volume;
         while (volume >=0f) {
             GetComponent<AudioSource>().volume = volume;
             yield return new WaitForSeconds(0.1f);
@@ -74,7 +74,7 @@ public class MusicController : MonoBehaviour {
     }
 
     IEnumerator FadeToRain() {
-        float volume = 1f;
+        float volume = GetComponent<AudioSource>().volume;
         while (volume >= 0f) {
             GetComponent<AudioSource>().volume = volume;
             yield return new WaitForSeconds(0.1f);

@@ -58,6 +58,13 @@ public class AnimalTests : SceneTest
 
     static void Night() => Weather.Instance.nightStart = 0;
 
+    /// <summary>Lets game time pass; the music, started at half volume, never plays louder (a change fades it out).</summary>
+    static void RunAtHalfVolume(float seconds)
+    {
+        AudioSource music = MusicController.Instance.GetComponent<AudioSource>();
+        for (float t = 0; t < seconds; t += 0.1f) { EngineHost.Step(0.1f); Assert.InRange(music.volume, 0f, 0.5f); }
+    }
+
     // ---- jobs ----
 
     [Fact]
@@ -248,7 +255,7 @@ public class AnimalTests : SceneTest
         Weather.Instance.nightStart = (Time.time + 5) / GameManager.kTIME_SCALE;
         EngineHost.Run(3);
         Assert.True(Weather.Instance.IsDayTime());
-        EngineHost.Run(5);
+        RunAtHalfVolume(5);
         Assert.True(Weather.Instance.IsNight());
         Assert.Same(music.music[1], player.clip);
     }
@@ -283,7 +290,7 @@ public class AnimalTests : SceneTest
         Assert.True(Weather.Instance.IsRaining());
         Assert.Equal(45, patch.Health);
         MusicController music = MusicController.Instance;
-        EngineHost.Run(2);
+        RunAtHalfVolume(2);
         Assert.Same(music.music[2], music.GetComponent<AudioSource>().clip);
         Assert.True(sheep.dirtiness > 0);
 
