@@ -6,10 +6,10 @@ using syRandomWorld;
 ///
 public class GraphSearch_BasicWalk : SparseGraphSearch
 {
-    protected Grass game_;
+    protected Grass grass_;
 
-    public GraphSearch_BasicWalk(Grass game) {
-        game_ = game;
+    public GraphSearch_BasicWalk(Grass grass) {
+        grass_ = grass;
     }
 
     //do not escape from edged...
@@ -22,8 +22,8 @@ public class GraphSearch_BasicWalk : SparseGraphSearch
             Vector2 pt1 = new Vector2(s1.position_.x, d1.position_.y);
             Vector2 pt2 = new Vector2(d1.position_.x, s1.position_.y);
 
-            GrassPatch p1 = game_.FindGrassPatchAt(pt1);
-            GrassPatch p2 = game_.FindGrassPatchAt(pt2);
+            GrassPatch p1 = grass_.FindGrassPatchAt(pt1);
+            GrassPatch p2 = grass_.FindGrassPatchAt(pt2);
 
             if (null != p1.Occupier && null != p2.Occupier) {
                 if (!p1.Occupier.IsSheep && !p2.Occupier.IsSheep) {
@@ -40,7 +40,7 @@ public class GraphSearch_BasicWalk : SparseGraphSearch
 //-----------------------BFS for food grass----------------------//
 public class GraphSearch_Food : GraphSearch_BasicWalk
 {
-    public GraphSearch_Food(Grass game) : base(game) {}
+    public GraphSearch_Food(Grass grass) : base(grass) {}
     
     /// <summary>
     /// Food is a patch with health above zero that nobody stands on.
