@@ -29,7 +29,7 @@ public class GrassPatch : GameEntity
 
     /// <summary>
     /// The node standing for whatever occupies this patch, or null when it is free; the older
-    /// search (_SparseGraph.cs) asks it IsSheep.
+    /// search (GraphSearch.cs) asks it IsSheep.
     /// </summary>
     public NavGraphNode Occupier { get { return (null != Node && null != Node.occupier) ? Node : null; } }
 

@@ -59,7 +59,7 @@ public class SparseGraph
 namespace syRandomWorld
 {
     /// <summary>
-    /// A graph node of the older search family (_SparseGraph.cs); Data holds its GrassPatch.
+    /// A graph node of the older search family (GraphSearch.cs); Data holds its GrassPatch.
     /// </summary>
     public class SparseGraphNode
     {
