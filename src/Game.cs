@@ -296,7 +296,7 @@ public class Game : MonoBehaviour
 			// One shared prefab is used for every building. The concrete building component is
 			// added by type id. An unknown id gets no building component, yet it is still added to
 			// the list and passed to pathing.
-			GameObject buildingObj = UnityEngine.Object.Instantiate(buildingPrefab) as GameObject;
+			GameObject buildingObj = UnityEngine.Object.Instantiate(buildingPrefab);
 			switch ((Building.BuildingType)buildingID) {
 			case Building.BuildingType.BuildingType_Storage:
 				buildingObj.AddComponent<WarehouseBuilding>();
@@ -368,7 +368,7 @@ public class Game : MonoBehaviour
 			if (isMushroom && mushcount >= 20) {
 				continue;		///Ignore after 20 mush
 			}
-			GameObject decorationObj = UnityEngine.Object.Instantiate(decorationPrefab) as GameObject;
+			GameObject decorationObj = UnityEngine.Object.Instantiate(decorationPrefab);
 			decorationObj.GetComponent<Decoration>().Init(decorationDict);
 			decorationObj.transform.parent = gameObject.transform;
 			
@@ -418,7 +418,7 @@ public class Game : MonoBehaviour
 		}
 		
 		foreach (Dictionary<string, object> dog in dogs) {
-			GameObject dogObj = UnityEngine.Object.Instantiate(dogPrefab) as GameObject;
+			GameObject dogObj = UnityEngine.Object.Instantiate(dogPrefab);
 			Dog dogPtr = dogObj.GetComponent<Dog>();
 			dogPtr.Init(dog);
 			_dogs.Add(dogObj);
@@ -448,7 +448,7 @@ public class Game : MonoBehaviour
 		}
 		
 		foreach (Dictionary<string, object> sheep in flock) {
-			GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab) as GameObject;
+			GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
 			Sheep sheepPtr = sheepObj.GetComponent<Sheep>();
 			sheepPtr.Init(sheep);
 			_flock.Add(sheepObj);
@@ -558,7 +558,7 @@ public class Game : MonoBehaviour
 		if (category == 0) {	// Building
 			newUnit = NewBuildingOfType(unitTypeID, level);
 		} else  if (category == 1) {
-			newUnit = UnityEngine.Object.Instantiate (decorationPrefab) as GameObject;
+			newUnit = UnityEngine.Object.Instantiate (decorationPrefab);
 			Decoration decoration = newUnit.GetComponent<Decoration>();
 			decoration.Init(unitTypeID, GameManager.GenerateUID());
 		}
@@ -722,34 +722,34 @@ public class Game : MonoBehaviour
 		GameObject buildingObject = null;
 		switch ((Building.BuildingType)unitTypeID) {
 		case Building.BuildingType.BuildingType_Storage:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<WarehouseBuilding>();
 			// Every newly built building starts complete, with rotation Rotate_L, at the level
 			// given.
 			buildingObject.GetComponent<WarehouseBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Shearing:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<ShearBuilding>();
 			buildingObject.GetComponent<ShearBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Barn:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<BarnBuilding>();
 			buildingObject.GetComponent<BarnBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Bath:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<BathBuilding>();
 			buildingObject.GetComponent<BathBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Nursery:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<NurseryBuilding>();
 			buildingObject.GetComponent<NurseryBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Tools:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<ToolsBuilding>();
 			buildingObject.GetComponent<ToolsBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
@@ -856,7 +856,7 @@ public class Game : MonoBehaviour
 	}
 	
 	public void NewDog(int typeID) {
-		GameObject dogObj = UnityEngine.Object.Instantiate(dogPrefab) as GameObject;
+		GameObject dogObj = UnityEngine.Object.Instantiate(dogPrefab);
 		Dog dog = dogObj.GetComponent<Dog>();
 		dog.Init(typeID, GameManager.GenerateUID(), false);
 		dog.InitBirthDate();
@@ -884,7 +884,7 @@ public class Game : MonoBehaviour
 	}
 	
 	public void NewSheep(int typeID, SheepGender gender) {
-		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab) as GameObject;
+		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
 		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
 		Vector3 objpos = sheepObj.transform.position;
 		sheepObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
@@ -924,7 +924,7 @@ public class Game : MonoBehaviour
 	}
 	
 	public GameObject NewSheep(int typeID, SheepGender gender, bool isBaby) {
-		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab) as GameObject;
+		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
 		Sheep sheep = sheepObj.GetComponent<Sheep>();
 		sheep.isBaby = isBaby;
 		if (sheep != null) {
@@ -936,7 +936,7 @@ public class Game : MonoBehaviour
 	}
 	
 	public void NewBabyLamb(int typeID, SheepGender gender) {
-		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab) as GameObject;
+		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
 		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
 		Vector3 objpos = sheepObj.transform.position;
 		sheepObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
@@ -1709,18 +1709,18 @@ public class Game : MonoBehaviour
 	}
 	
 	public void AddWaterAnim(GrassPatch patch) {
-		GameObject anim = UnityEngine.Object.Instantiate(waterPrefab) as GameObject;
+		GameObject anim = UnityEngine.Object.Instantiate(waterPrefab);
 		anim.transform.position = patch.transform.position;
 		anim.transform.SetParent(patch.transform);
 	}
 	
 	public void AddSmokeAnim(Vector3 pos) {
-		GameObject anim = UnityEngine.Object.Instantiate(smokePrefab) as GameObject;
+		GameObject anim = UnityEngine.Object.Instantiate(smokePrefab);
 		anim.transform.position = pos;
 	}
 	
 	public void AddGunShotAnim(Vector3 pos) {
-		GameObject anim = UnityEngine.Object.Instantiate(gunshotPrefab) as GameObject;
+		GameObject anim = UnityEngine.Object.Instantiate(gunshotPrefab);
 		anim.transform.position = pos;
 		
 	}
@@ -1736,7 +1736,7 @@ public class Game : MonoBehaviour
 			newUnit = NewBuildingOfType(_typeID, lvl);
 			_buildings.Add(newUnit);
 		} else  if (category == GameEntity.ItemCategory.Category_Decoration) {
-			newUnit = UnityEngine.Object.Instantiate(decorationPrefab) as GameObject;
+			newUnit = UnityEngine.Object.Instantiate(decorationPrefab);
 			newUnit.GetComponent<Decoration>().Init(_typeID, GameManager.GenerateUID());
 			_decorations.Add(newUnit);
 		}

@@ -936,7 +936,7 @@ public class GameManager : MonoBehaviour
 		GameObject topPanel = GameObject.Find ("TopPanel");
 		if(topPanel != null)
 		{
-			GameObject customAlert = (GameObject)Instantiate(Instance.customAlertPrefab);
+			GameObject customAlert = Instantiate(Instance.customAlertPrefab);
 			customAlert.transform.localScale = Vector3.one;
 			customAlert.transform.SetParent(topPanel.transform, false);
 			customAlert.GetComponent<CustomAlert>().ShowWithMessage(msg, onConfirm, onCancel);

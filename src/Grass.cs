@@ -427,7 +427,7 @@ public class Grass : MonoBehaviour {
             for (int j = 0; j < NUM_DISPLAY_TILES; ++j) {
                 Vector3 pos = _GetCoordinatesOfPatch(i, j);
 
-                GameObject grass_obj = GameObject.Instantiate(this.grassPatchPrefab) as GameObject;
+                GameObject grass_obj = GameObject.Instantiate(this.grassPatchPrefab);
                 grass_obj.transform.parent = this.gameObject.transform;
                 grass_obj.transform.position = pos;
                 

@@ -493,7 +493,7 @@ public class HUD : MonoBehaviour
     // A toast: each message is a new DisplayMessage, which hides and destroys itself.
     public void DisplayMessage(string text)
     {
-        GameObject obj = (GameObject)Instantiate(displayMessagePrefab);
+        GameObject obj = Instantiate(displayMessagePrefab);
         obj.transform.SetParent(transform, false);
         obj.GetComponent<DisplayMessage>().ShowWithMessage(text);
     }
@@ -511,7 +511,7 @@ public class HUD : MonoBehaviour
     {
         if (delay > 0)
             yield return new WaitForSeconds(delay);
-        GameObject obj = (GameObject)Instantiate(prefab);
+        GameObject obj = Instantiate(prefab);
         obj.transform.SetParent(transform, false);
         obj.transform.position = pos;
         obj.transform.localScale = Vector3.one * scale;
@@ -527,7 +527,7 @@ public class HUD : MonoBehaviour
 
     public void ShowTutorialArrow(GameObject target)
     {
-        GameObject arrow = (GameObject)Instantiate(tutorialArrowPrefab);
+        GameObject arrow = Instantiate(tutorialArrowPrefab);
         arrow.transform.SetParent(target.transform, false);
         arrow.SetActive(true);
         _arrows.Add(arrow);
