@@ -103,7 +103,7 @@ public class Game : MonoBehaviour
 	}
 	
 	private IEnumerator NewGame(){
-		UnityEngine.Debug.Log("New Game");
+		Debug.Log("New Game");
 		// The starting sheep and quests depend on definitions that arrive over the network, so a
 		// new game waits frame by frame until they are loaded.
 		while (!GameManager.Instance.gotDefinitions) {
@@ -111,19 +111,19 @@ public class Game : MonoBehaviour
 		}
 		Grass.Instance.GenerateNewField(1);
 		
-		UnityEngine.Debug.Log("New Sheep");
+		Debug.Log("New Sheep");
 		// The first sheep's gender is a 50/50 roll between values 2 and 1.
 		SheepGender gender = (SheepGender) ((UnityEngine.Random.Range(0,2) > 0 ? 2 : 1));
 		NewSheep(1, gender);
 		
-		UnityEngine.Debug.Log("Init Quests");
+		Debug.Log("Init Quests");
 		QuestManager.Instance.InitQuests();
 		
-		UnityEngine.Debug.Log("IsInitialized = true");
+		Debug.Log("IsInitialized = true");
 		// isInitialized is set only after the field, the sheep and the quests exist. Notification
 		// scheduling and gift placement check this flag.
 		isInitialized = true;
-		UnityEngine.Debug.Log("Game Loaded");
+		Debug.Log("Game Loaded");
 		GameManager.Instance.GameLoaded(false);
 	}
 	
@@ -211,7 +211,7 @@ public class Game : MonoBehaviour
 	}
 	
 	void _UpdateFlock() {
-		time_since_last_tick_seconds_ += UnityEngine.Time.deltaTime;
+		time_since_last_tick_seconds_ += Time.deltaTime;
 		// Simulation ticks run at most about five times a second. The accumulated time, not the
 		// frame delta, is passed on, so a long frame still drains bells by its full length.
 		if (time_since_last_tick_seconds_ >= 0.2f) {
@@ -564,7 +564,7 @@ public class Game : MonoBehaviour
 		}
 		
 		if (null == newUnit) {
-			UnityEngine.Debug.Log("ERROR spawning new unit " + unitTypeID);
+			Debug.Log("ERROR spawning new unit " + unitTypeID);
 			return null;
 		}
 		
@@ -575,7 +575,7 @@ public class Game : MonoBehaviour
 		Vector3 objpos = newUnit.transform.position;
 		// New units appear at the world point under the screen centre. The prefab's own z is kept
 		// so sorting depth is unchanged.
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		newUnit.gameObject.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		newUnit.gameObject.transform.parent = gameObject.transform;
 		
@@ -595,7 +595,7 @@ public class Game : MonoBehaviour
 		
 		// Start in the middle of the screen
 		Vector3 objpos = itemObj.transform.position;
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		itemObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		itemObj.transform.parent = gameObject.transform;
 		return itemObj;
@@ -865,7 +865,7 @@ public class Game : MonoBehaviour
 		SheepGender gender = (SheepGender) ((UnityEngine.Random.Range(0,2) > 0 ? 2 : 1));
 		dog.gender = gender;
 		
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		Vector3 objpos = dogObj.transform.position;
 		dogObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		dogObj.transform.SetParent(flockGroup.transform);
@@ -885,7 +885,7 @@ public class Game : MonoBehaviour
 	
 	public void NewSheep(int typeID, SheepGender gender) {
 		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		Vector3 objpos = sheepObj.transform.position;
 		sheepObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		sheepObj.transform.SetParent(flockGroup.transform);
@@ -937,7 +937,7 @@ public class Game : MonoBehaviour
 	
 	public void NewBabyLamb(int typeID, SheepGender gender) {
 		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		Vector3 objpos = sheepObj.transform.position;
 		sheepObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		sheepObj.transform.SetParent(flockGroup.transform);
@@ -1182,8 +1182,8 @@ public class Game : MonoBehaviour
 	}
 	
 	public GameEntity FindObjectAt(Vector3 worldLocation, uint objectFlag) {
-		Vector3 spos = UnityEngine.Camera.main.WorldToScreenPoint(worldLocation);
-		Ray ray = UnityEngine.Camera.main.ScreenPointToRay(spos);
+		Vector3 spos = Camera.main.WorldToScreenPoint(worldLocation);
+		Ray ray = Camera.main.ScreenPointToRay(spos);
 		RaycastHit2D[] hits = Physics2D.GetRayIntersectionAll(ray);
 		
 		// Hits are checked in the order the raycast returns them. The first entity that matches a
