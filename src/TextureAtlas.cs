@@ -26,17 +26,17 @@ public class TextureAtlas {
     /// <summary>
     /// Maps frame names to Rect.
     /// </summary>
-    private System.Collections.Hashtable texture_rect_table_;
+    private Hashtable texture_rect_table_;
 
     private TextureAtlas(string plist_contents) {
-        texture_rect_table_ = new System.Collections.Hashtable();
-        System.Collections.Hashtable texture_atlas_table = _ParsePListIntoHashtable(plist_contents);
+        texture_rect_table_ = new Hashtable();
+        Hashtable texture_atlas_table = _ParsePListIntoHashtable(plist_contents);
         // Splitting on braces and commas turns "{{0,0},{32,16}}" into 0, 0, 32, 16.
         char[] separators = new char[] { '{', '}', ',', ' ' };
         if (texture_atlas_table.ContainsKey("frames")) {
-            System.Collections.Hashtable frames_table = (System.Collections.Hashtable)texture_atlas_table["frames"];
-            foreach (System.Collections.DictionaryEntry entry in frames_table) {
-                System.Collections.Hashtable texture_value_table = (System.Collections.Hashtable)entry.Value;
+            Hashtable frames_table = (Hashtable)texture_atlas_table["frames"];
+            foreach (DictionaryEntry entry in frames_table) {
+                Hashtable texture_value_table = (Hashtable)entry.Value;
                 // Any frame without textureRect aborts the whole atlas; no partial table is kept.
                 if (texture_value_table.ContainsKey("textureRect")) {
                     string texture_rect = (string)texture_value_table["textureRect"];
@@ -65,8 +65,8 @@ public class TextureAtlas {
         return (Rect)texture_rect_table_[texture_name];
     }
 
-    private System.Collections.Hashtable _ParsePListIntoHashtable(string plist_contents) {
-        System.Collections.Hashtable result = new System.Collections.Hashtable();
+    private Hashtable _ParsePListIntoHashtable(string plist_contents) {
+        Hashtable result = new Hashtable();
         PListParser.ParsePListTxt(plist_contents, ref result);
         return result;
     }
