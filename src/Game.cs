@@ -1197,19 +1197,19 @@ public class Game : MonoBehaviour
 				if (objptr != null) {
 					// objectFlag is a bitmask. Bit 8 matches widgets, 64 flying eggs, 1 sheep, 128
 					// dogs, 32 wolves, 4 buildings and decorations, and 2 grass.
-					if ((objectFlag & 8u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Widget) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Widget)
 					{
 						return objptr;
 					}
 					
-					if ((objectFlag & 64u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_EasterEgg) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_FlyingEgg)
 						{
 						return objptr;
 					}
 
-					if ((objectFlag & 1u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Sheep) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Sheep)
 					{
 						Sheep sheepPtr = objptr.GetComponent<Sheep>();
@@ -1220,25 +1220,25 @@ public class Game : MonoBehaviour
 						}
 					}
 					
-					if ((objectFlag & 128u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Dog) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Dog)
 					{
 						return objptr;
 					}
 					
-					if ((objectFlag & 32u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Wolf) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Wolf)
 					{
 						return objptr;
 					}
 					
-					if ((objectFlag & 4u) > 0) {
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Building) > 0) {
 						if (objptr.type == GameEntity.ObjectType.Object_Building || objptr.type == GameEntity.ObjectType.Object_Decoration) {
 							return objptr;
 						}
 					}
 					
-					if ((objectFlag & 2u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_GrassPatch) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Grass) {
 						return objptr;
 					}

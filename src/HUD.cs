@@ -63,8 +63,10 @@ public class HUD : MonoBehaviour
     // A touch that travels farther than this (pixels) is a drag, not a tap.
     const float kTapSlop = 10f;
     // Object flags for FindObjectAt: what a plain tap can hit, and what an item in hand is used on.
-    const uint kTapFlags = 1 | 4 | 8 | 128;
-    const uint kUseItemFlags = 1 | 2 | 4 | 32 | 128;
+    const uint kTapFlags = (uint)(GameEntity.ObjectFlag.ObjectFlag_Sheep | GameEntity.ObjectFlag.ObjectFlag_Building |
+        GameEntity.ObjectFlag.ObjectFlag_Widget | GameEntity.ObjectFlag.ObjectFlag_Dog);
+    const uint kUseItemFlags = (uint)(GameEntity.ObjectFlag.ObjectFlag_Sheep | GameEntity.ObjectFlag.ObjectFlag_GrassPatch |
+        GameEntity.ObjectFlag.ObjectFlag_Building | GameEntity.ObjectFlag.ObjectFlag_Wolf | GameEntity.ObjectFlag.ObjectFlag_Dog);
 
     private Vector2 _touchStart;
     private bool _touchBegan;
