@@ -424,8 +424,8 @@ public class Game : MonoBehaviour
 			_dogs.Add(dogObj);
 			Vector3 pos = dogObj.transform.position;
 			// The same 0..2048 clamp used for sheep keeps dogs inside the pathing field.
-			pos.x = Mathf.Clamp(pos.x, 0, 2048f);
-			pos.y = Mathf.Clamp(pos.y, 0, 2048f);
+			pos.x = Mathf.Clamp(pos.x, 0, Grass.kWORLDSIZE);
+			pos.y = Mathf.Clamp(pos.y, 0, Grass.kWORLDSIZE);
 			dogObj.transform.position = pos;
 			
 			dogObj.transform.SetParent(flockGroup.transform);
@@ -503,8 +503,8 @@ public class Game : MonoBehaviour
 			// Loaded positions are clamped to 0..2048 on x and y before insertion into pathing.
 			// For example, x = -15 becomes 0 and y = 3000 becomes 2048.
 			Vector3 pos = sheepObj.transform.position;
-			pos.x = Mathf.Clamp(pos.x, 0, 2048f);
-			pos.y = Mathf.Clamp(pos.y, 0, 2048f);
+			pos.x = Mathf.Clamp(pos.x, 0, Grass.kWORLDSIZE);
+			pos.y = Mathf.Clamp(pos.y, 0, Grass.kWORLDSIZE);
 			sheepObj.transform.position = pos;
 			
 			sheepObj.transform.SetParent(flockGroup.transform);
@@ -1685,8 +1685,7 @@ public class Game : MonoBehaviour
 	
 	/* Water Plot */
 	public void WaterPatch(GrassPatch patch) {
-		int wet_level = 35;
-		patch.Water(wet_level);
+		patch.Water(Grass.kWATER_NORMAL_BONUS);
 		
 		AddWaterAnim(patch);
 		Grass.Instance.TouchTiles();
