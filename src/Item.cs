@@ -62,7 +62,7 @@ public class Item : GameEntity
         Dictionary<string, object> dict = GameManager.Instance.GetItemDefinition(typeID);
         // Category 2 here marks food, matching what Init(typeID...) does for Category_Food; other
         // categories keep whatever type is already set.
-        if( syUtils.GetAsInt(dict["category"]) == 2 ) {
+        if( (ItemCategory)syUtils.GetAsInt(dict["category"]) == ItemCategory.Category_Food ) {
             type = ObjectType.Object_Food;
         }
     }
