@@ -609,32 +609,32 @@ public class GameManager : MonoBehaviour
         PlayerInfo player = PlayerInfo.Instance;
         object obj;
         ///////////////Cash
-        bool tryCash = dict.TryGetValue("cash", out obj);
-        if (tryCash)
+        bool found = dict.TryGetValue("cash", out obj);
+        if (found)
         {
             player.cash = syUtils.GetAsInt(obj);
         }
         ///////////Player Level
-        tryCash = dict.TryGetValue("player_level", out obj);
-        if(tryCash)
+        found = dict.TryGetValue("player_level", out obj);
+        if(found)
         {
             PlayerInfo.Instance.level = syUtils.GetAsInt(obj);
         }
         //////////Player Exp
-        tryCash = dict.TryGetValue("player_exp", out obj);
-        if (tryCash)
+        found = dict.TryGetValue("player_exp", out obj);
+        if (found)
         {
             player.exp = syUtils.GetAsInt(obj);
         }
         ///Fair Score
-        tryCash = dict.TryGetValue("fair_score", out obj);
-        if(tryCash)
+        found = dict.TryGetValue("fair_score", out obj);
+        if(found)
         {
             player.fairScore = syUtils.GetAsInt(obj);
         }
 
-        tryCash = dict.TryGetValue("clan_id", out obj);
-        if(tryCash)
+        found = dict.TryGetValue("clan_id", out obj);
+        if(found)
         {
             player.clanID = (string)obj;
         }
@@ -647,11 +647,11 @@ public class GameManager : MonoBehaviour
         //"farm" = Dictionary<string, object>
 
         Dictionary<string, object> farm = null;
-        tryCash = dict.TryGetValue("farm", out obj);
+        found = dict.TryGetValue("farm", out obj);
         // The farm index is stored before the farm is read, so it is set even when this method
         // then returns false.
         PlayerInfo.Instance.currentFarmIndex = currentFarm;
-        if (tryCash)
+        if (found)
         {
             // Saves hold either a single farm object or a list of farms; a single farm is widened
             // to four slots with the farm in slot 0.
@@ -693,15 +693,15 @@ public class GameManager : MonoBehaviour
         PlayerInfo.Instance.parseFarmInfo(farm);
 
         ////Town Map Info
-        tryCash = dict.TryGetValue("town_map", out obj);
-        if (tryCash)
+        found = dict.TryGetValue("town_map", out obj);
+        if (found)
         {
             var townMapDict = (Dictionary<string, object>)obj;
             TownInfo.Instance.parseTownInfo(townMapDict);
         }
         //ids
-        tryCash = dict.TryGetValue("ids", out obj);
-        if(tryCash)
+        found = dict.TryGetValue("ids", out obj);
+        if(found)
         {
             // The saved counter is advanced by one so identifiers made after loading differ from
             // those already in the save.
@@ -867,9 +867,9 @@ public class GameManager : MonoBehaviour
 
 
         object obj;
-        bool tryCash = dict.TryGetValue("farm", out obj);
+        bool found = dict.TryGetValue("farm", out obj);
         
-        if (tryCash)
+        if (found)
         {
             // The visiting flag is set before parsing so saves are suppressed while the friend's
             // farm is shown.
@@ -905,7 +905,7 @@ public class GameManager : MonoBehaviour
             ReturnToOwnFarm();
         }
 
-        return tryCash;
+        return found;
     }
 
     public void ReturnToOwnFarm()
