@@ -599,9 +599,7 @@ public class GameManager : MonoBehaviour
     
     public string GetPlayerSaveFilePath(string userID)
     {
-        string path = Application.persistentDataPath + "/" + userID + ".sav";
-
-        return path;
+        return Application.persistentDataPath + "/" + userID + ".sav";
     }
 
     public bool LoadFarmData(Dictionary<string,object> dict)
@@ -978,9 +976,7 @@ public class GameManager : MonoBehaviour
         float dayTime = _gameTime % kTIME_SCALE;
         
         // compute normalized time
-        float normalizedTime = dayTime / kTIME_SCALE;
-        
-        return normalizedTime;
+        return dayTime / kTIME_SCALE;
     }
 
     public int GetMaxLevel()
@@ -1322,8 +1318,7 @@ public class GameManager : MonoBehaviour
 
         if(null != order)
         {
-            List<object> items = (List<object>)order["items"];
-            return items;
+            return (List<object>)order["items"];
         }
         return null;
     }
@@ -1405,9 +1400,7 @@ public class GameManager : MonoBehaviour
 		ids++;
 		// The game id fills the upper 32 bits and a per-session counter the lower 32, so with
 		// g_GameID 5 and counter 3 the id is 5 << 32 | 3 = 21474836483.
-		ulong id = (g_GameID  << 32) | ids;
-		
-		return id;
+		return (g_GameID << 32) | ids;
 	}
 
     static uint ids = 0;
