@@ -103,7 +103,7 @@ public class Game : MonoBehaviour
 	}
 	
 	private IEnumerator NewGame(){
-		UnityEngine.Debug.Log("New Game");
+		Debug.Log("New Game");
 		// The starting sheep and quests depend on definitions that arrive over the network, so a
 		// new game waits frame by frame until they are loaded.
 		while (!GameManager.Instance.gotDefinitions) {
@@ -111,19 +111,19 @@ public class Game : MonoBehaviour
 		}
 		Grass.Instance.GenerateNewField(1);
 		
-		UnityEngine.Debug.Log("New Sheep");
+		Debug.Log("New Sheep");
 		// The first sheep's gender is a 50/50 roll between values 2 and 1.
 		SheepGender gender = (SheepGender) ((UnityEngine.Random.Range(0,2) > 0 ? 2 : 1));
 		NewSheep(1, gender);
 		
-		UnityEngine.Debug.Log("Init Quests");
+		Debug.Log("Init Quests");
 		QuestManager.Instance.InitQuests();
 		
-		UnityEngine.Debug.Log("IsInitialized = true");
+		Debug.Log("IsInitialized = true");
 		// isInitialized is set only after the field, the sheep and the quests exist. Notification
 		// scheduling and gift placement check this flag.
 		isInitialized = true;
-		UnityEngine.Debug.Log("Game Loaded");
+		Debug.Log("Game Loaded");
 		GameManager.Instance.GameLoaded(false);
 	}
 	
@@ -211,7 +211,7 @@ public class Game : MonoBehaviour
 	}
 	
 	void _UpdateFlock() {
-		time_since_last_tick_seconds_ += UnityEngine.Time.deltaTime;
+		time_since_last_tick_seconds_ += Time.deltaTime;
 		// Simulation ticks run at most about five times a second. The accumulated time, not the
 		// frame delta, is passed on, so a long frame still drains bells by its full length.
 		if (time_since_last_tick_seconds_ >= 0.2f) {
@@ -296,7 +296,7 @@ public class Game : MonoBehaviour
 			// One shared prefab is used for every building. The concrete building component is
 			// added by type id. An unknown id gets no building component, yet it is still added to
 			// the list and passed to pathing.
-			GameObject buildingObj = UnityEngine.Object.Instantiate(buildingPrefab) as GameObject;
+			GameObject buildingObj = UnityEngine.Object.Instantiate(buildingPrefab);
 			switch ((Building.BuildingType)buildingID) {
 			case Building.BuildingType.BuildingType_Storage:
 				buildingObj.AddComponent<WarehouseBuilding>();
@@ -368,7 +368,7 @@ public class Game : MonoBehaviour
 			if (isMushroom && mushcount >= 20) {
 				continue;		///Ignore after 20 mush
 			}
-			GameObject decorationObj = UnityEngine.Object.Instantiate(decorationPrefab) as GameObject;
+			GameObject decorationObj = UnityEngine.Object.Instantiate(decorationPrefab);
 			decorationObj.GetComponent<Decoration>().Init(decorationDict);
 			decorationObj.transform.parent = gameObject.transform;
 			
@@ -418,14 +418,14 @@ public class Game : MonoBehaviour
 		}
 		
 		foreach (Dictionary<string, object> dog in dogs) {
-			GameObject dogObj = UnityEngine.Object.Instantiate(dogPrefab) as GameObject;
+			GameObject dogObj = UnityEngine.Object.Instantiate(dogPrefab);
 			Dog dogPtr = dogObj.GetComponent<Dog>();
 			dogPtr.Init(dog);
 			_dogs.Add(dogObj);
 			Vector3 pos = dogObj.transform.position;
 			// The same 0..2048 clamp used for sheep keeps dogs inside the pathing field.
-			pos.x = Mathf.Clamp(pos.x, 0, 2048f);
-			pos.y = Mathf.Clamp(pos.y, 0, 2048f);
+			pos.x = Mathf.Clamp(pos.x, 0, Grass.kWORLDSIZE);
+			pos.y = Mathf.Clamp(pos.y, 0, Grass.kWORLDSIZE);
 			dogObj.transform.position = pos;
 			
 			dogObj.transform.SetParent(flockGroup.transform);
@@ -448,7 +448,7 @@ public class Game : MonoBehaviour
 		}
 		
 		foreach (Dictionary<string, object> sheep in flock) {
-			GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab) as GameObject;
+			GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
 			Sheep sheepPtr = sheepObj.GetComponent<Sheep>();
 			sheepPtr.Init(sheep);
 			_flock.Add(sheepObj);
@@ -503,8 +503,8 @@ public class Game : MonoBehaviour
 			// Loaded positions are clamped to 0..2048 on x and y before insertion into pathing.
 			// For example, x = -15 becomes 0 and y = 3000 becomes 2048.
 			Vector3 pos = sheepObj.transform.position;
-			pos.x = Mathf.Clamp(pos.x, 0, 2048f);
-			pos.y = Mathf.Clamp(pos.y, 0, 2048f);
+			pos.x = Mathf.Clamp(pos.x, 0, Grass.kWORLDSIZE);
+			pos.y = Mathf.Clamp(pos.y, 0, Grass.kWORLDSIZE);
 			sheepObj.transform.position = pos;
 			
 			sheepObj.transform.SetParent(flockGroup.transform);
@@ -558,13 +558,13 @@ public class Game : MonoBehaviour
 		if (category == 0) {	// Building
 			newUnit = NewBuildingOfType(unitTypeID, level);
 		} else  if (category == 1) {
-			newUnit = UnityEngine.Object.Instantiate (decorationPrefab) as GameObject;
+			newUnit = UnityEngine.Object.Instantiate (decorationPrefab);
 			Decoration decoration = newUnit.GetComponent<Decoration>();
 			decoration.Init(unitTypeID, GameManager.GenerateUID());
 		}
 		
 		if (null == newUnit) {
-			UnityEngine.Debug.Log("ERROR spawning new unit " + unitTypeID);
+			Debug.Log("ERROR spawning new unit " + unitTypeID);
 			return null;
 		}
 		
@@ -575,7 +575,7 @@ public class Game : MonoBehaviour
 		Vector3 objpos = newUnit.transform.position;
 		// New units appear at the world point under the screen centre. The prefab's own z is kept
 		// so sorting depth is unchanged.
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		newUnit.gameObject.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		newUnit.gameObject.transform.parent = gameObject.transform;
 		
@@ -595,7 +595,7 @@ public class Game : MonoBehaviour
 		
 		// Start in the middle of the screen
 		Vector3 objpos = itemObj.transform.position;
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		itemObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		itemObj.transform.parent = gameObject.transform;
 		return itemObj;
@@ -722,34 +722,34 @@ public class Game : MonoBehaviour
 		GameObject buildingObject = null;
 		switch ((Building.BuildingType)unitTypeID) {
 		case Building.BuildingType.BuildingType_Storage:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<WarehouseBuilding>();
 			// Every newly built building starts complete, with rotation Rotate_L, at the level
 			// given.
 			buildingObject.GetComponent<WarehouseBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Shearing:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<ShearBuilding>();
 			buildingObject.GetComponent<ShearBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Barn:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<BarnBuilding>();
 			buildingObject.GetComponent<BarnBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Bath:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<BathBuilding>();
 			buildingObject.GetComponent<BathBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Nursery:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<NurseryBuilding>();
 			buildingObject.GetComponent<NurseryBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
 		case Building.BuildingType.BuildingType_Tools:
-			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab) as GameObject;
+			buildingObject = UnityEngine.Object.Instantiate (buildingPrefab);
 			buildingObject.AddComponent<ToolsBuilding>();
 			buildingObject.GetComponent<ToolsBuilding>().Init(unitTypeID, GameEntity.BuildStatus.BuildStatus_Complete, Building.BuildRotation.Rotate_L, level);
 			break;
@@ -856,7 +856,7 @@ public class Game : MonoBehaviour
 	}
 	
 	public void NewDog(int typeID) {
-		GameObject dogObj = UnityEngine.Object.Instantiate(dogPrefab) as GameObject;
+		GameObject dogObj = UnityEngine.Object.Instantiate(dogPrefab);
 		Dog dog = dogObj.GetComponent<Dog>();
 		dog.Init(typeID, GameManager.GenerateUID(), false);
 		dog.InitBirthDate();
@@ -865,7 +865,7 @@ public class Game : MonoBehaviour
 		SheepGender gender = (SheepGender) ((UnityEngine.Random.Range(0,2) > 0 ? 2 : 1));
 		dog.gender = gender;
 		
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		Vector3 objpos = dogObj.transform.position;
 		dogObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		dogObj.transform.SetParent(flockGroup.transform);
@@ -884,8 +884,8 @@ public class Game : MonoBehaviour
 	}
 	
 	public void NewSheep(int typeID, SheepGender gender) {
-		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab) as GameObject;
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		Vector3 objpos = sheepObj.transform.position;
 		sheepObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		sheepObj.transform.SetParent(flockGroup.transform);
@@ -924,7 +924,7 @@ public class Game : MonoBehaviour
 	}
 	
 	public GameObject NewSheep(int typeID, SheepGender gender, bool isBaby) {
-		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab) as GameObject;
+		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
 		Sheep sheep = sheepObj.GetComponent<Sheep>();
 		sheep.isBaby = isBaby;
 		if (sheep != null) {
@@ -936,8 +936,8 @@ public class Game : MonoBehaviour
 	}
 	
 	public void NewBabyLamb(int typeID, SheepGender gender) {
-		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab) as GameObject;
-		Vector3 centerWP = UnityEngine.Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, UnityEngine.Camera.main.nearClipPlane));
+		GameObject sheepObj = UnityEngine.Object.Instantiate(sheepPrefab);
+		Vector3 centerWP = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane));
 		Vector3 objpos = sheepObj.transform.position;
 		sheepObj.transform.position = new Vector3(centerWP.x, centerWP.y, objpos.z);
 		sheepObj.transform.SetParent(flockGroup.transform);
@@ -1182,8 +1182,8 @@ public class Game : MonoBehaviour
 	}
 	
 	public GameEntity FindObjectAt(Vector3 worldLocation, uint objectFlag) {
-		Vector3 spos = UnityEngine.Camera.main.WorldToScreenPoint(worldLocation);
-		Ray ray = UnityEngine.Camera.main.ScreenPointToRay(spos);
+		Vector3 spos = Camera.main.WorldToScreenPoint(worldLocation);
+		Ray ray = Camera.main.ScreenPointToRay(spos);
 		RaycastHit2D[] hits = Physics2D.GetRayIntersectionAll(ray);
 		
 		// Hits are checked in the order the raycast returns them. The first entity that matches a
@@ -1197,19 +1197,19 @@ public class Game : MonoBehaviour
 				if (objptr != null) {
 					// objectFlag is a bitmask. Bit 8 matches widgets, 64 flying eggs, 1 sheep, 128
 					// dogs, 32 wolves, 4 buildings and decorations, and 2 grass.
-					if ((objectFlag & 8u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Widget) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Widget)
 					{
 						return objptr;
 					}
 					
-					if ((objectFlag & 64u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_EasterEgg) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_FlyingEgg)
 						{
 						return objptr;
 					}
 
-					if ((objectFlag & 1u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Sheep) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Sheep)
 					{
 						Sheep sheepPtr = objptr.GetComponent<Sheep>();
@@ -1220,25 +1220,25 @@ public class Game : MonoBehaviour
 						}
 					}
 					
-					if ((objectFlag & 128u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Dog) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Dog)
 					{
 						return objptr;
 					}
 					
-					if ((objectFlag & 32u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Wolf) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Wolf)
 					{
 						return objptr;
 					}
 					
-					if ((objectFlag & 4u) > 0) {
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_Building) > 0) {
 						if (objptr.type == GameEntity.ObjectType.Object_Building || objptr.type == GameEntity.ObjectType.Object_Decoration) {
 							return objptr;
 						}
 					}
 					
-					if ((objectFlag & 2u) > 0 &&
+					if ((objectFlag & (uint)GameEntity.ObjectFlag.ObjectFlag_GrassPatch) > 0 &&
 						objptr.type == GameEntity.ObjectType.Object_Grass) {
 						return objptr;
 					}
@@ -1685,8 +1685,7 @@ public class Game : MonoBehaviour
 	
 	/* Water Plot */
 	public void WaterPatch(GrassPatch patch) {
-		int wet_level = 35;
-		patch.Water(wet_level);
+		patch.Water(Grass.kWATER_NORMAL_BONUS);
 		
 		AddWaterAnim(patch);
 		Grass.Instance.TouchTiles();
@@ -1709,18 +1708,18 @@ public class Game : MonoBehaviour
 	}
 	
 	public void AddWaterAnim(GrassPatch patch) {
-		GameObject anim = UnityEngine.Object.Instantiate(waterPrefab) as GameObject;
+		GameObject anim = UnityEngine.Object.Instantiate(waterPrefab);
 		anim.transform.position = patch.transform.position;
 		anim.transform.SetParent(patch.transform);
 	}
 	
 	public void AddSmokeAnim(Vector3 pos) {
-		GameObject anim = UnityEngine.Object.Instantiate(smokePrefab) as GameObject;
+		GameObject anim = UnityEngine.Object.Instantiate(smokePrefab);
 		anim.transform.position = pos;
 	}
 	
 	public void AddGunShotAnim(Vector3 pos) {
-		GameObject anim = UnityEngine.Object.Instantiate(gunshotPrefab) as GameObject;
+		GameObject anim = UnityEngine.Object.Instantiate(gunshotPrefab);
 		anim.transform.position = pos;
 		
 	}
@@ -1736,7 +1735,7 @@ public class Game : MonoBehaviour
 			newUnit = NewBuildingOfType(_typeID, lvl);
 			_buildings.Add(newUnit);
 		} else  if (category == GameEntity.ItemCategory.Category_Decoration) {
-			newUnit = UnityEngine.Object.Instantiate(decorationPrefab) as GameObject;
+			newUnit = UnityEngine.Object.Instantiate(decorationPrefab);
 			newUnit.GetComponent<Decoration>().Init(_typeID, GameManager.GenerateUID());
 			_decorations.Add(newUnit);
 		}

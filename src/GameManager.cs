@@ -599,9 +599,7 @@ public class GameManager : MonoBehaviour
     
     public string GetPlayerSaveFilePath(string userID)
     {
-        string path = Application.persistentDataPath + "/" + userID + ".sav";
-
-        return path;
+        return Application.persistentDataPath + "/" + userID + ".sav";
     }
 
     public bool LoadFarmData(Dictionary<string,object> dict)
@@ -609,32 +607,32 @@ public class GameManager : MonoBehaviour
         PlayerInfo player = PlayerInfo.Instance;
         object obj;
         ///////////////Cash
-        bool tryCash = dict.TryGetValue("cash", out obj);
-        if (tryCash)
+        bool found = dict.TryGetValue("cash", out obj);
+        if (found)
         {
             player.cash = syUtils.GetAsInt(obj);
         }
         ///////////Player Level
-        tryCash = dict.TryGetValue("player_level", out obj);
-        if(tryCash)
+        found = dict.TryGetValue("player_level", out obj);
+        if(found)
         {
             PlayerInfo.Instance.level = syUtils.GetAsInt(obj);
         }
         //////////Player Exp
-        tryCash = dict.TryGetValue("player_exp", out obj);
-        if (tryCash)
+        found = dict.TryGetValue("player_exp", out obj);
+        if (found)
         {
             player.exp = syUtils.GetAsInt(obj);
         }
         ///Fair Score
-        tryCash = dict.TryGetValue("fair_score", out obj);
-        if(tryCash)
+        found = dict.TryGetValue("fair_score", out obj);
+        if(found)
         {
             player.fairScore = syUtils.GetAsInt(obj);
         }
 
-        tryCash = dict.TryGetValue("clan_id", out obj);
-        if(tryCash)
+        found = dict.TryGetValue("clan_id", out obj);
+        if(found)
         {
             player.clanID = (string)obj;
         }
@@ -647,11 +645,11 @@ public class GameManager : MonoBehaviour
         //"farm" = Dictionary<string, object>
 
         Dictionary<string, object> farm = null;
-        tryCash = dict.TryGetValue("farm", out obj);
+        found = dict.TryGetValue("farm", out obj);
         // The farm index is stored before the farm is read, so it is set even when this method
         // then returns false.
         PlayerInfo.Instance.currentFarmIndex = currentFarm;
-        if (tryCash)
+        if (found)
         {
             // Saves hold either a single farm object or a list of farms; a single farm is widened
             // to four slots with the farm in slot 0.
@@ -693,15 +691,15 @@ public class GameManager : MonoBehaviour
         PlayerInfo.Instance.parseFarmInfo(farm);
 
         ////Town Map Info
-        tryCash = dict.TryGetValue("town_map", out obj);
-        if (tryCash)
+        found = dict.TryGetValue("town_map", out obj);
+        if (found)
         {
             var townMapDict = (Dictionary<string, object>)obj;
             TownInfo.Instance.parseTownInfo(townMapDict);
         }
         //ids
-        tryCash = dict.TryGetValue("ids", out obj);
-        if(tryCash)
+        found = dict.TryGetValue("ids", out obj);
+        if(found)
         {
             // The saved counter is advanced by one so identifiers made after loading differ from
             // those already in the save.
@@ -867,9 +865,9 @@ public class GameManager : MonoBehaviour
 
 
         object obj;
-        bool tryCash = dict.TryGetValue("farm", out obj);
+        bool found = dict.TryGetValue("farm", out obj);
         
-        if (tryCash)
+        if (found)
         {
             // The visiting flag is set before parsing so saves are suppressed while the friend's
             // farm is shown.
@@ -905,7 +903,7 @@ public class GameManager : MonoBehaviour
             ReturnToOwnFarm();
         }
 
-        return tryCash;
+        return found;
     }
 
     public void ReturnToOwnFarm()
@@ -936,7 +934,7 @@ public class GameManager : MonoBehaviour
 		GameObject topPanel = GameObject.Find ("TopPanel");
 		if(topPanel != null)
 		{
-			GameObject customAlert = (GameObject)Instantiate(Instance.customAlertPrefab);
+			GameObject customAlert = Instantiate(Instance.customAlertPrefab);
 			customAlert.transform.localScale = Vector3.one;
 			customAlert.transform.SetParent(topPanel.transform, false);
 			customAlert.GetComponent<CustomAlert>().ShowWithMessage(msg, onConfirm, onCancel);
@@ -978,9 +976,7 @@ public class GameManager : MonoBehaviour
         float dayTime = _gameTime % kTIME_SCALE;
         
         // compute normalized time
-        float normalizedTime = dayTime / kTIME_SCALE;
-        
-        return normalizedTime;
+        return dayTime / kTIME_SCALE;
     }
 
     public int GetMaxLevel()
@@ -1322,8 +1318,7 @@ public class GameManager : MonoBehaviour
 
         if(null != order)
         {
-            List<object> items = (List<object>)order["items"];
-            return items;
+            return (List<object>)order["items"];
         }
         return null;
     }
@@ -1405,9 +1400,7 @@ public class GameManager : MonoBehaviour
 		ids++;
 		// The game id fills the upper 32 bits and a per-session counter the lower 32, so with
 		// g_GameID 5 and counter 3 the id is 5 << 32 | 3 = 21474836483.
-		ulong id = (g_GameID  << 32) | ids;
-		
-		return id;
+		return (g_GameID << 32) | ids;
 	}
 
     static uint ids = 0;

@@ -63,8 +63,10 @@ public class HUD : MonoBehaviour
     // A touch that travels farther than this (pixels) is a drag, not a tap.
     const float kTapSlop = 10f;
     // Object flags for FindObjectAt: what a plain tap can hit, and what an item in hand is used on.
-    const uint kTapFlags = 1 | 4 | 8 | 128;
-    const uint kUseItemFlags = 1 | 2 | 4 | 32 | 128;
+    const uint kTapFlags = (uint)(GameEntity.ObjectFlag.ObjectFlag_Sheep | GameEntity.ObjectFlag.ObjectFlag_Building |
+        GameEntity.ObjectFlag.ObjectFlag_Widget | GameEntity.ObjectFlag.ObjectFlag_Dog);
+    const uint kUseItemFlags = (uint)(GameEntity.ObjectFlag.ObjectFlag_Sheep | GameEntity.ObjectFlag.ObjectFlag_GrassPatch |
+        GameEntity.ObjectFlag.ObjectFlag_Building | GameEntity.ObjectFlag.ObjectFlag_Wolf | GameEntity.ObjectFlag.ObjectFlag_Dog);
 
     private Vector2 _touchStart;
     private bool _touchBegan;
@@ -493,7 +495,7 @@ public class HUD : MonoBehaviour
     // A toast: each message is a new DisplayMessage, which hides and destroys itself.
     public void DisplayMessage(string text)
     {
-        GameObject obj = (GameObject)Instantiate(displayMessagePrefab);
+        GameObject obj = Instantiate(displayMessagePrefab);
         obj.transform.SetParent(transform, false);
         obj.GetComponent<DisplayMessage>().ShowWithMessage(text);
     }
@@ -511,7 +513,7 @@ public class HUD : MonoBehaviour
     {
         if (delay > 0)
             yield return new WaitForSeconds(delay);
-        GameObject obj = (GameObject)Instantiate(prefab);
+        GameObject obj = Instantiate(prefab);
         obj.transform.SetParent(transform, false);
         obj.transform.position = pos;
         obj.transform.localScale = Vector3.one * scale;
@@ -527,7 +529,7 @@ public class HUD : MonoBehaviour
 
     public void ShowTutorialArrow(GameObject target)
     {
-        GameObject arrow = (GameObject)Instantiate(tutorialArrowPrefab);
+        GameObject arrow = Instantiate(tutorialArrowPrefab);
         arrow.transform.SetParent(target.transform, false);
         arrow.SetActive(true);
         _arrows.Add(arrow);
