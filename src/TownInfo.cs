@@ -151,43 +151,43 @@ public class TownInfo : MonoBehaviour
     public void InitWithNewTown()
     {
         s_TownMap = new Dictionary<string, object>();
-        Dictionary<string, object> postOfficeUne = new Dictionary<string, object>();
-        postOfficeUne.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_PostOffice);
-        postOfficeUne.Add("level", 1);
-        postOfficeUne.Add("build_status", 0);
-        s_TownMap.Add("1", postOfficeUne);
+        Dictionary<string, object> postOfficeInfo = new Dictionary<string, object>();
+        postOfficeInfo.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_PostOffice);
+        postOfficeInfo.Add("level", 1);
+        postOfficeInfo.Add("build_status", 0);
+        s_TownMap.Add("1", postOfficeInfo);
 
-		Dictionary<string, object> crafthouseUne = new Dictionary<string, object>();
-		crafthouseUne.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_CraftHouse);
-		crafthouseUne.Add("level", 0);
-		crafthouseUne.Add("build_status", 0);
-		s_TownMap.Add("2", crafthouseUne);
+		Dictionary<string, object> crafthouseInfo = new Dictionary<string, object>();
+		crafthouseInfo.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_CraftHouse);
+		crafthouseInfo.Add("level", 0);
+		crafthouseInfo.Add("build_status", 0);
+		s_TownMap.Add("2", crafthouseInfo);
 
-		Dictionary<string, object> fairgroundUne = new Dictionary<string, object>();
-		fairgroundUne.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_FairGround);
-		fairgroundUne.Add("level", 0);
-		fairgroundUne.Add("build_status", 0);
-		s_TownMap.Add("3", fairgroundUne);
+		Dictionary<string, object> fairgroundInfo = new Dictionary<string, object>();
+		fairgroundInfo.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_FairGround);
+		fairgroundInfo.Add("level", 0);
+		fairgroundInfo.Add("build_status", 0);
+		s_TownMap.Add("3", fairgroundInfo);
 
-		Dictionary<string, object> churchUne = new Dictionary<string, object>();
-		churchUne.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_Church);
-		churchUne.Add("level", 1);
-		churchUne.Add("build_status", 0);
-		s_TownMap.Add("4", churchUne);
+		Dictionary<string, object> churchInfo = new Dictionary<string, object>();
+		churchInfo.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_Church);
+		churchInfo.Add("level", 1);
+		churchInfo.Add("build_status", 0);
+		s_TownMap.Add("4", churchInfo);
 
         // Grand Hall.
-		Dictionary<string, object> grandHallUne = new Dictionary<string, object>();
-		grandHallUne.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_GrandHall);
-		grandHallUne.Add("level", 0);
-		grandHallUne.Add("build_status", 0);
-		s_TownMap.Add("5", grandHallUne);
+		Dictionary<string, object> grandHallInfo = new Dictionary<string, object>();
+		grandHallInfo.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_GrandHall);
+		grandHallInfo.Add("level", 0);
+		grandHallInfo.Add("build_status", 0);
+		s_TownMap.Add("5", grandHallInfo);
 
         // Supply Store
-		Dictionary<string, object> supplyStoreUne = new Dictionary<string, object>();
-		supplyStoreUne.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_SupplyStore);
-		supplyStoreUne.Add("level", 1);
-		supplyStoreUne.Add("build_status", 0);
-		s_TownMap.Add("6", supplyStoreUne);
+		Dictionary<string, object> supplyStoreInfo = new Dictionary<string, object>();
+		supplyStoreInfo.Add("typeid", (int)TownMenu.TownBuildingType.TownBuildingType_SupplyStore);
+		supplyStoreInfo.Add("level", 1);
+		supplyStoreInfo.Add("build_status", 0);
+		s_TownMap.Add("6", supplyStoreInfo);
 
         isInitialized = true;
     }
