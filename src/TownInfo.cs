@@ -239,11 +239,11 @@ public class TownInfo : MonoBehaviour
 
         ulong buildTime = syUtils.GetAsLong (leveldef ["buildTime"]);
 
-        ulong startTime1 = Game.Instance.GetAbsoluteMachineTime() ;
+        ulong startTime = Game.Instance.GetAbsoluteMachineTime() ;
 
         GameEntity.BuildStatus newStatus = GameEntity.BuildStatus.BuildStatus_Building;
         buildInfo["build_status"] = (int)newStatus;
-        buildInfo["build_start"] = startTime1;
+        buildInfo["build_start"] = startTime;
         buildInfo["build_duration"] = buildTime;
 
         this.SetBuildingInfoForPlotID(plotID, buildInfo);
@@ -251,7 +251,7 @@ public class TownInfo : MonoBehaviour
         string message = buildingDef["name"].ToString() + " has been upgraded.";
         // The notification is scheduled from the same start time stored in build_start, so it
         // lines up with when Tick finishes the upgrade.
-        GameManager.ScheduleNotification(message, buildTime, startTime1, "03_ui_levelUp.wav");
+        GameManager.ScheduleNotification(message, buildTime, startTime, "03_ui_levelUp.wav");
 
         GameManager.Instance.SaveGame();
     }
