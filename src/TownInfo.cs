@@ -198,8 +198,7 @@ public class TownInfo : MonoBehaviour
         string key = plotID.ToString();
         if (s_TownMap.ContainsKey(key) == true)
         {
-            Dictionary<string, object> dict = (Dictionary<string, object>)s_TownMap[key];
-            return dict;
+            return (Dictionary<string, object>)s_TownMap[key];
         }
         return null;
     }
