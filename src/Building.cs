@@ -441,11 +441,11 @@ public class Building : GameEntity
 
 	public bool IsToolshed()
 	{
-		return typeID == 44;
+		return typeID == (int)BuildingType.BuildingType_Tools;
 	}
 
 	public bool IsWarehouse()
 	{
-		return typeID == 42;
+		return typeID == (int)BuildingType.BuildingType_Storage;
 	}
 }
