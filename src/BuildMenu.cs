@@ -177,7 +177,7 @@ public class BuildMenu : MonoBehaviour
 
     private void AddCell(Dictionary<string, object> def, bool isItem)
     {
-        GameObject cell = (GameObject)Instantiate(itemCellPrefab);
+        GameObject cell = Instantiate(itemCellPrefab);
         cell.transform.SetParent(scrollView.transform);
         cell.transform.localScale = Vector3.one;
         // A zero sizeDelta lets the scroll view's layout set the cell size.

@@ -290,12 +290,12 @@ public class Building : GameEntity
 		else if (status == BuildStatus.BuildStatus_Building)
 		{
 			GameObject icon = Resources.Load ("Prefabs/ConstructionIconPrefab") as GameObject;
-			statusIcon = (GameObject)Instantiate (icon);
+			statusIcon = Instantiate (icon);
 		}
 		else if (status == BuildStatus.BuildStatus_Shearing)
 		{
 			GameObject icon = Resources.Load ("Prefabs/ShearIconPrefab") as GameObject;
-			statusIcon = (GameObject)Instantiate (icon);
+			statusIcon = Instantiate (icon);
 		}
 		else if (status == BuildStatus.BuildStatus_ShearingDone)
 		{
@@ -309,7 +309,7 @@ public class Building : GameEntity
 		else if (status == BuildStatus.BuildStatus_Sleeping)
 		{
 			GameObject icon = Resources.Load ("Prefabs/SleepIconPrefab") as GameObject;
-			statusIcon = (GameObject)Instantiate (icon);
+			statusIcon = Instantiate (icon);
 		}
 		else if (status == BuildStatus.BuildStatus_Bathing)
 		{
@@ -341,7 +341,7 @@ public class Building : GameEntity
 		else if (status == BuildStatus.BuildStatus_Breeding)
 		{
 			GameObject icon = Resources.Load ("Prefabs/LoveIconPrefab") as GameObject;
-			statusIcon = (GameObject)Instantiate (icon);
+			statusIcon = Instantiate (icon);
 		}
 		else if (status == BuildStatus.BuildStatus_BreedingDone)
 		{

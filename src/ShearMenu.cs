@@ -41,7 +41,7 @@ public class ShearMenu : BuildingMenu {
 
 		for (int i = 0; i < jobs.Count; ++i) {
 			Dictionary<string, object> job = (Dictionary<string, object>)jobs[i];
-			GameObject newobj = (GameObject)Instantiate(jobItemPrefab);
+			GameObject newobj = Instantiate(jobItemPrefab);
 			newobj.GetComponent<JobItemCell>().InitWithShearingJob(job);
 			newobj.transform.SetParent(scrollView.transform);
 			newobj.transform.localScale = Vector3.one;
@@ -53,7 +53,7 @@ public class ShearMenu : BuildingMenu {
 		// added.
 		int emptyToAdd = capacity - jobs.Count;
 		for (int i = 0; i < emptyToAdd; ++i) {
-            GameObject newobj = (GameObject)Instantiate(jobItemPrefab);
+            GameObject newobj = Instantiate(jobItemPrefab);
             newobj.GetComponent<JobItemCell>().InitWithShearingEmptySlot();
             newobj.transform.SetParent(scrollView.transform);
             newobj.transform.localScale = Vector3.one;
@@ -63,7 +63,7 @@ public class ShearMenu : BuildingMenu {
         // Example: capacity 3 now and 5 at the last level gives 2 locked slots.
         int lockedToAdd = max - capacity;
         for (int i = 0; i < lockedToAdd; ++i) {
-            GameObject newobj = (GameObject)Instantiate(jobItemPrefab);
+            GameObject newobj = Instantiate(jobItemPrefab);
             newobj.GetComponent<JobItemCell>().InitWithShearingLockedSlot();
             newobj.transform.SetParent(scrollView.transform);
             newobj.transform.localScale = Vector3.one;

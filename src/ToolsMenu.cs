@@ -77,7 +77,7 @@ public class ToolsMenu : BuildingMenu
             {
                 continue;
             }
-            GameObject go = (GameObject)Instantiate (inventoryItemPrefab);
+            GameObject go = Instantiate (inventoryItemPrefab);
             go.transform.SetParent (scrollView.transform);
             go.transform.localScale = Vector3.one;
             go.GetComponent<RectTransform> ().sizeDelta = Vector2.zero;
@@ -120,7 +120,7 @@ public class ToolsMenu : BuildingMenu
         // Now loop through the remaining number of boxes that have no items.
         for (int i = 0; i < num_empty_boxes; i++)
         {
-            GameObject go = (GameObject)Instantiate(inventoryItemPrefab);
+            GameObject go = Instantiate(inventoryItemPrefab);
             go.transform.SetParent(scrollView.transform);
             go.transform.localScale = Vector3.one;
             go.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
@@ -136,7 +136,7 @@ public class ToolsMenu : BuildingMenu
         // Loop through the max.
         for (int i = 0; i < max_locked_boxes; i++)
         {
-            GameObject go = (GameObject)Instantiate(inventoryItemPrefab);
+            GameObject go = Instantiate(inventoryItemPrefab);
             go.transform.SetParent(scrollView.transform);
             go.transform.localScale = Vector3.one;
             go.GetComponent<RectTransform>().sizeDelta = Vector2.zero;

@@ -65,7 +65,7 @@ public abstract class TownPlotMenu : MonoBehaviour
 
 	protected GameObject AddCell(GameObject prefab)
 	{
-		GameObject cell = (GameObject)Instantiate(prefab);
+		GameObject cell = Instantiate(prefab);
 		cell.transform.SetParent(scrollView.transform);
 		cell.transform.localScale = Vector3.one;
 		cell.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
