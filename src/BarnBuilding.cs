@@ -43,7 +43,7 @@ public class BarnBuilding : Building
     {
         base.Init(dict);
 
-        object val = new object();
+        object val;
         if (dict.TryGetValue("jobs_progress", out val))
         {
             // The saved list object is used directly, so job entries come back as whatever types

@@ -35,7 +35,7 @@ public class BathBuilding : Building
     {
         base.Init(dict);
 
-        object val = new object();
+        object val;
         if (dict.TryGetValue("jobs_progress", out val))
         {
             // The saved list object is used directly; job values are read through
