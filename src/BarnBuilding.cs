@@ -73,7 +73,7 @@ public class BarnBuilding : Building
         
         return dict;
     }
-    private void ReleaseSheep(UnityEngine.GameObject client)
+    private void ReleaseSheep(GameObject client)
     {
         // Released sheep are placed at the lower-left corner of the building's collider, keeping
         // their own z so draw order is unchanged.

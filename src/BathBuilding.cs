@@ -64,7 +64,7 @@ public class BathBuilding : Building
         
         return dict;
     }
-    private void ReleaseSheep(UnityEngine.GameObject client)
+    private void ReleaseSheep(GameObject client)
     {
         // Released sheep go to the lower-left corner of the building's collider and keep their own
         // z.
