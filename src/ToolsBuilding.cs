@@ -162,10 +162,10 @@ public class ToolsBuilding : Building
         {
             if (null != _inventory[itemIndex])
             {
-                Item foo = _inventory[itemIndex];
+                Item storedItem = _inventory[itemIndex];
                 // Matches on uid, not reference, so a different Item object with the same uid
                 // removes this entry. Only the first match is removed.
-                if (foo.uid == item.uid)
+                if (storedItem.uid == item.uid)
                 {
                     _inventory.RemoveAt(itemIndex);
                     return true;
@@ -182,8 +182,8 @@ public class ToolsBuilding : Building
         {
             if (null != _inventory[itemIndex])
             {
-                Item foo = _inventory[itemIndex];
-                if (foo.uid == itemUID)
+                Item storedItem = _inventory[itemIndex];
+                if (storedItem.uid == itemUID)
                 {
                     _inventory.RemoveAt(itemIndex);
                     return true;
@@ -197,9 +197,9 @@ public class ToolsBuilding : Building
     public Item GetItem(ulong itemUID) {
         for (int itemIndex = 0; itemIndex < _inventory.Count; itemIndex++) {
             if (null != _inventory[itemIndex]) {
-                Item foo = _inventory[itemIndex];
-                if (foo.uid == itemUID) {
-                    return foo;
+                Item storedItem = _inventory[itemIndex];
+                if (storedItem.uid == itemUID) {
+                    return storedItem;
                 }
             }
         }

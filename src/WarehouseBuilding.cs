@@ -163,9 +163,9 @@ public class WarehouseBuilding : Building
         {
             if (null != _inventory[itemIndex])
             {
-                Item foo = _inventory[itemIndex];
+                Item storedItem = _inventory[itemIndex];
                 // Compares uid only, and removes just the first match.
-                if (foo.uid == item.uid)
+                if (storedItem.uid == item.uid)
                 {
                     _inventory.RemoveAt(itemIndex);
                     return true;
@@ -182,8 +182,8 @@ public class WarehouseBuilding : Building
         {
             if (null != _inventory[itemIndex])
             {
-                Item foo = _inventory[itemIndex];
-                if (foo.uid == itemUID)
+                Item storedItem = _inventory[itemIndex];
+                if (storedItem.uid == itemUID)
                 {
                     _inventory.RemoveAt(itemIndex);
                     return true;
@@ -200,10 +200,10 @@ public class WarehouseBuilding : Building
         {
             if (null != _inventory[itemIndex])
             {
-                Item foo = _inventory[itemIndex];
-                if (foo.uid == itemUID)
+                Item storedItem = _inventory[itemIndex];
+                if (storedItem.uid == itemUID)
                 {
-                    return foo;
+                    return storedItem;
                 }
             }
         }
