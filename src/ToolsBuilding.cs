@@ -102,7 +102,7 @@ public class ToolsBuilding : Building
         {
             // Only items with typeID 1 to 9999 and a category below 10 are saved; anything else is
             // lost on the next load.
-            if (null != item && item.typeID > 0 && item.typeID < 10000 && (int)item.category < 10)
+            if (null != item && item.typeID > 0 && item.typeID < 10000 && (int)item.category < (int)ItemCategory.Category_MAX)
             {
                 Dictionary<string, object> itemDict = item.Encode();
                 itemsList.Add(itemDict);

@@ -73,7 +73,7 @@ public class ToolsMenu : BuildingMenu
             Item item = items [i];
             // Items with a typeID outside 1..10000 or a category of 10 or above are skipped and
             // get no cell, yet still count toward items.Count when empty slots are worked out.
-            if ((item.typeID < 1) || (item.typeID > 10000) || (item.category >= (Item.ItemCategory)10))
+            if ((item.typeID < 1) || (item.typeID > 10000) || (item.category >= Item.ItemCategory.Category_MAX))
             {
                 continue;
             }

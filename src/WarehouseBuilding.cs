@@ -101,7 +101,7 @@ public class WarehouseBuilding : Building
         foreach (Item item in _inventory)
         {
             // Items outside typeID 1 to 9999 or with category 10 or above are not saved.
-            if (null != item && item.typeID > 0 && item.typeID < 10000 && (int)item.category < 10)
+            if (null != item && item.typeID > 0 && item.typeID < 10000 && (int)item.category < (int)ItemCategory.Category_MAX)
             {
                 Dictionary<string, object> itemDict = item.Encode();
                 itemsList.Add(itemDict);
