@@ -816,7 +816,7 @@ public class NurseryBuilding : Building
 		{
 			if (QuestManager.Instance.IsTutorialMode() &&
 			    QuestManager.Instance.GetTutorialRequireType() == QuestManager.QuestRequireType.QuestRequirement_UseBuilding &&
-			    QuestManager.Instance.GetTutorialBuildItemID() == 45)
+			    QuestManager.Instance.GetTutorialBuildItemID() == (int)BuildingType.BuildingType_Nursery)
 			{
 				// In this tutorial step mating is skipped and a type 1 lamb of random gender is
 				// always made.
