@@ -194,9 +194,7 @@ public class NurseryBuilding : Building
             
 			if (storageType != 0)
 			{
-				Building building = null;
-
-				building = Game.Instance.CheckAvailableStorage(storageType);
+				Building building = Game.Instance.CheckAvailableStorage(storageType);
             
 				// With no free storage this returns before the slot changes, so the old booster
 				// stays in it. A new item taken out above has freed its space, so this happens only
