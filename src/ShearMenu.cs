@@ -88,7 +88,7 @@ public class ShearMenu : BuildingMenu {
                 if (jobclient == client) {
                     // Setting duration to 1 leaves the job for the building's own timing to finish
                     // rather than removing it here.
-                    j["duration"] = (int)1;
+                    j["duration"] = 1;
                     return;
                 }
             }
