@@ -340,7 +340,6 @@ public class NurseryMenu : BuildingMenu
 				// Success chance starts as the average of the two colour percentages; 25% and 45%
 				// give 35%.
 				float prob =  ( pr1 + pr2 ) /2f ;
-				prob = prob;
 
 				// The success booster adds a flat 20 points before the mood and health modifiers.
 				if (nofBuilding.HasSuccessBooster) {
