@@ -916,8 +916,8 @@ public class NurseryMenu : BuildingMenu
 			stored = warehouse.AddItem (newItem);
 
 		} else if (storeType == 2) {		
-			ToolsBuilding Toolsheds = targetBuilding.GetComponent<ToolsBuilding> ();
-			stored = Toolsheds.AddItem (newItem);
+			ToolsBuilding toolshed = targetBuilding.GetComponent<ToolsBuilding> ();
+			stored = toolshed.AddItem (newItem);
 
 		}  
 			
