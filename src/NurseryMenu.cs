@@ -650,7 +650,7 @@ public class NurseryMenu : BuildingMenu
 			int category = syUtils.GetAsInt (def ["category"]);
 
 			// Category 8 marks booster items.
-			if (category == 8) {
+			if (category == (int)GameEntity.ItemCategory.Category_Boosters) {
 				//category 8 is booster
 				itemIDsToShow.Add (syUtils.GetAsInt (def ["uid"]));
 			}
