@@ -253,8 +253,8 @@ public class NurseryMenu : BuildingMenu
 
 
 				// breedProb is stored in thousandths, so 250 becomes 0.25 and later 25%.
-				float pr2 = (float) db2.breedProb / 1000f;
-				float pr1 = (float) db1.breedProb / 1000f;
+				float pr2 = db2.breedProb / 1000f;
+				float pr1 = db1.breedProb / 1000f;
 
 				// The rare booster adds 10 points to the rarer parent's colour only when the two
 				// chances differ; 20% and 40% become 30% and 40%.
@@ -677,7 +677,7 @@ public class NurseryMenu : BuildingMenu
 
 				invItemCS.itemTypeID = itemID;
 				// Inventory cells are identified by type only; no individual item UID is attached.
-				invItemCS.itemUID = (ulong)0L;
+				invItemCS.itemUID = 0;
 				invItemCS.icon.gameObject.SetActive (true);
 				//load an icon
 				string key = System.IO.Path.GetFileNameWithoutExtension (itemDef ["iconName"].ToString ());
