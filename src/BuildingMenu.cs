@@ -178,11 +178,11 @@ public class BuildingMenu : MonoBehaviour
                 upgradeButton.gameObject.SetActive(false);
 
                 // Calculate time left for upgrading
-                ulong curTime = building.GetBuildEndTime();
+                ulong endTime = building.GetBuildEndTime();
                 ulong timeNow = Game.Instance.serverCurrentTime;
                 // Both times are cast to signed values before subtracting, so an already finished
                 // build gives a negative result, which becomes 0 instead of wrapping.
-                long timeDifference = (long)curTime - (long)timeNow;
+                long timeDifference = (long)endTime - (long)timeNow;
                 if (timeDifference < 0)
                     timeDifference = 0;
 
@@ -310,9 +310,9 @@ public class BuildingMenu : MonoBehaviour
             if (building.buildStatus == GameEntity.BuildStatus.BuildStatus_Building)
             {
                 // Calculate time left for upgrading
-                ulong curTime = building.GetBuildEndTime();
+                ulong endTime = building.GetBuildEndTime();
                 ulong timeNow = Game.Instance.serverCurrentTime;
-                long timeDifference = (long)curTime - (long)timeNow;
+                long timeDifference = (long)endTime - (long)timeNow;
                 if (timeDifference < 0)
                     timeDifference = 0;
 
