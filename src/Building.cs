@@ -380,8 +380,7 @@ public class Building : GameEntity
 		List<object> levelData = (List<object>)dict ["levels"];
 		// level is 1-based, so level 1 reads entry 0 of the definition's "levels" list.
 		Dictionary<string, object> level_data = (Dictionary<string, object>)levelData [level - 1];
-		int capacity = syUtils.GetAsInt (level_data ["capacity"]);
-		return capacity;
+		return syUtils.GetAsInt (level_data ["capacity"]);
 	}
 
 	public ulong GetBuildEndTime()
