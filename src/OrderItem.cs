@@ -58,11 +58,11 @@ public class OrderItem : MonoBehaviour
 			crystalIcon.sprite = expSprite;
 		}
 
-		ulong endTime = Game.Instance.GetAbsoluteMachineTime();
+		ulong now = Game.Instance.GetAbsoluteMachineTime();
 		// Both times are cast to long before subtracting, so an expired order gives a negative gap
 		// rather than a wrapped ulong, and the clamp shows zero. Example: start 1000, duration
 		// 600, now 1700 gives -100, which shows as 0.
-		int durationLeft = (int)Mathf.Max(0, (float)((long)(startTime+duration) - (long)endTime));
+		int durationLeft = (int)Mathf.Max(0, (float)((long)(startTime+duration) - (long)now));
 		string durationStr = syUtils.FormatSecondsToTimeString(durationLeft);
 		expiresLabel.text = "Expires in " + durationStr;
 	}
