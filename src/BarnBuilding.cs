@@ -43,7 +43,7 @@ public class BarnBuilding : Building
     {
         base.Init(dict);
 
-        object val = new object();
+        object val;
         if (dict.TryGetValue("jobs_progress", out val))
         {
             // The saved list object is used directly, so job entries come back as whatever types
@@ -73,7 +73,7 @@ public class BarnBuilding : Building
         
         return dict;
     }
-    private void ReleaseSheep(UnityEngine.GameObject client)
+    private void ReleaseSheep(GameObject client)
     {
         // Released sheep are placed at the lower-left corner of the building's collider, keeping
         // their own z so draw order is unchanged.

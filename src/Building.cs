@@ -290,12 +290,12 @@ public class Building : GameEntity
 		else if (status == BuildStatus.BuildStatus_Building)
 		{
 			GameObject icon = Resources.Load ("Prefabs/ConstructionIconPrefab") as GameObject;
-			statusIcon = (GameObject)Instantiate (icon);
+			statusIcon = Instantiate (icon);
 		}
 		else if (status == BuildStatus.BuildStatus_Shearing)
 		{
 			GameObject icon = Resources.Load ("Prefabs/ShearIconPrefab") as GameObject;
-			statusIcon = (GameObject)Instantiate (icon);
+			statusIcon = Instantiate (icon);
 		}
 		else if (status == BuildStatus.BuildStatus_ShearingDone)
 		{
@@ -309,7 +309,7 @@ public class Building : GameEntity
 		else if (status == BuildStatus.BuildStatus_Sleeping)
 		{
 			GameObject icon = Resources.Load ("Prefabs/SleepIconPrefab") as GameObject;
-			statusIcon = (GameObject)Instantiate (icon);
+			statusIcon = Instantiate (icon);
 		}
 		else if (status == BuildStatus.BuildStatus_Bathing)
 		{
@@ -341,7 +341,7 @@ public class Building : GameEntity
 		else if (status == BuildStatus.BuildStatus_Breeding)
 		{
 			GameObject icon = Resources.Load ("Prefabs/LoveIconPrefab") as GameObject;
-			statusIcon = (GameObject)Instantiate (icon);
+			statusIcon = Instantiate (icon);
 		}
 		else if (status == BuildStatus.BuildStatus_BreedingDone)
 		{
@@ -380,8 +380,7 @@ public class Building : GameEntity
 		List<object> levelData = (List<object>)dict ["levels"];
 		// level is 1-based, so level 1 reads entry 0 of the definition's "levels" list.
 		Dictionary<string, object> level_data = (Dictionary<string, object>)levelData [level - 1];
-		int capacity = syUtils.GetAsInt (level_data ["capacity"]);
-		return capacity;
+		return syUtils.GetAsInt (level_data ["capacity"]);
 	}
 
 	public ulong GetBuildEndTime()
@@ -441,11 +440,11 @@ public class Building : GameEntity
 
 	public bool IsToolshed()
 	{
-		return typeID == 44;
+		return typeID == (int)BuildingType.BuildingType_Tools;
 	}
 
 	public bool IsWarehouse()
 	{
-		return typeID == 42;
+		return typeID == (int)BuildingType.BuildingType_Storage;
 	}
 }

@@ -194,9 +194,7 @@ public class NurseryBuilding : Building
             
 			if (storageType != 0)
 			{
-				Building building = null;
-
-				building = Game.Instance.CheckAvailableStorage(storageType);
+				Building building = Game.Instance.CheckAvailableStorage(storageType);
             
 				// With no free storage this returns before the slot changes, so the old booster
 				// stays in it. A new item taken out above has freed its space, so this happens only
@@ -816,7 +814,7 @@ public class NurseryBuilding : Building
 		{
 			if (QuestManager.Instance.IsTutorialMode() &&
 			    QuestManager.Instance.GetTutorialRequireType() == QuestManager.QuestRequireType.QuestRequirement_UseBuilding &&
-			    QuestManager.Instance.GetTutorialBuildItemID() == 45)
+			    QuestManager.Instance.GetTutorialBuildItemID() == (int)BuildingType.BuildingType_Nursery)
 			{
 				// In this tutorial step mating is skipped and a type 1 lamb of random gender is
 				// always made.

@@ -253,8 +253,8 @@ public class NurseryMenu : BuildingMenu
 
 
 				// breedProb is stored in thousandths, so 250 becomes 0.25 and later 25%.
-				float pr2 = (float) db2.breedProb / 1000f;
-				float pr1 = (float) db1.breedProb / 1000f;
+				float pr2 = db2.breedProb / 1000f;
+				float pr1 = db1.breedProb / 1000f;
 
 				// The rare booster adds 10 points to the rarer parent's colour only when the two
 				// chances differ; 20% and 40% become 30% and 40%.
@@ -340,7 +340,6 @@ public class NurseryMenu : BuildingMenu
 				// Success chance starts as the average of the two colour percentages; 25% and 45%
 				// give 35%.
 				float prob =  ( pr1 + pr2 ) /2f ;
-				prob = prob;
 
 				// The success booster adds a flat 20 points before the mood and health modifiers.
 				if (nofBuilding.HasSuccessBooster) {
@@ -651,7 +650,7 @@ public class NurseryMenu : BuildingMenu
 			int category = syUtils.GetAsInt (def ["category"]);
 
 			// Category 8 marks booster items.
-			if (category == 8) {
+			if (category == (int)GameEntity.ItemCategory.Category_Boosters) {
 				//category 8 is booster
 				itemIDsToShow.Add (syUtils.GetAsInt (def ["uid"]));
 			}
@@ -678,7 +677,7 @@ public class NurseryMenu : BuildingMenu
 
 				invItemCS.itemTypeID = itemID;
 				// Inventory cells are identified by type only; no individual item UID is attached.
-				invItemCS.itemUID = (ulong)0L;
+				invItemCS.itemUID = 0;
 				invItemCS.icon.gameObject.SetActive (true);
 				//load an icon
 				string key = System.IO.Path.GetFileNameWithoutExtension (itemDef ["iconName"].ToString ());
@@ -917,8 +916,8 @@ public class NurseryMenu : BuildingMenu
 			stored = warehouse.AddItem (newItem);
 
 		} else if (storeType == 2) {		
-			ToolsBuilding Toolsheds = targetBuilding.GetComponent<ToolsBuilding> ();
-			stored = Toolsheds.AddItem (newItem);
+			ToolsBuilding toolshed = targetBuilding.GetComponent<ToolsBuilding> ();
+			stored = toolshed.AddItem (newItem);
 
 		}  
 			

@@ -73,11 +73,11 @@ public class ToolsMenu : BuildingMenu
             Item item = items [i];
             // Items with a typeID outside 1..10000 or a category of 10 or above are skipped and
             // get no cell, yet still count toward items.Count when empty slots are worked out.
-            if ((item.typeID < 1) || (item.typeID > 10000) || (item.category >= (Item.ItemCategory)10))
+            if ((item.typeID < 1) || (item.typeID > 10000) || (item.category >= Item.ItemCategory.Category_MAX))
             {
                 continue;
             }
-            GameObject go = (GameObject)Instantiate (inventoryItemPrefab);
+            GameObject go = Instantiate (inventoryItemPrefab);
             go.transform.SetParent (scrollView.transform);
             go.transform.localScale = Vector3.one;
             go.GetComponent<RectTransform> ().sizeDelta = Vector2.zero;
@@ -120,7 +120,7 @@ public class ToolsMenu : BuildingMenu
         // Now loop through the remaining number of boxes that have no items.
         for (int i = 0; i < num_empty_boxes; i++)
         {
-            GameObject go = (GameObject)Instantiate(inventoryItemPrefab);
+            GameObject go = Instantiate(inventoryItemPrefab);
             go.transform.SetParent(scrollView.transform);
             go.transform.localScale = Vector3.one;
             go.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
@@ -136,7 +136,7 @@ public class ToolsMenu : BuildingMenu
         // Loop through the max.
         for (int i = 0; i < max_locked_boxes; i++)
         {
-            GameObject go = (GameObject)Instantiate(inventoryItemPrefab);
+            GameObject go = Instantiate(inventoryItemPrefab);
             go.transform.SetParent(scrollView.transform);
             go.transform.localScale = Vector3.one;
             go.GetComponent<RectTransform>().sizeDelta = Vector2.zero;

@@ -101,7 +101,7 @@ public class WarehouseBuilding : Building
         foreach (Item item in _inventory)
         {
             // Items outside typeID 1 to 9999 or with category 10 or above are not saved.
-            if (null != item && item.typeID > 0 && item.typeID < 10000 && (int)item.category < 10)
+            if (null != item && item.typeID > 0 && item.typeID < 10000 && (int)item.category < (int)ItemCategory.Category_MAX)
             {
                 Dictionary<string, object> itemDict = item.Encode();
                 itemsList.Add(itemDict);
@@ -163,9 +163,9 @@ public class WarehouseBuilding : Building
         {
             if (null != _inventory[itemIndex])
             {
-                Item foo = _inventory[itemIndex];
+                Item storedItem = _inventory[itemIndex];
                 // Compares uid only, and removes just the first match.
-                if (foo.uid == item.uid)
+                if (storedItem.uid == item.uid)
                 {
                     _inventory.RemoveAt(itemIndex);
                     return true;
@@ -182,8 +182,8 @@ public class WarehouseBuilding : Building
         {
             if (null != _inventory[itemIndex])
             {
-                Item foo = _inventory[itemIndex];
-                if (foo.uid == itemUID)
+                Item storedItem = _inventory[itemIndex];
+                if (storedItem.uid == itemUID)
                 {
                     _inventory.RemoveAt(itemIndex);
                     return true;
@@ -200,10 +200,10 @@ public class WarehouseBuilding : Building
         {
             if (null != _inventory[itemIndex])
             {
-                Item foo = _inventory[itemIndex];
-                if (foo.uid == itemUID)
+                Item storedItem = _inventory[itemIndex];
+                if (storedItem.uid == itemUID)
                 {
-                    return foo;
+                    return storedItem;
                 }
             }
         }
