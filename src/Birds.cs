@@ -70,7 +70,7 @@ public void NewFlock()
 		Vector3 animateOrientation = CalculateAnimationOrientation(vel);
 		GameObject prefab = birdNum == 1 ? bird01Prefab : bird02Prefab;
 		
-		GameObject bird = (GameObject)Instantiate(prefab);
+		GameObject bird = Instantiate(prefab);
 		// Birds are parented under the game object rather than the flock, so they move with the
 		// scene.
 		bird.transform.SetParent(Game.Instance.transform);

@@ -107,7 +107,7 @@ public class Dog : GameEntity
         _currentEmo = SheepEmo.SheepEmo_None;
         _name = "Lassie";
 
-        gender = (SheepGender)(UnityEngine.Random.Range(0, 2) == 1 ? SheepGender.Gender_Male : SheepGender.Gender_Female);
+        gender = UnityEngine.Random.Range(0, 2) == 1 ? SheepGender.Gender_Male : SheepGender.Gender_Female;
 		_Init(DogStateEnum.DogStateType_Idle);
 	}
     

@@ -43,7 +43,7 @@ public class SheepPicker : MonoBehaviour {
             if ( null == s){
                 continue;
             }
-			GameObject sheepCell = GameObject.Instantiate(sheepCellPrefab) as GameObject;
+			GameObject sheepCell = GameObject.Instantiate(sheepCellPrefab);
             sheepCell.transform.SetParent(scrollView.transform);
 			sheepCell.transform.localScale = Vector3.one;
 			// A zero size delta lets the scroll view's layout set the cell's size.

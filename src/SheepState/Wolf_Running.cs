@@ -91,7 +91,7 @@ namespace SheepState
 					}else if ( null != nextNode.occupier && null != nextNode.occupier.GetComponent< Sheep>()){
 						// An occupied next node holding a sheep ends the run with an attack on
 						// that sheep.
-						s.GetFSM().ChangeState(Wolf_Attacksheep.Instance((GameObject) nextNode.occupier));
+						s.GetFSM().ChangeState(Wolf_Attacksheep.Instance(nextNode.occupier));
 					}else{
 						// Any other occupier blocks the path, so it is dropped and a new search
 						// starts.
