@@ -525,8 +525,7 @@ public class Dog : GameEntity
         if(!isSick && health < 10) {
             // Range(1, 10) gives 1 to 9, so a dog below 10 health falls sick with chance 1 in 9
             // per tick.
-            bool tmp = UnityEngine.Random.Range(1, 10) == 1;
-            if (tmp) {
+            if (UnityEngine.Random.Range(1, 10) == 1) {
                 BecomeSick();
             }
         }

@@ -84,9 +84,7 @@ public class Sheep : GameEntity
 			val /= maxVal;
 			val *= 100f;
 			
-			int result = (int)val;
-			
-			return result;
+			return (int)val;
         }
     }
 
@@ -100,9 +98,7 @@ public class Sheep : GameEntity
 			val /= maxVal;
 			val *= 100f;
 			
-			int result = (int)val;
-			
-			return result;
+			return (int)val;
         }
     }
 	
@@ -778,8 +774,7 @@ public class Sheep : GameEntity
 	    	SheepTypeDefinition def = GameManager.Instance.GetSheepDefinition(typeID);
 		    int timesToWool = kMaxWoolLevels - wooliness;		    		    		    
 		    int _woolGrowRate = def.woolGrowRate;
-		    UInt64 timeToHaarvest = _woolLastGrownTimestamp + ((UInt64)_woolGrowRate * (UInt64)timesToWool);
-		    return timeToHaarvest;
+		    return _woolLastGrownTimestamp + ((UInt64)_woolGrowRate * (UInt64)timesToWool);
 		}
 		return 0;
     }
@@ -820,9 +815,8 @@ public class Sheep : GameEntity
 	    // Dirtiness can remove up to half the value. For example, a base of 100 at dirtiness 50
 	    // becomes 75.
 	    baseVal = baseVal - ((baseVal/2) * (dirtiness/100));
-		int val = (int)(baseVal);
 		
-		return val;
+		return (int)baseVal;
 	}
 
 	public int GetLifeExpectancy()
@@ -885,20 +879,15 @@ public class Sheep : GameEntity
                 return 82;
 	        case 14:
                 // The random cases pick their first item on 1 of 3 rolls.
-                int res = UnityEngine.Random.Range(0, 3);
-                return res == 1 ? 78 : 81;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 78 : 81;
 	        case 15:
-                int res2 = UnityEngine.Random.Range(0, 3);
-                return res2 == 1 ? 55 : 79;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 55 : 79;
 	        case 16:
-                int res3 = UnityEngine.Random.Range(0, 3);
-                return res3 == 1 ? 81 : 80;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 81 : 80;
 	        case 17:
-                int res4 = UnityEngine.Random.Range(0, 3);
-                return res4 == 1 ? 78 : 81;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 78 : 81;
 	        case 18:
-                int res5 = UnityEngine.Random.Range(0, 3);
-                return res5 == 1 ? 1 : 78;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 1 : 78;
 	        default:
 	            return 1;
 	    }
@@ -1527,7 +1516,6 @@ public class Sheep : GameEntity
         int randGender = UnityEngine.Random.Range(0, 100);
         SheepGender resultGender = randGender <= boyChance ? SheepGender.Gender_Male : SheepGender.Gender_Female;       
 	    
-        GameObject result = Game.Instance.NewSheep(resultTypeID, resultGender, true);
-        return result;
+        return Game.Instance.NewSheep(resultTypeID, resultGender, true);
 	}	
 }

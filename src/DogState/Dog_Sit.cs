@@ -35,8 +35,7 @@ namespace DogState {
 			}
 			else {
 				// Range(0,100) gives 0 to 99, so there is a 1 in 100 chance per tick.
-				bool r = Random.Range(0, 100) == 50;
-				if (r) {
+				if (Random.Range(0, 100) == 50) {
 					entity.Scratch();
 				}
 			}

@@ -208,8 +208,7 @@ namespace SheepState
 
         public override bool CanVisit(NavGraphNode node, NavGraphNode from)
         {
-            bool canVisit = base.CanVisit(node, from);
-            return canVisit;
+            return base.CanVisit(node, from);
         }
     }
 

@@ -29,7 +29,7 @@ namespace SheepState
 					HUD.Instance.DisplayMessage("A wolf has attacked one of your sheep!");
 				}else{
 					// success half chance of preventing
-					bool hasChance = (Random.Range(1, 3) == 1)? true: false;
+					bool hasChance = Random.Range(1, 3) == 1;
 					if ( hasChance){
 						// On this branch the dog is injured instead of the sheep; when no guardian
 						// object is set, nothing happens at all.

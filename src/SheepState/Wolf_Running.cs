@@ -46,8 +46,6 @@ namespace SheepState
 			if ( useIntermediate ){
 				float dist = Vector3.Distance(intermediatePt, s.transform.position);
 				if ( dist > 10.0f){
-					Vector3 dir = intermediatePt - s.transform.position;
-					dir.Normalize();
 					s.StartRunning(intermediatePt);
 				}else{
 					useIntermediate = false;
@@ -62,8 +60,6 @@ namespace SheepState
 			pt.z = pos.z;
 			float distance = Vector3.Distance(pt, pos);
 			if ( distance > 10.0f){
-				Vector3 dir = pt - pos;
-				dir.Normalize();
 				s.StartRunning(pt);
 			}else{
 				// Within 10 units the wolf snaps onto the node so the next step starts from exact
