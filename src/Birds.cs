@@ -94,7 +94,7 @@ public void NewFlock()
 		Vector3 director = Vector3.zero;
 		// Acts as a running minimum distance; any unit-vector distance is at most 2, so the first
 		// direction always replaces it.
-		float maxRange = 1000.0f;
+		float minRange = 1000.0f;
 		List<Vector3> directions = new List<Vector3>();
 		directions.Add(new Vector3(-1,1,0)); 
 		directions.Add(new Vector3(1,1,0));
@@ -107,9 +107,9 @@ public void NewFlock()
 			// (0.894,-0.447), so distances compare unit vectors.
 			directions[i] = directions[i].normalized;
 			float range = Vector3.Distance(animationOrientation, directions[i]);
-			if(range < maxRange)
+			if(range < minRange)
 			{
-				maxRange = range;
+				minRange = range;
 				director = directions[i];	// set our animation orientation als Director
 			}
 		}

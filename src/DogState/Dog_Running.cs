@@ -88,26 +88,26 @@ namespace DogState {
 							if (navpath.Count > 1) {
 								navpath.RemoveAt(0);
 
-								NavGraphNode nextpath = navpath[0];
+								NavGraphNode nextNode = navpath[0];
 								// The dog claims the next node only if it is free or already its
 								// own, removing its old claim first.
-								if (null == nextpath.occupier || dog.gameObject == nextpath.occupier) {
+								if (null == nextNode.occupier || dog.gameObject == nextNode.occupier) {
 									//search dog's pathing
 									Grass.Instance.Pathing.RemoveAnimal(dog.gameObject);
 
-									nextpath.occupier = dog.gameObject;
+									nextNode.occupier = dog.gameObject;
 
 									// Same x or same y means a straight step; the detour shifts
 									// 31.36 sideways at the midpoint. Example: from (0,0) to
 									// (0,10) it goes via (31.36,5).
-									if (nextpath.transform.position.x == dest.x || nextpath.transform.position.y == dest.y)
+									if (nextNode.transform.position.x == dest.x || nextNode.transform.position.y == dest.y)
 									{
 										useIntermediate = true;
-										if (nextpath.transform.position.x == dest.x) {
-											intermediatePt = new Vector3(dest.x + 31.36f, (dest.y + nextpath.transform.position.y) * 0.5f, 0);
+										if (nextNode.transform.position.x == dest.x) {
+											intermediatePt = new Vector3(dest.x + 31.36f, (dest.y + nextNode.transform.position.y) * 0.5f, 0);
 										}
 										else {
-											intermediatePt = new Vector3((dest.x + nextpath.transform.position.x) * 0.5f, dest.y + 31.36f, 0);
+											intermediatePt = new Vector3((dest.x + nextNode.transform.position.x) * 0.5f, dest.y + 31.36f, 0);
 										}
 									}
 									else {
@@ -120,20 +120,20 @@ namespace DogState {
 										// When chasing a wolf and a sheep blocks the way, the dog
 										// guards that sheep; other blockers leave the dog on this
 										// node.
-										if (null != nextpath.occupier && null != nextpath.occupier.GetComponent<Sheep>()) {
-											dog.GetFSM().ChangeState(Dog_GuardSheep.Instance(nextpath.occupier.GetComponent<Sheep>()));
+										if (null != nextNode.occupier && null != nextNode.occupier.GetComponent<Sheep>()) {
+											dog.GetFSM().ChangeState(Dog_GuardSheep.Instance(nextNode.occupier.GetComponent<Sheep>()));
 										}
 									}
 									else {
 										// For other goals the path is dropped and the dog heads
 										// straight for the blocked node.
-										Vector3 dir = nextpath.transform.position - curpos;
+										Vector3 dir = nextNode.transform.position - curpos;
 										dir.z = 0;
 										dir.Normalize();
 
 										navpath.Clear();
 
-										dog.StartWalking(dir, nextpath.transform.position);
+										dog.StartWalking(dir, nextNode.transform.position);
 										dog.GetFSM().ChangeState(Dog_Arrive.Instance());
 									}
 								}

@@ -23,7 +23,7 @@ namespace SheepState
 		
 		public override void Execute(Sheep s)
 		{
-			bool goToIdle = false;
+			bool keepEating = false;
 			// increase fullness
 			if ( s.hunger > 10.0f){
 				// The node is looked up again every tick because the item may have been used up or
@@ -43,18 +43,18 @@ namespace SheepState
 						item.Use();
 						if ( item.value <= 0 ){
 							Game.Instance.RemoveItem(item.gameObject);
-							goToIdle = false;
+							keepEating = false;
 						}
 						// Any item found keeps the sheep eating, even one just used up, so the
 						// sheep stays one more tick before the next tick finds no occupier.
-						goToIdle = true; // have to both wait for sound to complete and eventual animation
+						keepEating = true; // have to both wait for sound to complete and eventual animation
 					}				
 				}
 			}
 			
 			// Reached when the sheep is no longer hungry (hunger 10 or below) or nothing edible is
 			// on the node.
-			if ( false == goToIdle){
+			if ( false == keepEating){
 				s.GetFSM().ChangeState(Idle.Instance());
 			}
 		}

@@ -16,13 +16,13 @@ namespace SheepState
 		public override void Enter (Wolf s)
 		{
 			Vector3 startLoc = Wolf.GetStartingPosition();
-			NavGraphNode source = Grass.Instance.Pathing.FindNodeAt(new Vector2(startLoc.x, startLoc.y));
+			NavGraphNode destNode = Grass.Instance.Pathing.FindNodeAt(new Vector2(startLoc.x, startLoc.y));
 			NavGraphNode start = Grass.Instance.pathing.FindNodeAt(new Vector2(s.transform.position.x, s.transform.position.y));
             
-			Grass.Instance.Pathing.GetGraph().debugDestNode = source;
+			Grass.Instance.Pathing.GetGraph().debugDestNode = destNode;
 			
 			// The search runs from the wolf's current node and stops at the starting node.
-			GraphSearch_DestPt alg = new GraphSearch_DestPt(source);
+			GraphSearch_DestPt alg = new GraphSearch_DestPt(destNode);
 			List<NavGraphNode> path;
 			bool hasFound = Grass.Instance.Pathing.Search_BFS(start, out path,
                 new SparseGraph.SearchBlock(alg.Check),
