@@ -901,8 +901,8 @@ public class Sheep : GameEntity
 		_sickBeginTimestamp = Game.Instance.GetAbsoluteMachineTime();
         _SetState( SheepStateEnum.SheepStateType_Sick );
 
-		string handWord = gender == SheepGender.Gender_Female ? "her" : "him";
-		string msg = _name + " is sick and close to death! Come back and save " + handWord;		
+		string pronoun = gender == SheepGender.Gender_Female ? "her" : "him";
+		string msg = _name + " is sick and close to death! Come back and save " + pronoun;		
 		
 		// Schedules the reminder just before the 604800-second death check.
 		UInt64 timeFromNow = 603000;
@@ -1054,8 +1054,8 @@ public class Sheep : GameEntity
 
     public void WarnBeforeDying()
     {
-		string handWord = gender == SheepGender.Gender_Female ? "her" : "him";
-		string msg = _name + " is close to death from being sick for 7 days! Use 1 Elixir of Life to save " + handWord + "?";
+		string pronoun = gender == SheepGender.Gender_Female ? "her" : "him";
+		string msg = _name + " is close to death from being sick for 7 days! Use 1 Elixir of Life to save " + pronoun + "?";
 		// Declining at any prompt kills the sheep. If the crystal purchase fails, nothing further
 		// happens here.
 		GameManager.ShowCustomMessage(msg, () => {

@@ -79,12 +79,12 @@ namespace DogState {
             // If the search fails, no state change happens here; Execute then sends the dog to
             // Sit.
             if (success) {
-                List<NavGraphNode> nn = new List<NavGraphNode>(newpath);
+                List<NavGraphNode> route = new List<NavGraphNode>(newpath);
 
                 // An empty path means nothing to run to, so the dog sits with no goal.
-                if (nn.Count > 0) {
+                if (route.Count > 0) {
                     entity.goal = DogGoal.DogGoal_Fun;
-                    entity.SetNavPath(nn);
+                    entity.SetNavPath(route);
                     entity.GetFSM().ChangeState(Dog_Running.Instance());
                 }
                 else {

@@ -65,8 +65,8 @@ namespace DogState {
             // Breadth-first search, so the path leads to the nearest matching sheep in steps.
             bool success = Grass.Instance.Pathing.Search_BFS(srcNode, out newpath, gs.Check, gs.CanVisit);
             if (success) {
-                List<NavGraphNode> nn = new List<NavGraphNode>(newpath);
-                entity.SetNavPath(nn);
+                List<NavGraphNode> route = new List<NavGraphNode>(newpath);
+                entity.SetNavPath(route);
                 entity.goal = DogGoal.DogGoal_Sheep;
 
                 entity.GetFSM().ChangeState(Dog_Running.Instance());

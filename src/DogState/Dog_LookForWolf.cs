@@ -73,12 +73,12 @@ namespace DogState {
                 // If the search fails, Execute sends the dog to Idle without a message.
                 bool success = Grass.Instance.Pathing.Search_BFS(srcNode, out newpath, gs.Check, gs.CanVisit);
                 if (success) {
-                    List<NavGraphNode> nn = new List<NavGraphNode>(newpath);
+                    List<NavGraphNode> route = new List<NavGraphNode>(newpath);
 
                     // An empty path means no route, so the player is told.
-                    if (nn.Count > 0) {
+                    if (route.Count > 0) {
                         entity.goal = DogGoal.DogGoal_Wolf;
-                        entity.SetNavPath(nn);
+                        entity.SetNavPath(route);
                         entity.GetFSM().ChangeState(Dog_Running.Instance());
                     }
                     else {
