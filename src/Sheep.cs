@@ -347,7 +347,7 @@ public class Sheep : GameEntity
 	    	    
 	    
 	    // Check if its time to die.
-	    if (isSick && _sickBeginTimestamp > 0 && absTime - _sickBeginTimestamp > 604800 && !isInBuilding && !isInvincible && !GameManager.Instance.isVisiting) {
+	    if (isSick && _sickBeginTimestamp > 0 && absTime - _sickBeginTimestamp > SheepConstants.SHEEP_SICK_DURATION && !isInBuilding && !isInvincible && !GameManager.Instance.isVisiting) {
 	    	// Restarts the sickness timer as the sheep moves from sick to dying.
 	    	_sickBeginTimestamp = absTime;
 			ToDying();
@@ -358,7 +358,7 @@ public class Sheep : GameEntity
 	    // Wool only grows in whole steps of woolGrowRate. The timestamp then jumps to now, so any
 	    // leftover partial step is dropped. For example, with a rate of 100 and 250 elapsed, the
 	    // sheep gains 2 levels and the extra 50 is lost.
-	    if (_woolLastGrownTimestamp + timeToGrowWool <= absTime && !isBaby && wooliness != 5) {
+	    if (_woolLastGrownTimestamp + timeToGrowWool <= absTime && !isBaby && wooliness != kMaxWoolLevels) {
 			
 			int currTickDiff = (int)(absTime - _woolLastGrownTimestamp);			
 			int timesGrown = currTickDiff / (int)timeToGrowWool;
@@ -487,7 +487,7 @@ public class Sheep : GameEntity
 	    {            
 	        hunger += 0.1f;
 	    }
-	    hunger = Mathf.Clamp(hunger, 0, 100);
+	    hunger = Mathf.Clamp(hunger, 0, kMaxHunger);
 	}
 
     public void UpdateWool()
@@ -495,7 +495,7 @@ public class Sheep : GameEntity
 	    // Anything outside 1..5 is clamped here because wool animators are chosen by level. A
 	    // shaved sheep at 0 is shown with the level-1 art, but the stored value is also rewritten
 	    // to 1.
-	    wooliness = Mathf.Clamp(wooliness, 1, 5);
+	    wooliness = Mathf.Clamp(wooliness, 1, kMaxWoolLevels);
 		string dirPrefix = facing == SheepFacing.Facing_Left ? "d" : "u";
 		string animName = "Animators/Animator_Wool0" + wooliness + dirPrefix;
 		RuntimeAnimatorController newAnim = Instantiate(ObjectCache.Instance.Load(animName)) as RuntimeAnimatorController;
@@ -512,7 +512,7 @@ public class Sheep : GameEntity
         }
         else
         {
-            transform.localScale = new Vector3(1, 1, 1);
+            transform.localScale = new Vector3(kDefault_Scale, kDefault_Scale, kDefault_Scale);
         }
 
     	SheepTypeDefinition def = GameManager.Instance.GetSheepDefinition(typeID);
@@ -741,16 +741,16 @@ public class Sheep : GameEntity
 	}
 	
 	public void GrowUp() {
-        transform.localScale = new Vector3(1, 1, 1);
+        transform.localScale = new Vector3(kDefault_Scale, kDefault_Scale, kDefault_Scale);
 		isBaby = false;
-		wooliness = 5;
+		wooliness = kMaxWoolLevels;
 		ShowEmoticon(SheepEmo.SheepEmo_Happy);		
 		UpdateWool();
 	}
     
 	public void GrowWool(int amount)
 	{
-	   	if (wooliness == 5) {
+	   	if (wooliness == kMaxWoolLevels) {
 			return;
 		}
 		
@@ -770,7 +770,7 @@ public class Sheep : GameEntity
     {
 	    // Returns the absolute time at which wool reaches level 5. For example, 2 missing levels
 	    // at a rate of 100 give the last-grown time + 200. Returns 0 for babies or full wool.
-	    if (wooliness != 5 && !isBaby) {
+	    if (wooliness != kMaxWoolLevels && !isBaby) {
 	    	SheepTypeDefinition def = GameManager.Instance.GetSheepDefinition(typeID);
 		    int timesToWool = kMaxWoolLevels - wooliness;		    		    		    
 		    int _woolGrowRate = def.woolGrowRate;
@@ -926,25 +926,25 @@ public class Sheep : GameEntity
     {
     	if (isSick) {
         	// While sick, tireness never drops below 50.
-        	tireness = Mathf.Clamp(tireness + value, 50, 100);
+        	tireness = Mathf.Clamp(tireness + value, 50, kMaxTireness);
     	} else {
-        	tireness = Mathf.Clamp(tireness + value, 0, 100);
+        	tireness = Mathf.Clamp(tireness + value, 0, kMaxTireness);
         }
     }
     
     public void IncreaseHunger(float val)
     {
-        hunger = Mathf.Clamp(hunger + val, 0, 100);
+        hunger = Mathf.Clamp(hunger + val, 0, kMaxHunger);
     }
     
     public void IncreaseDirtiness(float val)
     {
-        dirtiness = Mathf.Clamp(dirtiness + val, 0, 100);
+        dirtiness = Mathf.Clamp(dirtiness + val, 0, kMaxDirtiness);
     }
     
     public void IncreaseLoneliness(float val)
     {
-        loneliness = Mathf.Clamp(loneliness + val, 0, 100);
+        loneliness = Mathf.Clamp(loneliness + val, 0, kMaxLoneliness);
     }
 
 	public void Attacked() {
