@@ -35,7 +35,7 @@ namespace DogState {
 		{
             ulong curTime = Game.Instance.GetAbsoluteMachineTime();
             // Unsigned difference; a clock going backwards wraps and ends guarding at once.
-            if (curTime - statusStartTime > 120ul) {
+            if (curTime - statusStartTime > SheepConstants.DOG_GUARD_TIMEOUT) {
                 entity.GetFSM().ChangeState(Dog_Idle.Instance());
             }
 		}

@@ -29,12 +29,12 @@ namespace DogState {
 			ulong curTime = Game.Instance.GetAbsoluteMachineTime();
 			// Unsigned subtraction; if the clock ever goes back, the result wraps to a huge value
 			// and triggers at once.
-			if (curTime - idleStartTime > 180ul) {
+			if (curTime - idleStartTime > SheepConstants.DOG_IDLE_TO_BORED_TIME) {
 				dog.GetFSM().ChangeState(Dog_LookForFun.Instance());
 			}
 
             // Both checks can fire in one tick; the later ChangeState wins.
-            if (dog.tireness >= 70f) {
+            if (dog.tireness >= SheepConstants.DOG_LIE_DOWN_THRESHOLD) {
                 dog.GetFSM().ChangeState(Dog_Lying.Instance());
             }
 

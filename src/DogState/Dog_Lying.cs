@@ -29,8 +29,8 @@ namespace DogState {
 				dog.GetFSM().ChangeState(Dog_Sleeping.Instance());
 			}
 
-			if (dog.tireness > 30f) { //keep lying down
-				dog.IncreaseTireness(-0.01f);
+			if (dog.tireness > SheepConstants.DOG_GET_UP_THRESHOLD) { //keep lying down
+				dog.IncreaseTireness(-SheepConstants.DOG_TIRENESS_REDUCED_WHILE_LYING_DOWN);
 			}
 			else {
 				dog.GetFSM().ChangeState(Dog_Idle.Instance());

@@ -29,10 +29,10 @@ namespace DogState {
 			// Lying.
 			changedGoal = false;
 
-			dog.IncreaseTireness(0.1f);
-			dog.IncreaseHunger(0.2f);
+			dog.IncreaseTireness(SheepConstants.DOG_TIRENESS_INCREASE_RUN);
+			dog.IncreaseHunger(SheepConstants.DOG_HUNGER_INCREASE_RUN);
 
-			if (dog.goal == DogGoal.DogGoal_Fun && dog.tireness > 70f) {
+			if (dog.goal == DogGoal.DogGoal_Fun && dog.tireness > SheepConstants.DOG_LIE_DOWN_THRESHOLD) {
 				changedGoal = true;
 
 				dog.GetFSM().ChangeState(Dog_Lying.Instance());

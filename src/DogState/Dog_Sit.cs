@@ -27,10 +27,10 @@ namespace DogState {
 		
 		public override void Execute(Dog entity)
 		{
-			entity.IncreaseTireness(0.05f);
+			entity.IncreaseTireness(SheepConstants.DOG_TIRENESS_INCREASE_SIT);
 			entity.IncreaseHunger(0.05f);
 
-			if (entity.tireness >= 70f) {
+			if (entity.tireness >= SheepConstants.DOG_LIE_DOWN_THRESHOLD) {
 				entity.GetFSM().ChangeState(Dog_Lying.Instance());
 			}
 			else {

@@ -24,8 +24,8 @@ namespace DogState {
 		
 		public override void Execute(Dog dog)
 		{
-			if (dog.tireness > 20f) {
-				dog.IncreaseTireness(-0.1f);
+			if (dog.tireness > SheepConstants.DOG_RESTED_THRESHOLD) {
+				dog.IncreaseTireness(-SheepConstants.DOG_TIRENESS_REDUCED_WHILE_SLEEPING);
 			}
 			else {
 				dog.GetFSM().ChangeState(Dog_Idle.Instance());
