@@ -4,7 +4,7 @@
 /// </summary>
 public abstract class State<T>
 {
-    /// <summary>Ids returned by the states that do not write a literal number.</summary>
+    /// <summary>Ids returned by EatingHay, PickUp and the wolf states.</summary>
     public enum StateType
     {
         SheepState_Eating = 2, SheepState_PickUp = 3,

@@ -41,7 +41,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 6;//DogState_Arrive;
+            return (int)DogStateEnum.DogStateType_Arrive;
         }
 
 	}

@@ -47,7 +47,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 0;//DogState_Idle;
+            return (int)DogStateEnum.DogStateType_Idle;
         }
 
 	}

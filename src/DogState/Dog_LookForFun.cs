@@ -104,7 +104,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 9;//DogState_LookForFun;
+            return (int)DogStateEnum.DogStateType_LookForFun;
         }
 
 	}

@@ -95,7 +95,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-		    return 8;
+		    return (int)DogStateEnum.DogStateType_LookForSheep;
 		}
 	}
 

@@ -107,7 +107,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 10;//DogState_LookForWolf;
+            return (int)DogStateEnum.DogStateType_LookForWolf;
         }
 	}
 

@@ -42,7 +42,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 2;//DogState_Lying;
+            return (int)DogStateEnum.DogStateType_Lying;
         }
 	}
 

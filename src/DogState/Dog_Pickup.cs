@@ -35,7 +35,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-		    return 5;
+		    return (int)DogStateEnum.DogStateType_Pickup;
 		}
 	}
 

@@ -153,7 +153,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 1;//DogState_Moving;
+            return (int)DogStateEnum.DogStateType_Running;
         }
 
 	}

@@ -34,7 +34,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 7;//SheepState_Sick;
+            return (int)DogStateEnum.DogStateType_Sick;
         }
 	}
 

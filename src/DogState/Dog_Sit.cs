@@ -16,9 +16,9 @@ namespace DogState {
 
 		public override void Enter(Dog entity)
 		{
-			// Type 3 is Sit itself, so re-entering from Sit scratches at once.
+			// Re-entering from Sit itself scratches at once.
 			if (entity.GetFSM().PreviousState() != null && 
-				entity.GetFSM().PreviousState().GetStateType() == 3) {
+				entity.GetFSM().PreviousState().GetStateType() == (int)DogStateEnum.DogStateType_Sitting) {
 				entity.Scratch();
 			}
 
@@ -46,7 +46,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 3;//DogState_Sitting;
+            return (int)DogStateEnum.DogStateType_Sitting;
         }
 	}
 

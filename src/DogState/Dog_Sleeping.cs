@@ -38,7 +38,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 4;//SheepState_Sleep;
+            return (int)DogStateEnum.DogStateType_Sleeping;
         }
 	}
 

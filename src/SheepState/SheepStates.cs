@@ -345,7 +345,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 0; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_Idle; }
     }
 
     /// <summary>
@@ -392,7 +392,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 1; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_GroupTogether; }
     }
 
     /// <summary>
@@ -434,7 +434,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 4; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_Sleeping; }
     }
 
     /// <summary>
@@ -624,7 +624,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 6; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_Walking; }
     }
 
     /// <summary>
@@ -669,7 +669,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 12; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_LookForBell; }
     }
 
 
@@ -717,7 +717,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 8; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_Arrive; }
     }
 
     public class Lying : State<Sheep>
@@ -756,7 +756,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 5; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_Lying; }
     }
 
     /// <summary>
@@ -854,7 +854,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 7; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_LookForFood; }
     }
 
     public class Sick : State<Sheep>
@@ -881,7 +881,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 13; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_Sick; }
     }
 
     public class Dying : State<Sheep>
@@ -904,7 +904,7 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 14; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_Dying; }
     }
 
     /// <summary>
@@ -1015,6 +1015,6 @@ namespace SheepState
 
         public override void Exit(Sheep s) { }
 
-        public override int GetStateType() { return 2; }
+        public override int GetStateType() { return (int)SheepStateEnum.SheepStateType_Eating; }
     }
 }
