@@ -35,8 +35,8 @@ public class DogDetail : MonoBehaviour {
         DogTypeDefinition definition = GameManager.Instance.GetDogDefinition(dog.typeID);
 
         string baby = dog.isBaby ? "Baby" : "Adult";
-        string _name = definition.name;
-        typeLabel.text = baby + " " + _name;
+        string typeName = definition.name;
+        typeLabel.text = baby + " " + typeName;
 
         nameLabel.text = dog._name;
         birthLabel.text = "Born: "+dog._birthDate;
