@@ -107,7 +107,7 @@ public class Dog : GameEntity
         _currentEmo = SheepEmo.SheepEmo_None;
         _name = "Lassie";
 
-        gender = (SheepGender)(UnityEngine.Random.Range(0, 2) == 1 ? SheepGender.Gender_Male : SheepGender.Gender_Female);
+        gender = UnityEngine.Random.Range(0, 2) == 1 ? SheepGender.Gender_Male : SheepGender.Gender_Female;
 		_Init(DogStateEnum.DogStateType_Idle);
 	}
     
@@ -525,8 +525,7 @@ public class Dog : GameEntity
         if(!isSick && health < 10) {
             // Range(1, 10) gives 1 to 9, so a dog below 10 health falls sick with chance 1 in 9
             // per tick.
-            bool tmp = UnityEngine.Random.Range(1, 10) == 1;
-            if (tmp) {
+            if (UnityEngine.Random.Range(1, 10) == 1) {
                 BecomeSick();
             }
         }

@@ -84,9 +84,7 @@ public class Sheep : GameEntity
 			val /= maxVal;
 			val *= 100f;
 			
-			int result = (int)val;
-			
-			return result;
+			return (int)val;
         }
     }
 
@@ -100,9 +98,7 @@ public class Sheep : GameEntity
 			val /= maxVal;
 			val *= 100f;
 			
-			int result = (int)val;
-			
-			return result;
+			return (int)val;
         }
     }
 	
@@ -351,7 +347,7 @@ public class Sheep : GameEntity
 	    	    
 	    
 	    // Check if its time to die.
-	    if (isSick && _sickBeginTimestamp > 0 && absTime - _sickBeginTimestamp > 604800 && !isInBuilding && !isInvincible && !GameManager.Instance.isVisiting) {
+	    if (isSick && _sickBeginTimestamp > 0 && absTime - _sickBeginTimestamp > SheepConstants.SHEEP_SICK_DURATION && !isInBuilding && !isInvincible && !GameManager.Instance.isVisiting) {
 	    	// Restarts the sickness timer as the sheep moves from sick to dying.
 	    	_sickBeginTimestamp = absTime;
 			ToDying();
@@ -362,7 +358,7 @@ public class Sheep : GameEntity
 	    // Wool only grows in whole steps of woolGrowRate. The timestamp then jumps to now, so any
 	    // leftover partial step is dropped. For example, with a rate of 100 and 250 elapsed, the
 	    // sheep gains 2 levels and the extra 50 is lost.
-	    if (_woolLastGrownTimestamp + timeToGrowWool <= absTime && !isBaby && wooliness != 5) {
+	    if (_woolLastGrownTimestamp + timeToGrowWool <= absTime && !isBaby && wooliness != kMaxWoolLevels) {
 			
 			int currTickDiff = (int)(absTime - _woolLastGrownTimestamp);			
 			int timesGrown = currTickDiff / (int)timeToGrowWool;
@@ -491,7 +487,7 @@ public class Sheep : GameEntity
 	    {            
 	        hunger += 0.1f;
 	    }
-	    hunger = Mathf.Clamp(hunger, 0, 100);
+	    hunger = Mathf.Clamp(hunger, 0, kMaxHunger);
 	}
 
     public void UpdateWool()
@@ -499,7 +495,7 @@ public class Sheep : GameEntity
 	    // Anything outside 1..5 is clamped here because wool animators are chosen by level. A
 	    // shaved sheep at 0 is shown with the level-1 art, but the stored value is also rewritten
 	    // to 1.
-	    wooliness = Mathf.Clamp(wooliness, 1, 5);
+	    wooliness = Mathf.Clamp(wooliness, 1, kMaxWoolLevels);
 		string dirPrefix = facing == SheepFacing.Facing_Left ? "d" : "u";
 		string animName = "Animators/Animator_Wool0" + wooliness + dirPrefix;
 		RuntimeAnimatorController newAnim = Instantiate(ObjectCache.Instance.Load(animName)) as RuntimeAnimatorController;
@@ -516,7 +512,7 @@ public class Sheep : GameEntity
         }
         else
         {
-            transform.localScale = new Vector3(1, 1, 1);
+            transform.localScale = new Vector3(kDefault_Scale, kDefault_Scale, kDefault_Scale);
         }
 
     	SheepTypeDefinition def = GameManager.Instance.GetSheepDefinition(typeID);
@@ -745,16 +741,16 @@ public class Sheep : GameEntity
 	}
 	
 	public void GrowUp() {
-        transform.localScale = new Vector3(1, 1, 1);
+        transform.localScale = new Vector3(kDefault_Scale, kDefault_Scale, kDefault_Scale);
 		isBaby = false;
-		wooliness = 5;
+		wooliness = kMaxWoolLevels;
 		ShowEmoticon(SheepEmo.SheepEmo_Happy);		
 		UpdateWool();
 	}
     
 	public void GrowWool(int amount)
 	{
-	   	if (wooliness == 5) {
+	   	if (wooliness == kMaxWoolLevels) {
 			return;
 		}
 		
@@ -774,12 +770,11 @@ public class Sheep : GameEntity
     {
 	    // Returns the absolute time at which wool reaches level 5. For example, 2 missing levels
 	    // at a rate of 100 give the last-grown time + 200. Returns 0 for babies or full wool.
-	    if (wooliness != 5 && !isBaby) {
+	    if (wooliness != kMaxWoolLevels && !isBaby) {
 	    	SheepTypeDefinition def = GameManager.Instance.GetSheepDefinition(typeID);
 		    int timesToWool = kMaxWoolLevels - wooliness;		    		    		    
 		    int _woolGrowRate = def.woolGrowRate;
-		    UInt64 timeToHaarvest = _woolLastGrownTimestamp + ((UInt64)_woolGrowRate * (UInt64)timesToWool);
-		    return timeToHaarvest;
+		    return _woolLastGrownTimestamp + ((UInt64)_woolGrowRate * (UInt64)timesToWool);
 		}
 		return 0;
     }
@@ -820,9 +815,8 @@ public class Sheep : GameEntity
 	    // Dirtiness can remove up to half the value. For example, a base of 100 at dirtiness 50
 	    // becomes 75.
 	    baseVal = baseVal - ((baseVal/2) * (dirtiness/100));
-		int val = (int)(baseVal);
 		
-		return val;
+		return (int)baseVal;
 	}
 
 	public int GetLifeExpectancy()
@@ -885,20 +879,15 @@ public class Sheep : GameEntity
                 return 82;
 	        case 14:
                 // The random cases pick their first item on 1 of 3 rolls.
-                int res = UnityEngine.Random.Range(0, 3);
-                return res == 1 ? 78 : 81;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 78 : 81;
 	        case 15:
-                int res2 = UnityEngine.Random.Range(0, 3);
-                return res2 == 1 ? 55 : 79;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 55 : 79;
 	        case 16:
-                int res3 = UnityEngine.Random.Range(0, 3);
-                return res3 == 1 ? 81 : 80;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 81 : 80;
 	        case 17:
-                int res4 = UnityEngine.Random.Range(0, 3);
-                return res4 == 1 ? 78 : 81;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 78 : 81;
 	        case 18:
-                int res5 = UnityEngine.Random.Range(0, 3);
-                return res5 == 1 ? 1 : 78;
+                return UnityEngine.Random.Range(0, 3) == 1 ? 1 : 78;
 	        default:
 	            return 1;
 	    }
@@ -912,8 +901,8 @@ public class Sheep : GameEntity
 		_sickBeginTimestamp = Game.Instance.GetAbsoluteMachineTime();
         _SetState( SheepStateEnum.SheepStateType_Sick );
 
-		string handWord = gender == SheepGender.Gender_Female ? "her" : "him";
-		string msg = _name + " is sick and close to death! Come back and save " + handWord;		
+		string pronoun = gender == SheepGender.Gender_Female ? "her" : "him";
+		string msg = _name + " is sick and close to death! Come back and save " + pronoun;		
 		
 		// Schedules the reminder just before the 604800-second death check.
 		UInt64 timeFromNow = 603000;
@@ -937,25 +926,25 @@ public class Sheep : GameEntity
     {
     	if (isSick) {
         	// While sick, tireness never drops below 50.
-        	tireness = Mathf.Clamp(tireness + value, 50, 100);
+        	tireness = Mathf.Clamp(tireness + value, 50, kMaxTireness);
     	} else {
-        	tireness = Mathf.Clamp(tireness + value, 0, 100);
+        	tireness = Mathf.Clamp(tireness + value, 0, kMaxTireness);
         }
     }
     
     public void IncreaseHunger(float val)
     {
-        hunger = Mathf.Clamp(hunger + val, 0, 100);
+        hunger = Mathf.Clamp(hunger + val, 0, kMaxHunger);
     }
     
     public void IncreaseDirtiness(float val)
     {
-        dirtiness = Mathf.Clamp(dirtiness + val, 0, 100);
+        dirtiness = Mathf.Clamp(dirtiness + val, 0, kMaxDirtiness);
     }
     
     public void IncreaseLoneliness(float val)
     {
-        loneliness = Mathf.Clamp(loneliness + val, 0, 100);
+        loneliness = Mathf.Clamp(loneliness + val, 0, kMaxLoneliness);
     }
 
 	public void Attacked() {
@@ -1065,8 +1054,8 @@ public class Sheep : GameEntity
 
     public void WarnBeforeDying()
     {
-		string handWord = gender == SheepGender.Gender_Female ? "her" : "him";
-		string msg = _name + " is close to death from being sick for 7 days! Use 1 Elixir of Life to save " + handWord + "?";
+		string pronoun = gender == SheepGender.Gender_Female ? "her" : "him";
+		string msg = _name + " is close to death from being sick for 7 days! Use 1 Elixir of Life to save " + pronoun + "?";
 		// Declining at any prompt kills the sheep. If the crystal purchase fails, nothing further
 		// happens here.
 		GameManager.ShowCustomMessage(msg, () => {
@@ -1527,7 +1516,6 @@ public class Sheep : GameEntity
         int randGender = UnityEngine.Random.Range(0, 100);
         SheepGender resultGender = randGender <= boyChance ? SheepGender.Gender_Male : SheepGender.Gender_Female;       
 	    
-        GameObject result = Game.Instance.NewSheep(resultTypeID, resultGender, true);
-        return result;
+        return Game.Instance.NewSheep(resultTypeID, resultGender, true);
 	}	
 }

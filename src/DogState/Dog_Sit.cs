@@ -16,9 +16,9 @@ namespace DogState {
 
 		public override void Enter(Dog entity)
 		{
-			// Type 3 is Sit itself, so re-entering from Sit scratches at once.
+			// Re-entering from Sit itself scratches at once.
 			if (entity.GetFSM().PreviousState() != null && 
-				entity.GetFSM().PreviousState().GetStateType() == 3) {
+				entity.GetFSM().PreviousState().GetStateType() == (int)DogStateEnum.DogStateType_Sitting) {
 				entity.Scratch();
 			}
 
@@ -27,16 +27,15 @@ namespace DogState {
 		
 		public override void Execute(Dog entity)
 		{
-			entity.IncreaseTireness(0.05f);
+			entity.IncreaseTireness(SheepConstants.DOG_TIRENESS_INCREASE_SIT);
 			entity.IncreaseHunger(0.05f);
 
-			if (entity.tireness >= 70f) {
+			if (entity.tireness >= SheepConstants.DOG_LIE_DOWN_THRESHOLD) {
 				entity.GetFSM().ChangeState(Dog_Lying.Instance());
 			}
 			else {
 				// Range(0,100) gives 0 to 99, so there is a 1 in 100 chance per tick.
-				bool r = Random.Range(0, 100) == 50;
-				if (r) {
+				if (Random.Range(0, 100) == 50) {
 					entity.Scratch();
 				}
 			}
@@ -47,7 +46,7 @@ namespace DogState {
 		}
 
         public override int GetStateType() {
-            return 3;//DogState_Sitting;
+            return (int)DogStateEnum.DogStateType_Sitting;
         }
 	}
 

@@ -46,8 +46,6 @@ namespace SheepState
 			if ( useIntermediate ){
 				float dist = Vector3.Distance(intermediatePt, s.transform.position);
 				if ( dist > 10.0f){
-					Vector3 dir = intermediatePt - s.transform.position;
-					dir.Normalize();
 					s.StartRunning(intermediatePt);
 				}else{
 					useIntermediate = false;
@@ -62,8 +60,6 @@ namespace SheepState
 			pt.z = pos.z;
 			float distance = Vector3.Distance(pt, pos);
 			if ( distance > 10.0f){
-				Vector3 dir = pt - pos;
-				dir.Normalize();
 				s.StartRunning(pt);
 			}else{
 				// Within 10 units the wolf snaps onto the node so the next step starts from exact
@@ -91,7 +87,7 @@ namespace SheepState
 					}else if ( null != nextNode.occupier && null != nextNode.occupier.GetComponent< Sheep>()){
 						// An occupied next node holding a sheep ends the run with an attack on
 						// that sheep.
-						s.GetFSM().ChangeState(Wolf_Attacksheep.Instance((GameObject) nextNode.occupier));
+						s.GetFSM().ChangeState(Wolf_Attacksheep.Instance(nextNode.occupier));
 					}else{
 						// Any other occupier blocks the path, so it is dropped and a new search
 						// starts.
