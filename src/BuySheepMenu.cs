@@ -161,7 +161,7 @@ public class BuySheepMenu : MonoBehaviour
 
 			if(shouldShow)
 			{
-				GameObject item = (GameObject)Instantiate(buySheepPrefab);			
+				GameObject item = Instantiate(buySheepPrefab);			
 				item.transform.SetParent(scrollView.transform);
 				// SetParent keeps the world transform by default, which can change local scale, so
 				// scale is reset here.

@@ -55,7 +55,7 @@ public class FriendsMenu : MonoBehaviour
 		{
 			foreach(Dictionary<string, object> dict in friendsList)
 			{
-				GameObject prefabInstance = (GameObject)Instantiate(friendCellPrefab);
+				GameObject prefabInstance = Instantiate(friendCellPrefab);
 				prefabInstance.transform.SetParent(scrollView.transform);
 
 				prefabInstance.transform.localScale = Vector3.one;

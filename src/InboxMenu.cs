@@ -33,7 +33,7 @@ public class InboxMenu : MonoBehaviour {
 		if ( null != inbox_arr ) {
 
 			foreach (Dictionary<string, object> dict in inbox_arr) {
-				GameObject obj = GameObject.Instantiate(inboxItemPrefab) as GameObject;
+				GameObject obj = GameObject.Instantiate(inboxItemPrefab);
 				obj.transform.SetParent(scrollView.transform);
 				obj.transform.localScale = Vector3.one;
 				obj.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
@@ -52,7 +52,7 @@ public class InboxMenu : MonoBehaviour {
 			tutorial_dict.Add("giftid", 27);
 			tutorial_dict.Add("id", "0");
 
-			GameObject obj = GameObject.Instantiate(inboxItemPrefab) as GameObject;
+			GameObject obj = GameObject.Instantiate(inboxItemPrefab);
 			obj.transform.SetParent(scrollView.transform);
 			obj.transform.localScale = Vector3.one;
 			obj.GetComponent<RectTransform>().sizeDelta = Vector2.zero;

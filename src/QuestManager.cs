@@ -144,7 +144,7 @@ public class QuestManager : MonoBehaviour
             {
                 if (_tutorialView != null)
                     Destroy(_tutorialView);
-                _tutorialView = (GameObject)Instantiate(tutorialViewPrefab);
+                _tutorialView = Instantiate(tutorialViewPrefab);
                 _tutorialView.transform.SetParent(HUD.Instance.transform, false);
                 _tutorialView.GetComponent<TutorialView>().ShowWithMessage(text.ToString());
             }

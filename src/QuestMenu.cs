@@ -64,7 +64,7 @@ public class QuestMenu : MonoBehaviour {
                 continue;
             }
 
-            GameObject newobj = (GameObject)Instantiate(questItemPrefab);
+            GameObject newobj = Instantiate(questItemPrefab);
             newobj.transform.SetParent(scrollView.transform);
             newobj.transform.localScale = Vector3.one;
             newobj.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
@@ -79,7 +79,7 @@ public class QuestMenu : MonoBehaviour {
         List<QuestInfo> activeQuests = QuestManager.Instance.GetActiveQuests();
 
         foreach (QuestInfo qi in activeQuests) {
-            GameObject newobj = (GameObject)Instantiate(questItemPrefab);
+            GameObject newobj = Instantiate(questItemPrefab);
             newobj.transform.SetParent(scrollView.transform);
             newobj.transform.localScale = Vector3.one;
             newobj.GetComponent<RectTransform>().sizeDelta = Vector2.zero;

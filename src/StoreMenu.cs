@@ -197,7 +197,7 @@ public class StoreMenu : MonoBehaviour
 			if (GameManager.Instance.showVideos && AppLovinHelper.IsVideoAdReady ())
 			{
 				// Create an item for the top of the list
-				GameObject go = (GameObject)Instantiate (itemCellPrefab);
+				GameObject go = Instantiate (itemCellPrefab);
 				go.transform.SetParent (scrollView.transform);
 				go.transform.localScale = Vector3.one;
 				go.GetComponent<RectTransform> ().sizeDelta = Vector2.zero;
@@ -215,7 +215,7 @@ public class StoreMenu : MonoBehaviour
 			// Definitions whose "active" flag is false produce no cell.
 			if (isActive)
 			{
-				GameObject go = (GameObject)Instantiate (itemCellPrefab);
+				GameObject go = Instantiate (itemCellPrefab);
 				go.transform.SetParent (scrollView.transform);
 				go.transform.localScale = Vector3.one;
 				go.GetComponent<RectTransform> ().sizeDelta = Vector2.zero;
