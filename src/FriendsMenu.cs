@@ -89,7 +89,7 @@ public class FriendsMenu : MonoBehaviour
 	public void DebugVistFriend()
 	{
 		string debugFriend = "100000000000001";
-		Debug.Log("Visiting friend with id: " + (string)debugFriend);
+		Debug.Log("Visiting friend with id: " + debugFriend);
 		NetworkManager.Instance.VisitFacebookUser(debugFriend);
 	}
 }
