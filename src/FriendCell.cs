@@ -33,9 +33,9 @@ public class FriendCell : MonoBehaviour
 		ProfilePhotoCallback(documentURL);
 	}
 
-	public void InitWithFriendProfile(IUserProfile friendInfo)
+	public void InitWithFriendProfile(IUserProfile profile)
 	{
-		friendProfile = friendInfo;
+		friendProfile = profile;
 		titleLabel.text = friendProfile.userName;
 
 		Texture2D _profilePicture = friendProfile.image;
