@@ -604,8 +604,8 @@ public class PlayerInfo : MonoBehaviour
 				var order = _orders[i];
 				ulong startTime = syUtils.GetAsLong(order["startTime"]);
 				ulong duration = syUtils.GetAsLong(order["duration"]);
-				ulong endTime = Game.Instance.GetAbsoluteMachineTime();
-				if(endTime >= (startTime+duration))
+				ulong now = Game.Instance.GetAbsoluteMachineTime();
+				if(now >= (startTime+duration))
 				{
 					_orders.Remove(order);
 					i--;
@@ -803,7 +803,7 @@ public class PlayerInfo : MonoBehaviour
 		int crystalReward = 0;
 		// This value is stored as the order's "duration": max(1, cashAmount / duration) hours, in
 		// seconds. Example: cashAmount 120 and duration 60 give 2 * 3600 = 7200.
-		int crystalsToExp = Math.Max(1, (cashAmount / duration))*60*60;
+		int orderDuration = Math.Max(1, (cashAmount / duration))*60*60;
 		
 		ulong uid = GameManager.GenerateUID();
 		var startTime = Game.Instance.GetAbsoluteMachineTime();
@@ -811,7 +811,7 @@ public class PlayerInfo : MonoBehaviour
 		
 		var orderDict = new Dictionary<string, object> ();
 		orderDict.Add("uid", uid);
-		orderDict.Add("duration", crystalsToExp);
+		orderDict.Add("duration", orderDuration);
 		orderDict.Add("buyer", buyer);
 		orderDict.Add("cash", cashReward);
 		orderDict.Add("crystals", crystalReward);
