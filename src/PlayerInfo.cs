@@ -67,8 +67,7 @@ public class PlayerInfo : MonoBehaviour
 
 	public static string GetUUDID()
 	{
-		string guid = System.Guid.NewGuid().ToString();
-		return guid;
+		return System.Guid.NewGuid().ToString();
 	}
 
 	public bool LoadPlayerInfoFromDevice()
@@ -316,9 +315,7 @@ public class PlayerInfo : MonoBehaviour
 	
 	public static List<object> encodeGrassPatches()
 	{
-		var grassObj = Grass.Instance.CreateEncodedGrassPatches();
-
-		return grassObj;
+		return Grass.Instance.CreateEncodedGrassPatches();
 	}
 
 	public bool ParseGrassPatches(List<object> grassArray, int borderType = 1)
