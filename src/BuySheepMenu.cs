@@ -199,7 +199,6 @@ public class BuySheepMenu : MonoBehaviour
 		int cash = syUtils.GetAsInt(def["cash"]);
 		int favors = syUtils.GetAsInt(def["favors"]);
 
-		int currentNumSheep = Game.Instance.GetNumSheep();
 		int currentPrice = cash;
 
 		// A crystal price takes precedence over a coin price. An offer with neither sells nothing,

@@ -321,7 +321,6 @@ public class StoreItemCell : MonoBehaviour {
 
         detailIcon.gameObject.SetActive(false);
 
-        PlayerInfo pInfo = PlayerInfo.Instance;
         if (cost > 0)
         {
             if (PlayerInfo.GetCrystalCount() < cost)
