@@ -117,7 +117,7 @@ public class InboxMenu : MonoBehaviour {
 				GameManager.Instance.SaveGame();
 
 				// Gift type 3 closes the inbox after acceptance.
-				if( gift_type == 3 ) {
+				if( (Game.RequestGiftType)gift_type == Game.RequestGiftType.RequestGift_Decoration ) {
 					Dismiss();
 				}
 			}
