@@ -31,7 +31,7 @@ public class InboxItem : MonoBehaviour {
         // the icon keep the prefab's.
         if ( FacebookHelper.loggedIn ) {
             string fr_id = string.Empty;
-            if ( fr_obj is System.Collections.IList ) {
+            if ( fr_obj is IList ) {
                 fr_id = ((List<object>)fr_obj)[0].ToString();
             } else {
                 fr_id = fr_obj.ToString();
@@ -51,7 +51,7 @@ public class InboxItem : MonoBehaviour {
 
         object gid_obj = dict["giftid"];
         int gift_id = 0;
-        if ( gid_obj is System.Collections.IList ) {
+        if ( gid_obj is IList ) {
             gift_id = syUtils.GetAsInt(((List<object>)gid_obj)[0]);
         } else {
             // A bare giftid must already be a boxed int, as in the tutorial gift; any other

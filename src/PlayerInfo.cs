@@ -67,7 +67,7 @@ public class PlayerInfo : MonoBehaviour
 
 	public static string GetUUDID()
 	{
-		return System.Guid.NewGuid().ToString();
+		return Guid.NewGuid().ToString();
 	}
 
 	public bool LoadPlayerInfoFromDevice()
@@ -102,7 +102,7 @@ public class PlayerInfo : MonoBehaviour
 		StartCoroutine("FacebookLogin");
 	}
 
-	public void LoadPlayerFromFacebook(System.Action<bool> callback)
+	public void LoadPlayerFromFacebook(Action<bool> callback)
 	{
 		FacebookHelper.Login(
 			(bool success)=>
@@ -207,7 +207,7 @@ public class PlayerInfo : MonoBehaviour
 		}
 	}
 
-	public void LoadPlayerInfoFromGooglePlay(System.Action<bool> callback = null)
+	public void LoadPlayerInfoFromGooglePlay(Action<bool> callback = null)
 	{
 		// Without a known Google Play ID nothing happens and callback never runs.
 		if(GooglePlayHelper.playerID != null && GooglePlayHelper.playerID.Length > 0)
@@ -546,7 +546,7 @@ public class PlayerInfo : MonoBehaviour
 		return s_CrystalCountCached;
 	}
 	
-	public static void UpdateCrystalBalance(System.Action<int> callback=null)
+	public static void UpdateCrystalBalance(Action<int> callback=null)
 	{
 		// Nothing is requested, and callback never runs, until the player has a uid, is
 		// initialized, and the Game, where there is one (the IAPTest screen has none), is initialized.
