@@ -161,7 +161,7 @@ public class BuySheepMenu : MonoBehaviour
 
 			if(shouldShow)
 			{
-				GameObject item = (GameObject)Instantiate(buySheepPrefab);			
+				GameObject item = Instantiate(buySheepPrefab);			
 				item.transform.SetParent(scrollView.transform);
 				// SetParent keeps the world transform by default, which can change local scale, so
 				// scale is reset here.
@@ -199,7 +199,6 @@ public class BuySheepMenu : MonoBehaviour
 		int cash = syUtils.GetAsInt(def["cash"]);
 		int favors = syUtils.GetAsInt(def["favors"]);
 
-		int currentNumSheep = Game.Instance.GetNumSheep();
 		int currentPrice = cash;
 
 		// A crystal price takes precedence over a coin price. An offer with neither sells nothing,

@@ -55,7 +55,7 @@ public class FriendsMenu : MonoBehaviour
 		{
 			foreach(Dictionary<string, object> dict in friendsList)
 			{
-				GameObject prefabInstance = (GameObject)Instantiate(friendCellPrefab);
+				GameObject prefabInstance = Instantiate(friendCellPrefab);
 				prefabInstance.transform.SetParent(scrollView.transform);
 
 				prefabInstance.transform.localScale = Vector3.one;
@@ -89,7 +89,7 @@ public class FriendsMenu : MonoBehaviour
 	public void DebugVistFriend()
 	{
 		string debugFriend = "100000000000001";
-		Debug.Log("Visiting friend with id: " + (string)debugFriend);
+		Debug.Log("Visiting friend with id: " + debugFriend);
 		NetworkManager.Instance.VisitFacebookUser(debugFriend);
 	}
 }

@@ -67,8 +67,7 @@ public class PlayerInfo : MonoBehaviour
 
 	public static string GetUUDID()
 	{
-		string guid = System.Guid.NewGuid().ToString();
-		return guid;
+		return Guid.NewGuid().ToString();
 	}
 
 	public bool LoadPlayerInfoFromDevice()
@@ -103,7 +102,7 @@ public class PlayerInfo : MonoBehaviour
 		StartCoroutine("FacebookLogin");
 	}
 
-	public void LoadPlayerFromFacebook(System.Action<bool> callback)
+	public void LoadPlayerFromFacebook(Action<bool> callback)
 	{
 		FacebookHelper.Login(
 			(bool success)=>
@@ -208,7 +207,7 @@ public class PlayerInfo : MonoBehaviour
 		}
 	}
 
-	public void LoadPlayerInfoFromGooglePlay(System.Action<bool> callback = null)
+	public void LoadPlayerInfoFromGooglePlay(Action<bool> callback = null)
 	{
 		// Without a known Google Play ID nothing happens and callback never runs.
 		if(GooglePlayHelper.playerID != null && GooglePlayHelper.playerID.Length > 0)
@@ -316,9 +315,7 @@ public class PlayerInfo : MonoBehaviour
 	
 	public static List<object> encodeGrassPatches()
 	{
-		var grassObj = Grass.Instance.CreateEncodedGrassPatches();
-
-		return grassObj;
+		return Grass.Instance.CreateEncodedGrassPatches();
 	}
 
 	public bool ParseGrassPatches(List<object> grassArray, int borderType = 1)
@@ -549,7 +546,7 @@ public class PlayerInfo : MonoBehaviour
 		return s_CrystalCountCached;
 	}
 	
-	public static void UpdateCrystalBalance(System.Action<int> callback=null)
+	public static void UpdateCrystalBalance(Action<int> callback=null)
 	{
 		// Nothing is requested, and callback never runs, until the player has a uid, is
 		// initialized, and the Game, where there is one (the IAPTest screen has none), is initialized.
@@ -604,8 +601,8 @@ public class PlayerInfo : MonoBehaviour
 				var order = _orders[i];
 				ulong startTime = syUtils.GetAsLong(order["startTime"]);
 				ulong duration = syUtils.GetAsLong(order["duration"]);
-				ulong endTime = Game.Instance.GetAbsoluteMachineTime();
-				if(endTime >= (startTime+duration))
+				ulong now = Game.Instance.GetAbsoluteMachineTime();
+				if(now >= (startTime+duration))
 				{
 					_orders.Remove(order);
 					i--;
@@ -803,7 +800,7 @@ public class PlayerInfo : MonoBehaviour
 		int crystalReward = 0;
 		// This value is stored as the order's "duration": max(1, cashAmount / duration) hours, in
 		// seconds. Example: cashAmount 120 and duration 60 give 2 * 3600 = 7200.
-		int crystalsToExp = Math.Max(1, (cashAmount / duration))*60*60;
+		int orderDuration = Math.Max(1, (cashAmount / duration))*60*60;
 		
 		ulong uid = GameManager.GenerateUID();
 		var startTime = Game.Instance.GetAbsoluteMachineTime();
@@ -811,7 +808,7 @@ public class PlayerInfo : MonoBehaviour
 		
 		var orderDict = new Dictionary<string, object> ();
 		orderDict.Add("uid", uid);
-		orderDict.Add("duration", crystalsToExp);
+		orderDict.Add("duration", orderDuration);
 		orderDict.Add("buyer", buyer);
 		orderDict.Add("cash", cashReward);
 		orderDict.Add("crystals", crystalReward);
