@@ -65,7 +65,7 @@ public class MenuTests : SceneTest
         Assert.Contains(Game.Instance._buildings, b => b.GetComponent<Building>().typeID == 40);
         Assert.Equal(cash - 300, PlayerInfo.Instance.cash);
 
-        foreach (var (tab, name) in new[] { ("trees", "Birch Tree"), ("supplies", "Dog Food"), ("boosters", "Male Booster"), ("food", "Clover") })
+        foreach (var (tab, name) in new[] { ("trees", "Birch Tree"), ("supplies", "Dog Food"), ("boosters", "Female Booster"), ("food", "Clover") })
             Assert.Contains("nameLabel: " + name, Do("tap HUD.ShowBuildMenu " + tab, "screen"));
         Tap<ItemCell>(c => c.nameLabel.text == "Clover", "buyButtonTapped");
         Assert.Equal(20, All<DraggingObject>()[0].GetComponent<Item>().typeID);
