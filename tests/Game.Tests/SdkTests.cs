@@ -122,6 +122,7 @@ public class SdkTests : SceneTest
     public void CrystalPackIsRefusedAsUnpaid()
     {
         NewGame();
+        RunUntil(() => GameManager.Instance.GetIAPDefinitions() != null);
         string screen = Do("tap HUD.ShowStore crystals", "screen");
         Assert.Contains("buttonText: $0.99", screen);
         RunUntil(() => PlayerInfo.GetCrystalCount() == 50);
